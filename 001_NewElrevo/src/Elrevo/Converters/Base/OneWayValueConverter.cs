@@ -1,0 +1,19 @@
+using System;
+using System.Globalization;
+using System.Windows.Data;
+
+namespace Elrevo.Converters.Base
+{
+    /// <summary>
+    /// ConvertBack throws, so a TwoWay binding using a derived converter fails on write-back.
+    /// </summary>
+    public abstract class OneWayValueConverter : IValueConverter
+    {
+        public abstract object Convert(object value, Type targetType, object parameter, CultureInfo culture);
+
+        public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
+        {
+            throw new NotSupportedException();
+        }
+    }
+}

@@ -1,0 +1,14 @@
+using Lunacy.Mvvm;
+using System.Windows;
+using Velvotro.Core;
+
+namespace Elrevo.ViewModels.Login
+{
+    public class LoginFormViewModel : ViewModelBase
+    {
+
+        public LoginFormViewModel()
+        {
+        }
+    }
+}

@@ -1,0 +1,71 @@
+using NewElrevo.Export;
+using NewElrevo.ViewModels;
+using NewElrevo.ViewModels.Assets;
+using Lunacy.Base;
+using Lunacy.Input;
+using Lunacy.License;
+using Lunacy.Mvvm;
+
+namespace NewElrevo.Commands
+{
+    public class ExportCommand : OpCommandBase<ISourceExport>
+    {
+        private ISourceExport _sourceExport;
+
+        /// <summary>
+        /// CanExecute also picks the export source. Execute uses that stored source and ignores its
+        /// own argument.
+        /// </summary>
+        protected override bool CanExecute(ISourceExport sourceExport) => CanExport(sourceExport);
+
+        protected override async void Execute(ISourceExport sourceExport)
+        {
+            if (_sourceExport is WorkspaceSelectorViewModel workspaceSelectorViewModel)
+            {
+                // The workspace selector downloads through its detail view, so no sign-in check is
+                // made for it.
+                workspaceSelectorViewModel.DetailViewModel.DownloadCommand.Execute(null);
+            }
+            else
+            {
+                // Exporting other sources to files requires an account. The account dialog is
+                // opened instead.
+                if (!IoC.Get<IAuthService>().IsLoggedIn)
+                {
+                    Messenger.Default.Send(new DialogMessage(MainViewModel.Locator.AccountViewModel));
+                    return;
+                }
+                var targetExport = new FileTargetExport();
+                await IoC.Get<ExportProgressViewModel>().Run(_sourceExport, targetExport);
+            }
+        }
+
+        /// <summary>
+        /// Tries the argument first, then the workspace selection, then the current loader element.
+        /// The first one that can export wins.
+        /// </summary>
+        private bool CanExport(ISourceExport sourceExport)
+        {
+            _sourceExport = null;
+            if (sourceExport != null && sourceExport.CanExport())
+            {
+                _sourceExport = sourceExport;
+            }
+            else
+            {
+                var parameter = IoC.Get<IWorkspaceSelector>();
+                if (parameter != null && parameter.CanExport())
+                {
+                    _sourceExport = parameter;
+                }
+                else
+                {
+                    var sourceExport1 = IoC.Get<IWorkspaceNavigator>().CurrentLoaderElement as ISourceExport;
+                    if (sourceExport1 != null && sourceExport1.CanExport())
+                        _sourceExport = sourceExport1;
+                }
+            }
+            return _sourceExport != null;
+        }
+    }
+}

@@ -1,0 +1,12 @@
+using Lunacy.License;
+
+namespace NewElrevo.Services
+{
+    public class MsStoreService : DummyStoreService
+    {
+        public MsStoreService()
+        {
+
+        }
+    }
+}

@@ -1,0 +1,8 @@
+using NewElrevo.Export;
+
+namespace NewElrevo.ViewModels.Assets;
+
+/// <summary>
+/// Saves an illustration as PNG.
+/// </summary>
+public class IllustrationPngExportGenerator : PhotoPngExportGenerator;

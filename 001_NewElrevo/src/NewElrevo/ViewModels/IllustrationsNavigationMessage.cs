@@ -1,0 +1,9 @@
+namespace NewElrevo.ViewModels;
+
+/// <summary>
+/// A message asking for navigation to the illustrations tab with the style and category that the given asset is inside it.
+/// </summary>
+public record struct IllustrationsNavigationMessage(
+	string StyleTitle,
+	string CategoryTitle,
+	string SearchText);

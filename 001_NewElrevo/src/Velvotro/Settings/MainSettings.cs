@@ -1,0 +1,74 @@
+namespace Velvotro.Settings
+{
+    using Core;
+    using Core.Interfaces;
+    using Messages;
+
+    /// <summary>
+    /// Represents the application settings that keep a state between startups.
+    /// </summary>
+    public class MainSettings : SettingsBase, ISettingsService
+    {
+        #region Props
+
+        /// <summary>
+        /// Value that indicates if the user icons should be synchronized with the cloud.
+        /// </summary>
+        public bool IsSyncEnabled { get; set; }
+
+        /// <summary>
+        /// Value that indicates if application should automatically start at the system start up.
+        /// </summary>
+        public bool AutoRun { get; set; }
+
+        /// <summary>
+        /// Shows application in Windows Taskbar.
+        /// </summary>
+        public bool ShowInTaskbar { get; set; }
+
+        /// <summary>
+        /// Shows the window over all the other focusible windows.
+        /// </summary>
+        public bool TopMost { get; set; }
+
+
+        /// <summary>
+        /// Exports the icons svg in a simplified form.
+        /// </summary>
+        public bool SimplifiedSvg { get; set; }
+
+        /// <summary>
+        /// User Choosen Color
+        /// </summary>
+        public string LastChoosenColor { get; set; }
+
+        #endregion
+
+        #region Methods
+
+        /// <summary>
+        /// Sync, taskbar button, top-most and simplified SVG are on; autorun is off. A null
+        /// LastChoosenColor means no colour has been chosen yet.
+        /// </summary>
+        public override void SetDefaults()
+        {
+            IsSyncEnabled = true;
+            AutoRun = false;
+            ShowInTaskbar = true;
+            TopMost = true;
+            SimplifiedSvg = true;
+            LastChoosenColor = null;
+        }
+
+        /// <summary>
+        /// Explicit implementation. Code that holds only ISettingsService can save, and the call
+        /// goes through the base class Save.
+        /// </summary>
+        void ISettingsService.Save()
+        {
+            Save();
+        }
+
+        #endregion
+    }
+}
