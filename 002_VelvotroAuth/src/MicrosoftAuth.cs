@@ -20,7 +20,7 @@ public class MicrosoftAuth : SocialAuthBase
     {
         StartHttpListener();
 
-        await IoC.Get<ILaunchService>(null!).OpenUrlAsync(authorizationRequest);
+        await IoC.Get<ILaunchService>().OpenUrlAsync(authorizationRequest);
 
         var responseParameters = await WaitForRequest();
 

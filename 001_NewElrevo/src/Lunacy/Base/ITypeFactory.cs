@@ -1,0 +1,6 @@
+namespace Lunacy.Base;
+
+public interface ITypeFactory
+{
+    object Make(PicoContainer container, Type type);
+}

@@ -1,0 +1,3 @@
+namespace Lunacy.Base;
+
+public class IoCException(string message) : Exception(message);

@@ -1,0 +1,33 @@
+using ProtoBuf;
+using Velvotro.Icons.Common.Enums;
+using Velvotro.Icons.Common.Model;
+
+namespace Velvotro.Tests.Libraries;
+
+public class IconsModelTests
+{
+    [Fact]
+    public void PlatformCodeParsesToItsStyleAndGivesItsExportSizes()
+    {
+        var style = "ios_glyphs".ParsePlatformCode();
+
+        Assert.Equal(IconStyleType.Glyphs, style);
+        Assert.Equal(new[] { 30, 60, 90, 480 }, style.GetExportSizes());
+        Assert.Throws<KeyNotFoundException>(() => "IOS_GLYPHS".ParsePlatformCode());
+    }
+
+    [Fact]
+    public void IconSurvivesAProtobufRoundTrip()
+    {
+        var icon = new Icon { Id = "42", Name = "home", Platform = IconStyleType.Color, Category = "Buildings", Tags = ["house"], Popularity = 7, Svg = "<svg/>" };
+        using var stream = new MemoryStream();
+
+        Serializer.Serialize(stream, icon);
+        stream.Position = 0;
+        var copy = Serializer.Deserialize<Icon>(stream);
+
+        Assert.Equal(("42", "home", IconStyleType.Color, "Buildings", 7, "<svg/>"), (copy.Id, copy.Name, copy.Platform, copy.Category, copy.Popularity, copy.Svg));
+        Assert.Equal(["house"], copy.Tags);
+        Assert.True(copy.IsSvgDataLoaded);
+    }
+}
