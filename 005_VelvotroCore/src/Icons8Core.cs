@@ -4,7 +4,9 @@ using Velvotro.Core.Enums;
 using System;
 using System.Diagnostics;
 using System.Linq;
+#if WINDOWS
 using System.Windows.Media;
+#endif
 using System.IO;
 using System.Reflection;
 
@@ -18,6 +20,7 @@ namespace Velvotro.Core
 
         public static int CurrentSize { get; set; }
 
+#if WINDOWS
         public static Color CurrentColor
         {
             get => _CurrentColor;
@@ -31,6 +34,7 @@ namespace Velvotro.Core
         }
 
         public static Color CurrentSecondaryColor { get; set; }
+#endif
 
         /// <summary>
         /// Settable only through CurrentColor; stays null until that setter has run once.
@@ -80,7 +84,9 @@ namespace Velvotro.Core
         #endregion
 
         public const string MsTeamsWebHookException = @"https://webhook.vendor.example/IncomingWebhook/WEBHOOK_ID_PLACEHOLDER";
+#if WINDOWS
         private static Color _CurrentColor;
+#endif
 
         /// <summary>
         /// Opens the URL through the shell so the default browser or handler picks it. Any failure,

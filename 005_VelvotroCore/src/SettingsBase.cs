@@ -2,7 +2,7 @@ using System;
 using System.IO;
 using System.Threading;
 using Newtonsoft.Json;
-using Velvotro.Tools.Logger;
+using Lunacy.Logging;
 
 namespace Velvotro.Core
 {

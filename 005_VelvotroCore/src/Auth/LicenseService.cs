@@ -13,11 +13,13 @@ using Velvotro.Core.Interfaces;
 using Velvotro.Core.Messages;
 using Velvotro.Icons.Common.Enums;
 using Velvotro.Icons.Common.Model;
-using Velvotro.Tools.Auth;
-using Velvotro.Tools.Logger;
-using Mvvm.Messaging;
-using LogLevel = Velvotro.Tools.Logger.LogLevel;
-using LogStatus = Velvotro.Tools.Logger.LogStatus;
+using Velvotro.Auth;
+using Lunacy.Logging;
+using Lunacy.Mvvm;
+using LogLevel = Lunacy.Logging.LogLevel;
+using LogStatus = Lunacy.Logging.LogStatus;
+using MsTokenResponse = Velvotro.Icons.Common.Model.MsTokenResponse;
+using RestoreMicrosoftLicenseResponse = Velvotro.Icons.Common.Model.RestoreMicrosoftLicenseResponse;
 
 namespace Velvotro.Core.Auth;
 

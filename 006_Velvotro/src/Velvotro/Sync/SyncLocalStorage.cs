@@ -1,5 +1,5 @@
 using System;
-using DTO = Velvotro.DTO;
+using DTO = Velvotro.Icons.Common.Model;
 using Velvotro.Repository;
 using Lunacy.Logging;
 

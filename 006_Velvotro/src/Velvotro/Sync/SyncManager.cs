@@ -1,7 +1,8 @@
 using System;
 using System.Linq;
 using Velvotro.Core.Extensions;
-using Velvotro.DTO;
+using Velvotro.Icons.Common.Enums;
+using Velvotro.Icons.Common.Model;
 using Velvotro.Repository;
 using Lunacy.Logging;
 using Newtonsoft.Json;

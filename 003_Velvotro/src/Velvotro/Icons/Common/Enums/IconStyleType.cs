@@ -50,7 +50,16 @@ namespace Velvotro.Icons.Common.Enums
         /// <summary>
         /// Placed well after the catalogue range. It has no code in PlatformCodes.
         /// </summary>
-        My = 100
+        My = 100,
+
+        /// <summary>
+        /// Names the programs use for values above: All, Default, Free and PlatformArIco mean every
+        /// style; User, FreeCustom and Sample are the user's own icons. Only PurchasedVelvotro is a
+        /// value of its own, and it is never shown as a style.
+        /// </summary>
+        All = Any, Default = Any, Free = Any, PlatformArIco = Any, iOS = Ios7,
+        User = My, FreeCustom = My, Sample = My,
+        PurchasedVelvotro = 101
     }
 
     public static class IconStyleTypeExtensions

@@ -30,7 +30,8 @@ namespace Velvotro.Icons.Common.Model
         None = 0,
         NoLink = 1 << 0,
         Vector = 1 << 1,
-        Updates = 1 << 2
+        Updates = 1 << 2,
+        VectorFormats = Vector
     }
 
     public sealed class LicenseInfo
