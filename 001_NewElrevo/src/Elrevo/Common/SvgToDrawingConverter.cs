@@ -1,5 +1,5 @@
 using Velvotro.Core;
-using Velvotro.DTO;
+using Velvotro.Icons.Common.Model;
 using SharpVectors.Converters;
 using SharpVectors.Renderers.Wpf;
 using System;

@@ -1,6 +1,6 @@
 using System;
 using System.Globalization;
-using Velvotro.DTO;
+using Velvotro.Icons.Common.Enums;
 using Elrevo.Converters.Base;
 
 namespace Elrevo.Converters

@@ -2,7 +2,7 @@ using System;
 using System.Globalization;
 using System.Windows;
 using Velvotro.Core;
-using Velvotro.DTO;
+using Velvotro.Icons.Common.Enums;
 using Elrevo.Converters.Base;
 
 namespace Elrevo.Converters

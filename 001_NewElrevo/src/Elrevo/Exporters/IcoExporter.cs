@@ -4,7 +4,7 @@ using System.IO;
 using System.Linq;
 using System.Windows.Media.Imaging;
 using Velvotro;
-using Velvotro.DTO;
+using Velvotro.Icons.Common.Model;
 using Velvotro.Core.Enums;
 using Lunacy.Logging;
 using Microsoft.Win32;

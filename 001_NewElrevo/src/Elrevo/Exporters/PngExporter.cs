@@ -2,7 +2,7 @@ using System.Linq;
 using Velvotro;
 using Velvotro.Core;
 using Velvotro.Core.Enums;
-using Velvotro.DTO;
+using Velvotro.Icons.Common.Model;
 using Microsoft.Win32;
 using Newtonsoft.Json;
 

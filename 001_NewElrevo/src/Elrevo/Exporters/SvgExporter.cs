@@ -1,5 +1,5 @@
 using System.Windows.Media;
-using Velvotro.DTO;
+using Velvotro.Icons.Common.Model;
 using Velvotro.Core.Enums;
 using Microsoft.Win32;
 

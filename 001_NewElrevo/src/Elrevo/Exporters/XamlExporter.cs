@@ -4,7 +4,7 @@ using System.Linq;
 using System.Windows.Markup;
 using System.Windows.Media;
 using Velvotro.Core.Enums;
-using Velvotro.DTO;
+using Velvotro.Icons.Common.Model;
 using Microsoft.Win32;
 using Elrevo.Common;
 

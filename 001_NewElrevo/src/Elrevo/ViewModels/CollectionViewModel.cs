@@ -11,7 +11,7 @@ using Velvotro.Core;
 using Velvotro.Core.Extensions;
 using Velvotro.Core.Interfaces;
 using Velvotro.Core.Model;
-using Velvotro.DTO;
+using Velvotro.Icons.Common.Model;
 using Velvotro.Repository;
 using Lunacy.Base;
 using Lunacy.Mvvm;

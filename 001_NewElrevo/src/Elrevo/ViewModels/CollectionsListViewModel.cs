@@ -12,7 +12,7 @@ using Velvotro.Repository;
 using Elrevo.Messages;
 using Elrevo.Services;
 using Collection = Velvotro.Core.Model.Collection;
-using Icon = Velvotro.DTO.Icon;
+using Icon = Velvotro.Icons.Common.Model.Icon;
 
 namespace Elrevo.ViewModels
 {

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 using Velvotro.Core.Enums;
-using Velvotro.DTO;
+using Velvotro.Icons.Common.Enums;
 using Velvotro.Messages;
 using Velvotro.Virtualizing;
 using Lunacy.Base;

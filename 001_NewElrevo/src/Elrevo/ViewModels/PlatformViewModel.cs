@@ -1,4 +1,4 @@
-using Velvotro.DTO;
+using Velvotro.Icons.Common.Enums;
 
 namespace Elrevo.ViewModels
 {

@@ -1,5 +1,5 @@
 using Velvotro.Core.Extensions;
-using Velvotro.DTO;
+using Velvotro.Icons.Common.Model;
 using Lunacy.Base;
 using Lunacy.Logging;
 using Elrevo.ViewModels;

@@ -5,7 +5,7 @@ using System.Windows.Input;
 using Velvotro.Core;
 using Velvotro.Core.Enums;
 using Velvotro.Core.Interfaces;
-using Velvotro.DTO;
+using Velvotro.Icons.Common.Enums;
 using Lunacy.Base;
 using Lunacy.License;
 using Lunacy.Logging;
