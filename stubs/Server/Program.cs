@@ -8,4 +8,5 @@ app.MapBillingRoutes();
 app.MapNewsRoutes();
 app.MapUpdateRoutes();
 app.MapReportRoutes();
+app.MapSyncRoutes();
 app.Run();
