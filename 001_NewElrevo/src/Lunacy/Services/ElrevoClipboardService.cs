@@ -28,6 +28,7 @@ using System.Linq;
 using System.Text;
 using System.Threading.Tasks;
 using System.Xml;
+using IDispatcher = Lunacy.Threading.IDispatcher;
 
 namespace Lunacy.Services;
 
