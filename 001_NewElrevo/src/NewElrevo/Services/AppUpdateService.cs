@@ -17,6 +17,7 @@ using Lunacy.Logging;
 using Lunacy.Notifications;
 using Lunacy.Services;
 using Lunacy.Threading;
+using Velvotro.Tools;
 using NewElrevo.Settings;
 
 namespace NewElrevo.Services

@@ -9,6 +9,7 @@ using Lunacy.IO;
 using Lunacy.Logging;
 using Lunacy.Notifications;
 using Lunacy.Threading;
+using Velvotro.Tools;
 using NewElrevo.Settings;
 using System;
 using System.Diagnostics;

@@ -7,6 +7,7 @@ using Lunacy.Gdf;
 using Lunacy.Gdf.Abstract;
 using Lunacy.IO;
 using Lunacy.Maths;
+using NewElrevo.Settings;
 using SkiaSharp;
 
 namespace NewElrevo.Services;
@@ -79,7 +80,7 @@ public class ElrevoThemeService : IThemeService
             return; // Headless mode
 
         // A missing dark-mode setting counts as light mode.
-        IsDarkMode = IoC.Get<ISettingsService>().Get<bool?>(Setting.DarkMode).GetValueOrDefault();
+        IsDarkMode = IoC.Get<ISettingsService>().Get<bool?>(ElrevoSettings.DarkMode).GetValueOrDefault();
 
         AccentBlueColor = GetColor("AccentBlueColor");
         // The alpha variants are derived from the base color, so they always follow it; for

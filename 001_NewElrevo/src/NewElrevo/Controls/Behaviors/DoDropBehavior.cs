@@ -7,6 +7,7 @@ using Lunacy.Behaviors;
 using Lunacy.Logging;
 using Lunacy.ViewModels;
 using Lunacy.Threading;
+using Velvotro.Tools;
 
 namespace NewElrevo.Controls.Behaviors;
 

@@ -5,6 +5,7 @@ using Lunacy.License;
 using Lunacy.Logging;
 using Lunacy.Mvvm;
 using Lunacy.Threading;
+using Velvotro.Tools;
 using NewElrevo.Settings;
 using NewElrevo.ViewModels.Subscriptions;
 

@@ -1,4 +1,5 @@
 using Lunacy.Threading;
+using Velvotro.Tools;
 using System;
 using System.Collections.Generic;
 using System.Linq;

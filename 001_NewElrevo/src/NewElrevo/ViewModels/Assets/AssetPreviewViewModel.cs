@@ -5,6 +5,7 @@ using Lunacy.Events;
 using Lunacy.Logging;
 using Lunacy.Mvvm;
 using Lunacy.Threading;
+using Velvotro.Tools;
 
 namespace NewElrevo.ViewModels.Assets
 {

@@ -13,6 +13,7 @@ using Lunacy.Logging;
 using Lunacy.Mvvm;
 using Lunacy.Services;
 using Lunacy.Threading;
+using Velvotro.Tools;
 using Lunacy.DTO.Icons;
 using Lunacy.Notifications;
 using Lunacy.ViewModels;

@@ -8,6 +8,7 @@ using Lunacy.Logging;
 using Lunacy.Mvvm;
 using Lunacy.Services;
 using Lunacy.Threading;
+using Velvotro.Tools;
 using Lunacy.ViewModels;
 using NewElrevo.Settings;
 
