@@ -15,5 +15,6 @@ internal static class AppFolders
     {
         Environment.SetEnvironmentVariable("XDG_DATA_HOME", Directory.CreateDirectory(Path.Combine(Root, "data")).FullName);
         Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", Directory.CreateDirectory(Path.Combine(Root, "config")).FullName);
+        AppDomain.CurrentDomain.ProcessExit += (_, _) => Directory.Delete(Root, true);
     }
 }

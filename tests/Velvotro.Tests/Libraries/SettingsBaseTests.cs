@@ -3,7 +3,7 @@ using Velvotro.Sync;
 
 namespace Velvotro.Tests.Libraries;
 
-public class SettingsTests
+public class SettingsBaseTests
 {
     private static async Task<string> WaitForFile(string path, string text)
     {
