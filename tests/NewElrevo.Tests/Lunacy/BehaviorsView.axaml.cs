@@ -1,0 +1,8 @@
+using Avalonia.Controls;
+
+namespace NewElrevo.Tests.Lunacy;
+
+public partial class BehaviorsView : UserControl
+{
+    public BehaviorsView() => InitializeComponent();
+}
