@@ -26,7 +26,7 @@ namespace NewElrevo
     /// <summary>
     /// Main app class
     /// </summary>
-    public class App : Application
+    public partial class App : Application
     {
         private FileLogTarget _logFileTarget = null!;
 

@@ -6,7 +6,7 @@ namespace NewElrevo.Views
     /// <summary>
     /// Code-behind for the about panel; the data context comes from the markup.
     /// </summary>
-    public class AboutView : Grid
+    public partial class AboutView : Grid
     {
         public AboutView()
         {

@@ -5,7 +5,7 @@ using NewElrevo.ViewModels;
 
 namespace NewElrevo.Views
 {
-    public class DownloadProcessView : Grid
+    public partial class DownloadProcessView : Grid
     {
         public DownloadProcessView()
         {

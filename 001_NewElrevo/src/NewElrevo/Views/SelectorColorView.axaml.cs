@@ -6,7 +6,7 @@ namespace NewElrevo.Views
     /// <summary>
     /// Code-behind for the two-swatch color panel; layout and bindings live in the XAML.
     /// </summary>
-    public class SelectorColorView : Grid
+    public partial class SelectorColorView : Grid
     {
         public SelectorColorView()
         {

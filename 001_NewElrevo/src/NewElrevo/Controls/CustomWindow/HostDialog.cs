@@ -152,7 +152,7 @@ public class HostDialog : ContentControl
 
         if (useLayoutRounding)
         {
-            margin = LayoutHelper.RoundLayoutThickness(margin, scale);
+            margin = LayoutHelper.RoundLayoutThickness(margin, scale, scale);
         }
 
         var widthAvailable = Math.Max(0.0, finalRect.Width - margin.Left - margin.Right);
@@ -181,8 +181,8 @@ public class HostDialog : ContentControl
 
         if (useLayoutRounding)
         {
-            constraint = LayoutHelper.RoundLayoutSizeUp(constraint, scale);
-            frameworkAvailableSize = LayoutHelper.RoundLayoutSizeUp(frameworkAvailableSize, scale);
+            constraint = LayoutHelper.RoundLayoutSizeUp(constraint, scale, scale);
+            frameworkAvailableSize = LayoutHelper.RoundLayoutSizeUp(frameworkAvailableSize, scale, scale);
         }
 
         // Now we can arrange.
