@@ -28,10 +28,10 @@ public class AboutViewModel : ViewModelBase, IDialog
     public string Copyright => GetCopyright();
     public ApplicationUpdateStatus UpdateStatus => AppUpdateService.Status;
     // Returns true if the last update check failed
-    public bool IsCheckFailed => UpdateStatus == ApplicationUpdateStatus.Installed && ((AppUpdateService as Services.ElrevoAppUpdateService)?.LastCheckFailed ?? false);
+    public bool IsCheckFailed => UpdateStatus == ApplicationUpdateStatus.IsActual && ((AppUpdateService as Services.ElrevoAppUpdateService)?.LastCheckFailed ?? false);
 
     // Returns true if CheckForUpdates succeeded and no update is available
-    public bool IsUpToDate => UpdateStatus == ApplicationUpdateStatus.Installed && !IsCheckFailed;
+    public bool IsUpToDate => UpdateStatus == ApplicationUpdateStatus.IsActual && !IsCheckFailed;
 
     // Commands
 
@@ -115,21 +115,21 @@ public class AboutViewModel : ViewModelBase, IDialog
     }
 
     /// <summary>
-    /// Installed splits on the same LastCheckFailed test used by IsCheckFailed, and the two must
+    /// IsActual splits on the same LastCheckFailed test used by IsCheckFailed, and the two must
     /// stay in step. Unlisted statuses yield an empty string.
     /// </summary>
     private string GetUpdateStatusString()
     {
         return UpdateStatus switch
         {
-            ApplicationUpdateStatus.UpdateAvailable => "Version " + AppUpdateService.NewAppVersion + " is available!",
-            ApplicationUpdateStatus.UpdateReady => "Update to " + AppUpdateService.NewAppVersion + " is ready!",
-            ApplicationUpdateStatus.Downloading => "Downloading...",
-            ApplicationUpdateStatus.Installed => (AppUpdateService as Services.ElrevoAppUpdateService)?.LastCheckFailed ?? false
+            ApplicationUpdateStatus.IsAvailable => "Version " + AppUpdateService.NewAppVersion + " is available!",
+            ApplicationUpdateStatus.IsDownloaded => "Update to " + AppUpdateService.NewAppVersion + " is ready!",
+            ApplicationUpdateStatus.IsDownloading => "Downloading...",
+            ApplicationUpdateStatus.IsActual => (AppUpdateService as Services.ElrevoAppUpdateService)?.LastCheckFailed ?? false
                 ? "Couldn't check for updates"
                 : PathsHelper.AppName + " is up to date",
-            ApplicationUpdateStatus.Checking => "Checking for updates...",
-            ApplicationUpdateStatus.Error => "Downloading update failed",
+            ApplicationUpdateStatus.IsChecking => "Checking for updates...",
+            ApplicationUpdateStatus.IsDownloadFailed => "Downloading update failed",
             _ => string.Empty
         };
     }
