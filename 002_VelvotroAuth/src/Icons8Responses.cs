@@ -1,17 +1,18 @@
 namespace Velvotro.Auth;
 
 /// <summary>
-/// Every answer of the account API carries Error; a non-empty one means the call failed.
+/// Every answer of the account and billing APIs carries Success and Error; a non-empty Error means
+/// the call failed.
 /// </summary>
 public record Icons8ResponseBase
 {
+    public bool Success { get; init; }
+
     public string? Error { get; init; }
 }
 
 public record Icons8AuthResponse : Icons8ResponseBase
 {
-    public bool Success { get; init; }
-
     public string? Token { get; init; }
 
     public string? Id { get; init; }

@@ -9,6 +9,7 @@ using Lunacy.Base;
 using Lunacy.License;
 using Lunacy.Services;
 using Lunacy.ViewModels;
+using Velvotro.Auth;
 using NewElrevo.ViewModels.Subscriptions;
 
 namespace NewElrevo.Services

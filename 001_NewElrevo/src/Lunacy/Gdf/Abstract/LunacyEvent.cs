@@ -9,4 +9,8 @@ public sealed class LunacyEvent
     public event Action? Invoked;
 
     public void InvokeForAllTabs() => Invoked?.Invoke();
+
+    public void SubscribeGlobal(Action handler) => Invoked += handler;
+
+    public void UnsubscribeGlobal(Action handler) => Invoked -= handler;
 }

@@ -5,6 +5,7 @@ using Lunacy.Auth;
 using Lunacy.Events;
 using Lunacy.Logging;
 using Lunacy.Mvvm;
+using Velvotro.Auth;
 
 namespace NewElrevo.ViewModels.Account;
 

@@ -129,7 +129,7 @@ public class AuthorizationViewModel : ViewModelBase
         {
             var subscriptionResponse = await AuthService.GetSubscriptions();
             IoC.Get<ElrevoSubscriptionsViewModel>().Update(subscriptionResponse);
-            RaisePropertyChanged(nameof(SubscriptionName));
+            RaisePropertyChanged(nameof(AccountProfileViewModel.SubscriptionName));
         }
         catch(Exception e)
         {

@@ -5,6 +5,7 @@ using Lunacy.Auth;
 using Lunacy.Base;
 using Lunacy.Mvvm;
 using Lunacy.ViewModels;
+using Velvotro.Auth;
 
 namespace NewElrevo.ViewModels.Subscriptions;
 
@@ -14,9 +15,9 @@ public class ElrevoSubscriptionsViewModel : SubscriptionsBaseViewModel
 
 	protected override SubscriptionBase TryCreateSubscription(Icons8Allowance allowance)
 	{
-		// Only download allowances for resources listed in ElrevoAssets become subscriptions;
+		// Only download allowances for resources listed in Assets become subscriptions;
 		// returning null skips the allowance.
-		if (allowance.AccountingType == "download" && Icons8Allowances.ElrevoAssets.Contains(allowance.Resource))
+		if (allowance.AccountingType == "download" && Icons8Allowances.Assets.Contains(allowance.Resource))
 			return new ElrevoSubscription(allowance.Resource, allowance.IsUnlimited, allowance.UsagesLeft);
 
 		return null;

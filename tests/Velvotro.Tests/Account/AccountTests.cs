@@ -1,0 +1,133 @@
+using System.Net.Http.Json;
+using Lunacy.Auth;
+using Lunacy.Base;
+using Lunacy.IO;
+using Lunacy.License;
+using Lunacy.Services;
+using Lunacy.Settings;
+using Lunacy.Storage;
+using NewElrevo.Services;
+using NewElrevo.ViewModels.Subscriptions;
+using Velvotro.Auth;
+using Velvotro.Tests.Stubs;
+
+namespace Velvotro.Tests.Account;
+
+/// <summary>The framework's account service, licence and NewElrevo's purchases, against the stand-in servers.</summary>
+[Collection(StubServerCollection.Name)]
+public class AccountTests(StubServerFixture stubs)
+{
+    private const string Password = "secret1";
+
+    /// <summary>NewElrevo's AuthSettingsService over its AppSettings, which hands the key to the settings storage.</summary>
+    private sealed class KeptAuth(ISettingsStorage storage) : IAuthSettingsService
+    {
+        public Task<Icons8AuthResponse> GetAuth() => storage.Get<Icons8AuthResponse>(SettingKey.Auth, null);
+
+        public Task SetAuth(Icons8AuthResponse auth) => storage.Set(SettingKey.Auth, auth);
+    }
+
+    private static string NewSettingsFile() => Path.Combine(Directory.CreateTempSubdirectory().FullName, "settings.json");
+
+    private static AuthService NewAuthService(LocalSettingsStorage local) => new(new KeptAuth(new SettingsStorage(local)));
+
+    private static async Task<string> NewAccount()
+    {
+        var email = $"{Guid.NewGuid():N}@example.com";
+        await new Icons8AuthClient().Register(email, Password, false, false);
+        return email;
+    }
+
+    [Fact]
+    public async Task LoginIsKeptForTheNextRunUntilLogout()
+    {
+        var email = await NewAccount();
+        var file = NewSettingsFile();
+        var local = new LocalSettingsStorage(file);
+        var auth = NewAuthService(local);
+        var changes = 0;
+        auth.AuthChanged += (_, _) => changes++;
+
+        await auth.Login(email, Password);
+        local.Flush();
+        var nextLocal = new LocalSettingsStorage(file);
+        var nextRun = NewAuthService(nextLocal);
+        await nextRun.Initialize();
+
+        Assert.True(auth.IsLoggedIn);
+        Assert.Equal((email, 1), (auth.Auth!.Email, changes));
+        Assert.True(nextRun.IsLoggedIn);
+        Assert.Equal(email, nextRun.Auth!.Email);
+        Assert.False(string.IsNullOrEmpty(nextRun.Token));
+
+        nextRun.Logout();
+        nextLocal.Flush();
+        var afterLogout = NewAuthService(new LocalSettingsStorage(file));
+        await afterLogout.Initialize();
+        Assert.False(nextRun.IsLoggedIn);
+        Assert.False(afterLogout.IsLoggedIn);
+    }
+
+    [Fact]
+    public async Task ARefusedSignInLeavesItLoggedOut()
+    {
+        var email = await NewAccount();
+        var local = new LocalSettingsStorage(NewSettingsFile());
+        var auth = NewAuthService(local);
+        var changes = 0;
+        auth.AuthChanged += (_, _) => changes++;
+
+        var wrongPassword = await Assert.ThrowsAsync<Exception>(() => auth.Login(email, "secret2"));
+        await Assert.ThrowsAnyAsync<Exception>(() => auth.TryRefresh("not-a-token"));
+        await auth.Initialize();
+
+        Assert.Equal("Wrong email or password", wrongPassword.Message);
+        Assert.False(auth.IsLoggedIn);
+        Assert.Null(auth.Token);
+        Assert.Equal(0, changes);
+        Assert.Empty((await auth.GetSubscriptions()).Docs!);
+    }
+
+    [Fact]
+    public async Task LicenceIsInactiveWithoutAPaidPlan()
+    {
+        var auth = NewAuthService(new LocalSettingsStorage(NewSettingsFile()));
+        var licences = new LicenseService(auth);
+        var updated = new TaskCompletionSource();
+        licences.Updated.SubscribeGlobal(() => updated.TrySetResult());
+
+        await auth.Login(await NewAccount(), Password);
+        await updated.Task.WaitAsync(TimeSpan.FromSeconds(20));
+
+        Assert.False(licences.AssetsLicense.Active);
+        Assert.False(licences.PersonalCloudLicense.Active);
+    }
+
+    [Fact]
+    public async Task BillingRefusesAnUnpaidPurchaseAndARecordedOneIsKeptUnderTheIconName()
+    {
+        var auth = NewAuthService(new LocalSettingsStorage(NewSettingsFile()));
+        await auth.Login(await NewAccount(), Password);
+        var subscriptions = new ElrevoSubscriptionsViewModel();
+        // The account's plan as its subscriptions would list it, with five icon downloads left.
+        subscriptions.Update(new Icons8SubscriptionsResponse
+        {
+            Docs = [new("1", "site", "active", "icons", "MONTH", false, false, false, false, false, false, false, false, false, true, false, false, 0, null,
+                [new("icons", "Icons", "", false, new(0, "USD"), false, 1, [new("icon", "download", false, 5)])])]
+        });
+        IoC.Global.Register<IAuthService>(auth);
+        IoC.Global.Register(subscriptions);
+        var client = new ElrevoPurchaseClient(new CommonApiClient(new CacheService(Directory.CreateTempSubdirectory().FullName)));
+        var id = Guid.NewGuid().ToString("N");
+
+        Assert.False(await client.PurchaseIcon(id, "64x64"));
+        Assert.False(client.HasPurchase(SubscriptionType.VectorIcons, id));
+
+        using var http = new HttpClient();
+        (await http.PostAsJsonAsync(new Uri(stubs.Address, "_stub/purchases"), new { id })).EnsureSuccessStatusCode();
+
+        Assert.True(await client.PurchaseIcon(id, "64x64"));
+        Assert.True(client.HasPurchase(SubscriptionType.VectorIcons, id));
+        Assert.Equal(4, subscriptions.GetSubscription(SubscriptionType.Icons).UsagesLeft);
+    }
+}
