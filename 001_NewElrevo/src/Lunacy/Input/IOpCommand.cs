@@ -35,4 +35,7 @@ public enum CommandType
 public interface IShortcutsService
 {
     void Bind(CommandType commandType, IOpCommand command);
+
+    /// <summary>Runs the command bound to the type; true when one ran.</summary>
+    bool Execute(CommandType commandType);
 }
