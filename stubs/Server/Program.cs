@@ -8,4 +8,6 @@ app.MapBillingRoutes();
 app.MapNewsRoutes();
 app.MapUpdateRoutes();
 app.MapReportRoutes();
+app.MapCatalogueRoutes();
+app.MapCollectionsRoutes();
 app.Run();

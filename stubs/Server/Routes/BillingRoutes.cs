@@ -25,5 +25,8 @@ public static class BillingRoutes
         }).RequireHost(StubHost.TestHosts);
     }
 
+    /// <summary>Whether a test made the id paid.</summary>
+    public static bool IsPaid(string id) => Purchases.ContainsKey(id);
+
     private static IResult Charge(string kind, Purchase body) => Results.Json(new { success = Purchases.ContainsKey(body.Id ?? "") });
 }
