@@ -10,4 +10,5 @@ app.MapUpdateRoutes();
 app.MapReportRoutes();
 app.MapCatalogueRoutes();
 app.MapCollectionsRoutes();
+app.MapSyncRoutes();
 app.Run();
