@@ -3,6 +3,7 @@ using Lunacy.DTO.Icons;
 using Lunacy.Input;
 using Lunacy.License;
 using Lunacy.Mvvm;
+using Lunacy.ViewModels;
 using NewElrevo.ViewModels;
 using NewElrevo.ViewModels.Assets;
 using System.Linq;

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using Lunacy.ViewModels;
+using NewElrevo.ViewModels.Assets;
 
 namespace NewElrevo.ViewModels;
 
@@ -49,7 +50,7 @@ public class IconsCollectionsLoaderArgs : ILoaderArgs, IPurchasedArgs
 
         if (IconsCollection != null)
         {
-            loader = new IconsCollectionsLoader(IconsCollection.Id, this);
+            loader = new IconsCollectionsLoader(IconsCollection.Id);
         }
 
         return loader;

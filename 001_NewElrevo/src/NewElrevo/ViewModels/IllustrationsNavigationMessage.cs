@@ -5,5 +5,5 @@ namespace NewElrevo.ViewModels;
 /// </summary>
 public record struct IllustrationsNavigationMessage(
 	string StyleTitle,
-	string CategoryTitle,
-	string SearchText);
+	string CategoryTitle = null,
+	string SearchText = null);

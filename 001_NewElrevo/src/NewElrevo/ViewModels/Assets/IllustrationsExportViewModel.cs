@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using System.Linq;
 using Lunacy.Base;
+using Lunacy.ViewModels;
 using NewElrevo.Export;
 using NewElrevo.Settings;
 

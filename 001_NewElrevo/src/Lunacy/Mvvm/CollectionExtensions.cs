@@ -1,0 +1,10 @@
+namespace Lunacy.Mvvm;
+
+public static class CollectionExtensions
+{
+    public static void AddRange<T>(this ICollection<T> collection, IEnumerable<T> items)
+    {
+        foreach (var item in items)
+            collection.Add(item);
+    }
+}
