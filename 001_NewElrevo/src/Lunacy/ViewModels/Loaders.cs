@@ -25,14 +25,20 @@ public interface ILoaderElement
 }
 
 /// <summary>
-/// An asset that may be paid: LicenseVerification reads again whether it is purchased.
+/// An asset that may be paid for.
 /// </summary>
-public interface ILicenseElement
+public interface IPurchasedElement
 {
     string Id { get; }
 
     bool IsPurchased { get; }
+}
 
+/// <summary>
+/// A paid asset whose LicenseVerification reads again whether it is purchased.
+/// </summary>
+public interface ILicenseElement : IPurchasedElement
+{
     void LicenseVerification();
 }
 
