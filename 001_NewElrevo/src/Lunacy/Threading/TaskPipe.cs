@@ -20,11 +20,3 @@ public static class TaskPipe
         }
     }
 }
-
-public static class TaskExtensions
-{
-    /// <summary>
-    /// Lets the task run on unawaited; its failure is raised as <see cref="TaskPipe.UnhandledException"/>.
-    /// </summary>
-    public static void DoNotWait(this Task task) => TaskPipe.Run(() => task);
-}

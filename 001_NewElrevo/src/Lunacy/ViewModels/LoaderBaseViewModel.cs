@@ -24,6 +24,7 @@ public abstract class LoaderBaseViewModel : ViewModelBase
     private ILoader _currentLoader;
     private AssetStatus _status;
     private bool _isResetLoading;
+    private bool _isActivated;
 
     protected LoaderBaseViewModel(ILoaderNavigator navigator, SubscriptionsBaseViewModel subscriptions, bool canSelectAll)
     {
@@ -57,6 +58,16 @@ public abstract class LoaderBaseViewModel : ViewModelBase
     {
         get => _isResetLoading;
         private set => Set(ref _isResetLoading, value);
+    }
+
+    /// <summary>
+    /// Whether the navigator's choices were loaded at the last activation; the window shows the
+    /// section's bars only then.
+    /// </summary>
+    public bool IsActivated
+    {
+        get => _isActivated;
+        private set => Set(ref _isActivated, value);
     }
 
     /// <summary>
@@ -145,7 +156,8 @@ public abstract class LoaderBaseViewModel : ViewModelBase
     private async Task Initialize()
     {
         var init = _init = InitNavigator();
-        OnActivate(await init);
+        IsActivated = await init;
+        OnActivate(IsActivated);
     }
 
     private async Task<bool> InitNavigator()

@@ -7,6 +7,7 @@ using Lunacy.ViewModels;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
+using NewElrevo.ViewModels.Exporters;
 
 namespace NewElrevo.Commands
 {

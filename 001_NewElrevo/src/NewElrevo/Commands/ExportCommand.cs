@@ -5,6 +5,7 @@ using Lunacy.Base;
 using Lunacy.Input;
 using Lunacy.License;
 using Lunacy.Mvvm;
+using NewElrevo.ViewModels.Dialogs;
 
 namespace NewElrevo.Commands
 {

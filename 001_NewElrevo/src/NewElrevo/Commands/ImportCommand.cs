@@ -3,6 +3,7 @@ using NewElrevo.ViewModels;
 using NewElrevo.ViewModels.Assets;
 using Lunacy.Base;
 using Lunacy.Input;
+using NewElrevo.ViewModels.Dialogs;
 
 namespace NewElrevo.Commands
 {

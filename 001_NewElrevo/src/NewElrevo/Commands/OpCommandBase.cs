@@ -1,6 +1,5 @@
 using System;
 using Lunacy.Input;
-using Lunacy.Undo;
 
 namespace NewElrevo.Commands
 {

@@ -8,6 +8,7 @@ using Lunacy.Events;
 using Lunacy.Logging;
 using Lunacy.Notifications;
 using NewElrevo.ViewModels.Assets;
+using NewElrevo.ViewModels.Exporters;
 using IExportData = NewElrevo.Export.IExportData;
 
 namespace NewElrevo.Export;

@@ -10,5 +10,9 @@ namespace NewElrevo.Export
         Demo,
 
         Quality,
+
+        // Names the export view models set for the same modes.
+        Full = Quality,
+        Normal = None,
     }
 }

@@ -5,6 +5,7 @@ using Lunacy.Base;
 using Lunacy.Gdf.Abstract;
 using Lunacy.IO;
 using Lunacy.Notifications;
+using NewElrevo.ViewModels.Exporters;
 
 namespace NewElrevo.Export;
 

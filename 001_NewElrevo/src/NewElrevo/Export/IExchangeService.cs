@@ -18,5 +18,5 @@ public interface IExchangeService
     /// <summary>
     /// Progress is a parameterless callback, so each call means one more step done.
     /// </summary>
-    Task Export(ISourceExport sourceExport, ITargetExport targetExport, Action progress, CancellationToken token);
+    Task Export(ISourceExport sourceExport, ITargetExport targetExport, Action progress = null, CancellationToken cancellationToken = default);
 }

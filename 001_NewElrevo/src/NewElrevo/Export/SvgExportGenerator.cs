@@ -2,6 +2,7 @@ using System.Text;
 using System.Xml.Linq;
 using NewElrevo.ViewModels.Assets;
 using NewElrevo.AssistTools;
+using NewElrevo.ViewModels.Exporters;
 
 namespace NewElrevo.Export;
 

@@ -9,6 +9,7 @@ using Lunacy.IO;
 using Lunacy.Maths;
 using NewElrevo.Settings;
 using SkiaSharp;
+using Avalonia.Skia;
 
 namespace NewElrevo.Services;
 

@@ -1,16 +1,9 @@
 using Avalonia.Controls;
-using Lunacy.Backend.Player;
 using Lunacy.Canvas;
 using Lunacy.Gdf;
 using Lunacy.IO;
 using Lunacy.Maths;
 using Lunacy.Storage;
-using NewElrevo.Commands.Edit.Copy;
-using NewElrevo.Commands.Edit.Paste;
-using NewElrevo.Commands.Elements.Effects;
-using NewElrevo.Commands.Tool;
-using NewElrevo.Model;
-using NewElrevo.Resources.Styling;
 using System.Text.Json.Serialization.Metadata;
 
 namespace NewElrevo.Settings;

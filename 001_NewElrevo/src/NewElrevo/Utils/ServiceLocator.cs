@@ -1,6 +1,7 @@
 using Lunacy.Abstract;
 using Lunacy.Base;
 using Lunacy.Gdf.Abstract;
+using Lunacy.Imaging;
 using Lunacy.Input;
 using Lunacy.IO;
 using Lunacy.License;
@@ -47,12 +48,17 @@ public static class ServiceLocator
         ioc.Register<IShortcutsService, ShortcutsService>();
         ioc.Register<IToastService, ToastViewModel>();
 
-        // Network, updates, news.
+        // Images.
+        ioc.Register<IImageToolsService, AvaloniaImageToolsService>();
+        ioc.Register<IExtendedImageToolsService, ExtendedImageToolsService>();
+
+        // Network, updates, news, the catalogue's collections.
         ioc.Register<INetworkService, NetworkService>();
         ioc.Register<ICacheService, CacheService>();
         ioc.Register<ICommonApiClient, CommonApiClient>();
         ioc.Register<IAppUpdateService, ElrevoAppUpdateService>();
         ioc.Register<INewsService, ElrevoNewsService>();
+        ioc.Register<IIConsCollectionsClient, IconsCollectionsClient>();
 
         // Account, licences, store, purchases.
         ioc.Register<IAuthSettingsService, AuthSettingsService>();

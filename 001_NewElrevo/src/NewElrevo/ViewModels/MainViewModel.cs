@@ -13,6 +13,7 @@ using NewElrevo.ViewModels.Account;
 using NewElrevo.ViewModels.Assets;
 using NewElrevo.ViewModels.SplashScreens;
 using NewElrevo.ViewModels.Subscriptions;
+using NewElrevo.ViewModels.Dialogs;
 
 namespace NewElrevo.ViewModels;
 

@@ -24,7 +24,15 @@ public enum AppVariantType
     MsStore,
     Snap,
     Cloud,
-    Dedicated
+    Dedicated,
+    AppStore,
+
+    // Names other readers use for the same variants: this program's own build, and the debug and
+    // Snap builds.
+    Normal = Elrevo,
+    Standalone = Elrevo,
+    Development = Debug,
+    Snapcraft = Snap
 }
 
 public enum LinuxSessionType

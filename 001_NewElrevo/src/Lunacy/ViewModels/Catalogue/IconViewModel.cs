@@ -31,6 +31,11 @@ public interface IIconSvg : ILicenseElement
 
     void ChangeExportSize(int size);
 
+    /// <summary>
+    /// Loads a preview of at least pixelSize (the icon control's preview asks for its export size).
+    /// </summary>
+    Task LoadPreviewAsync(int pixelSize, CancellationToken token);
+
     Task<byte[]> DownloadPngAsync(int pixelSize, SKColor color, CancellationToken token);
 
     Task<Stream> LoadSource(CancellationToken token);

@@ -1,4 +1,3 @@
-using Lunacy.Backend.Player;
 using Lunacy.Base;
 using Lunacy.IO;
 using Lunacy.License;

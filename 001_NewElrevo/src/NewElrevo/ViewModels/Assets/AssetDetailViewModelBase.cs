@@ -8,13 +8,9 @@ using System.Windows.Input;
 using Lunacy.Abstract;
 using Lunacy.Auth;
 using Lunacy.Base;
-using Lunacy.ComponentModel;
 using Lunacy.Mvvm;
-using Lunacy.Undo;
 using Lunacy.ViewModels;
 using NewElrevo.Export;
-using NewElrevo.Export.Apply;
-using NewElrevo.Resources;
 
 namespace NewElrevo.ViewModels.Assets;
 

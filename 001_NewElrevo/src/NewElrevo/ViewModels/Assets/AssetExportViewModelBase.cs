@@ -2,11 +2,11 @@ using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Linq;
 using System.Threading.Tasks;
-using Lunacy.Backend.Player;
 using Lunacy.Base;
 using Lunacy.IO;
 using Lunacy.Mvvm;
 using NewElrevo.Export;
+using NewElrevo.ViewModels.Dialogs;
 
 namespace NewElrevo.ViewModels.Assets;
 

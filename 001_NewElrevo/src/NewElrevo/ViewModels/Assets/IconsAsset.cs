@@ -5,6 +5,8 @@ using Lunacy.Mvvm;
 using Lunacy.ViewModels;
 using NewElrevo.Settings;
 using SkiaSharp;
+using NewElrevo.ViewModels.Exporters;
+using NewElrevo.ViewModels.Icons;
 
 namespace NewElrevo.ViewModels.Assets;
 

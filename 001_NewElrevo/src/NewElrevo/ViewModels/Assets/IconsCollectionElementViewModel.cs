@@ -4,6 +4,8 @@ using Lunacy.License;
 using Lunacy.Mvvm;
 using Lunacy.ViewModels;
 using System.Windows.Input;
+using NewElrevo.ViewModels.Exporters;
+using NewElrevo.ViewModels.Icons;
 
 namespace NewElrevo.ViewModels.Assets;
 

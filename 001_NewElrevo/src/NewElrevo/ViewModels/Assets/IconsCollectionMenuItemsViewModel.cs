@@ -5,6 +5,7 @@ using NewElrevo.Commands;
 using NewElrevo.Export;
 using Lunacy.Base;
 using Lunacy.Mvvm;
+using NewElrevo.ViewModels.Dialogs;
 
 namespace NewElrevo.ViewModels.Assets;
 

@@ -20,6 +20,7 @@ using Lunacy.ViewModels;
 using NewElrevo.Commands;
 using NewElrevo.Export;
 using SkiaSharp;
+using NewElrevo.ViewModels.Exporters;
 namespace NewElrevo.ViewModels.Assets
 {
     /// <summary>

@@ -1,5 +1,4 @@
 using System.Collections.ObjectModel;
-using Lunacy.Backend.Player;
 using Lunacy.Base;
 using Lunacy.DTO.Icons;
 using Lunacy.Gdf.Abstract;
@@ -11,6 +10,7 @@ using Lunacy.Threading;
 using Velvotro.Tools;
 using Lunacy.ViewModels;
 using NewElrevo.Settings;
+using NewElrevo.ViewModels.Icons;
 
 namespace NewElrevo.ViewModels.Assets;
 

@@ -1,5 +1,6 @@
 using NewElrevo.Export;
 using Lunacy.DTO.Icons;
+using NewElrevo.ViewModels.Exporters;
 
 namespace NewElrevo.ViewModels.Assets;
 

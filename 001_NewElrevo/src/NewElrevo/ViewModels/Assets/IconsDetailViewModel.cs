@@ -7,6 +7,8 @@ using Lunacy.Auth;
 using Lunacy.Base;
 using Lunacy.Services;
 using Lunacy.ViewModels;
+using NewElrevo.ViewModels.Exporters;
+using NewElrevo.ViewModels.Converters;
 
 namespace NewElrevo.ViewModels.Assets;
 

@@ -3,6 +3,8 @@ using Lunacy;
 using Lunacy.Base;
 using Lunacy.Mvvm;
 using Lunacy.ViewModels;
+using NewElrevo.ViewModels.Exporters;
+using NewElrevo.ViewModels.Icons;
 
 namespace NewElrevo.ViewModels.Assets;
 

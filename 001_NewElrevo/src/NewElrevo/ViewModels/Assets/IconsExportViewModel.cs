@@ -6,6 +6,8 @@ using Lunacy.Base;
 using Lunacy.Mvvm;
 using Lunacy.ViewModels;
 using System.Windows.Input;
+using NewElrevo.ViewModels.Exporters;
+using NewElrevo.ViewModels.Icons;
 
 namespace NewElrevo.ViewModels.Assets;
 

@@ -8,6 +8,7 @@ using Lunacy.Auth;
 using Lunacy.Services;
 using NewElrevo.Settings;
 using NewElrevo.ViewModels.Subscriptions;
+using NewElrevo.ViewModels.Icons;
 
 namespace NewElrevo.ViewModels.Assets;
 

@@ -3,7 +3,6 @@ using System.IO;
 using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
-using Lunacy.Backend.Editor;
 using Lunacy.Base;
 using Lunacy.DTO.Photos;
 using Lunacy.Imaging;

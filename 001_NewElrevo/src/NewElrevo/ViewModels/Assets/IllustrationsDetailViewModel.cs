@@ -10,6 +10,7 @@ using Lunacy.ViewModels;
 using NewElrevo.AssistTools;
 using NewElrevo.Export;
 using NewElrevo.ViewModels.Subscriptions;
+using NewElrevo.ViewModels.Converters;
 
 namespace NewElrevo.ViewModels.Assets;
 

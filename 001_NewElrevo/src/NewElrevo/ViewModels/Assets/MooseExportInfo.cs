@@ -1,4 +1,3 @@
-using Lunacy.ViewModels.Instruments;
 using NewElrevo.Export;
 using NewElrevo.Settings;
 

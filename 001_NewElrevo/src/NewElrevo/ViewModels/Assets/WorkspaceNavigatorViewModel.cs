@@ -1,6 +1,5 @@
 using NewElrevo.AssistTools;
 using Lunacy.Base;
-using Lunacy.Misc;
 using Lunacy.Mvvm;
 using Lunacy.ViewModels;
 

@@ -3,6 +3,7 @@ using System.Globalization;
 using Lunacy.Base;
 using Lunacy.Converters;
 using Lunacy.ViewModels;
+using NewElrevo.ViewModels.Assets;
 
 namespace NewElrevo.ViewModels.Converters
 {

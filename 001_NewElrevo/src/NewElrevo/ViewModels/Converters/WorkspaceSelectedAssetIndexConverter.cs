@@ -2,6 +2,7 @@ using System;
 using System.Globalization;
 using Avalonia.Data.Converters;
 using Lunacy.Base;
+using NewElrevo.ViewModels.Assets;
 
 namespace NewElrevo.ViewModels.Converters
 {

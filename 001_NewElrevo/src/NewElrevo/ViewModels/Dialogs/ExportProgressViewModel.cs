@@ -4,6 +4,7 @@ using System.Windows.Input;
 
 using NewElrevo.Export;
 using Lunacy.Mvvm;
+using NewElrevo.ViewModels.Assets;
 
 namespace NewElrevo.ViewModels.Dialogs
 {

@@ -1,9 +1,9 @@
 using System.Collections.Generic;
 using System.Threading.Tasks;
 using NewElrevo.AssistTools;
-using Lunacy.Backend.Player;
 using Lunacy.Mvvm;
 using Lunacy.ViewModels;
+using NewElrevo.ViewModels.Assets;
 
 namespace NewElrevo.ViewModels.Icons
 {

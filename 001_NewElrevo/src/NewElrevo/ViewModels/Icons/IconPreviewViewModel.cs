@@ -3,7 +3,6 @@ using System.Threading;
 using System.Threading.Tasks;
 using NewElrevo.ViewModels.Assets;
 using Lunacy.Base;
-using Lunacy.Backend.Player;
 using Lunacy.ViewModels;
 
 namespace NewElrevo.ViewModels.Icons

@@ -6,6 +6,7 @@ using Svg.Skia;
 using NewElrevo.Export;
 using NewElrevo.ViewModels.Assets;
 using System.Linq;
+using NewElrevo.ViewModels.Exporters;
 
 namespace Elrevo.ViewModels.Assets.Icons.Export;
 
