@@ -1,21 +1,21 @@
 using Avalonia;
 using Avalonia.Headless;
-using Avalonia.Markup.Xaml.Styling;
-using Avalonia.Themes.Fluent;
+using Velvotro.Tests.Stubs;
 
 [assembly: AvaloniaTestApplication(typeof(NewElrevo.Tests.TestApp))]
 
 namespace NewElrevo.Tests;
 
-/// <summary>The application the headless tests run in: the Fluent theme and the framework's control themes.</summary>
-public class TestApp : Application
+/// <summary>
+/// The tests run in the program's own App (its theme, resources and ServiceLocator), headless, with
+/// the stand-in servers started first and the program's data folder in a folder of its own.
+/// </summary>
+public static class TestApp
 {
-    public static AppBuilder BuildAvaloniaApp() =>
-        AppBuilder.Configure<TestApp>().UseHeadless(new AvaloniaHeadlessPlatformOptions());
-
-    public override void Initialize()
+    public static AppBuilder BuildAvaloniaApp()
     {
-        Styles.Add(new FluentTheme());
-        Resources.MergedDictionaries.Add(new ResourceInclude((Uri?)null) { Source = new Uri("avares://Lunacy.UI.Editor/Themes.axaml") });
+        _ = new StubServerFixture();
+        Environment.SetEnvironmentVariable("XDG_DATA_HOME", Directory.CreateTempSubdirectory("NewElrevo.Tests").FullName);
+        return AppBuilder.Configure<App>().UseHeadless(new AvaloniaHeadlessPlatformOptions());
     }
 }
