@@ -148,9 +148,10 @@ namespace Velvotro.Core
 
             /// <summary>
             /// Puts the enum name into the campaign slot, so a value named Launch gives
-            /// "?utm_source=winapp&amp;utm_medium=app&amp;utm_campaign=Launch".
+            /// "?utm_source=winapp&amp;utm_medium=app&amp;utm_campaign=Launch". Without a type it names
+            /// notfound, the nothing-found view's request-icon link.
             /// </summary>
-            public static string GetQuery(AnalyticsEventType type) => string.Format(AnalyticsQueryString, type);
+            public static string GetQuery(AnalyticsEventType type = AnalyticsEventType.notfound) => string.Format(AnalyticsQueryString, type);
         }
 
         /// <summary>

@@ -7,7 +7,6 @@ using System.Windows.Threading;
 using Velvotro.Core;
 using Velvotro.Core.Extensions;
 using Velvotro.Core.Interfaces;
-using Velvotro.Core.IO;
 using Velvotro.Core.Messages;
 using Velvotro.Repository;
 using Velvotro.Sync;
@@ -16,6 +15,7 @@ using Lunacy.License;
 using Lunacy.Logging;
 using Lunacy.Mvvm;
 using Elrevo.AppTasks;
+using Elrevo.Messages;
 using Elrevo.Services;
 using Elrevo.Settings;
 using Elrevo.ViewModels;
@@ -60,6 +60,8 @@ namespace Elrevo
             container.RegisterInstance<IAuthSettingsService>(settings);
             
             container.RegisterSingleton<ILaunchService, LaunchService>();
+            // 002's sign-in flows open the browser through the framework's container.
+            Lunacy.Base.IoC.Global.Register(IoC.Get<ILaunchService>());
             container.RegisterSingleton<INetworkService, NetworkService>();
             var authService = new AuthService();
             // Not awaited. The callback brings the main window to the front through the messenger.
@@ -82,7 +84,7 @@ namespace Elrevo
                 view.CustomMetric2 = Environment.ProcessorCount;
             }));
             container.RegisterInstance<IAuthService>(authService);
-            container.RegisterInstance(UserRepo);
+            container.RegisterInstance<NewUserRepository>(UserRepo);
             container.RegisterSingleton<ILicenseService, LicenseService>();
             container.RegisterSingleton<ISyncService, SyncService>();
             container.RegisterSingleton<IStoreService, StoreService>();
@@ -102,8 +104,11 @@ namespace Elrevo
                 // it. IndexLoadTask completes once both calls are issued.
                 Repo.LoadIconsIndex().DoNotWait();
                 DispatcherHelper.RunAsync(() => { IoC.Get<IconsListViewModel>().InitIcons(); });
+                // Views made before the index was read (the navbar's categories) fill themselves now.
+                Messenger.Default.Send(new SystemIconsLoadedMessage());
             });
             _tasksManager = new AppTasksManager();
+            SingleInstancePipeService.MessageReceived += (_, _) => Messenger.Default.Send(new BringMainWindowToForegroundMessage());
         }
 
         public static void OnStartup(StartupEventArgs e)

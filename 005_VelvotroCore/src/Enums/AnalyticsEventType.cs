@@ -1,7 +1,7 @@
 namespace Velvotro.Core.Enums
 {
 	/// <summary>
-	/// Member names are lowercase, so ToString yields lowercase event names.
+	/// ToString yields the event name; an aliased value may give either of its names.
 	/// </summary>
 	public enum AnalyticsEventType
 	{
@@ -32,6 +32,23 @@ namespace Velvotro.Core.Enums
 		license,
 		tray,
 		options,
-		seepricing
+		seepricing,
+
+		// The WPF program's events.
+		About,
+		AppUpgradeTrayClick,
+		DownloadLicense,
+		ElrevoUpdateBtnClicked,
+		Eula,
+		ShowBecomeAProPopup,
+		TrayGoToIcons8Website,
+		// The same events under the names the WPF program uses.
+		Faq = faq,
+		unlockPNG = unlockpng,
+		unlockSVG = unlocksvg,
+		unlockPDF = unlockpdf,
+		unlockEPS = unlockeps,
+		unlockICO = unlockico,
+		unlockXAML = unlockxaml
 	}
 }

@@ -10,6 +10,19 @@ namespace Velvotro.Core.Enums
 		Eps,
 		Pdf,
 		Ico,
-		Xaml
+		Xaml,
+		// Targets the WPF program names but never exports to; new members stay at the end.
+		Android,
+		Bmp,
+		Ios,
+		Windows,
+		// The upper-case names the WPF program uses for the same formats (IOS is its ICO).
+		PNG = Png,
+		SVG = Svg,
+		EPS = Eps,
+		PDF = Pdf,
+		ICO = Ico,
+		IOS = Ico,
+		XAML = Xaml
 	}
 }

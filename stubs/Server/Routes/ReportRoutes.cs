@@ -19,7 +19,7 @@ public static class ReportRoutes
             var body = await new StreamReader(request.Body).ReadToEndAsync();
             Reports.Enqueue(new Report(request.Host.Host, request.Method, request.Path + request.QueryString, body));
             return Results.Text("1");
-        }).RequireHost("analytics.example", "webhook.example", "teams-webhook.example", "webhook.vendor.example");
+        }).RequireHost("analytics.example", "vendor.example", "webhook.example", "teams-webhook.example", "webhook.vendor.example");
 
         app.MapGet("/_stub/reports", () => Reports.ToArray()).RequireHost(StubHost.TestHosts);
     }

@@ -1,4 +1,5 @@
-using Velvotro.DTO;
+using Velvotro.Icons.Common.Enums;
+using Velvotro.Icons.Common.Model;
 using Microsoft.Win32;
 using System;
 using System.Collections.Generic;

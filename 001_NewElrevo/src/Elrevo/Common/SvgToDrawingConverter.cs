@@ -32,7 +32,7 @@ namespace Elrevo.Common
         /// Takes ownership of the reader and disposes it. Null means cancelled, or an unsupported,
         /// malformed or too-large SVG.
         /// </summary>
-        public static ImageSource? GetDrawingImage(bool multiColor, TextReader stream, CancellationToken token, int attempt = 0)
+        public static ImageSource? GetDrawingImage(bool multiColor, TextReader stream, CancellationToken token = default, int attempt = 0)
         {
             try
             {
@@ -114,7 +114,7 @@ namespace Elrevo.Common
         /// <summary>
         /// Same pipeline as above, but the stream is opened from IconsApp.Repo and disposed here.
         /// </summary>
-        public static ImageSource? GetDrawingImage(Icon icon, CancellationToken token, int attempt = 0)
+        public static ImageSource? GetDrawingImage(Icon icon, CancellationToken token = default, int attempt = 0)
         {
             try
             {

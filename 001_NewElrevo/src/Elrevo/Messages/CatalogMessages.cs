@@ -1,4 +1,4 @@
-namespace Velvotro.Messages
+namespace Elrevo.Messages
 {
     /// <summary>
     /// Keeps the array reference it is given.
@@ -14,12 +14,9 @@ namespace Velvotro.Messages
     }
 
     /// <summary>
-    /// Marker messages with no data; only their type matters.
+    /// Marker message with no data; only its type matters. (PlatformSelectedMessage, which stood
+    /// here too, is in MainMessages.cs.)
     /// </summary>
-    public class PlatformSelectedMessage
-    {
-    }
-
     public sealed class SystemIconsLoadedMessage
     {
     }

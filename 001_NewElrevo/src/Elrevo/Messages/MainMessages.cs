@@ -1,7 +1,8 @@
 using System.Windows.Media;
 using Elrevo.ViewModels;
 using Velvotro.Core.Model;
-using Velvotro.DTO;
+using Velvotro.Icons.Common.Enums;
+using Velvotro.Icons.Common.Model;
 using Lunacy.Base;
 using Velvotro.Core.Enums;
 

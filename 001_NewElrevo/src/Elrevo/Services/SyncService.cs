@@ -97,7 +97,7 @@ namespace Elrevo.Services
                 string responseStr = GetResponse(url);
 
                 JToken result = JToken.Parse(responseStr);
-                collection.Icons = result.Value<JArray>("icons")!.Children().Select(x => new Velvotro.DTO.Icon
+                collection.Icons = result.Value<JArray>("icons")!.Children().Select(x => new Velvotro.Icons.Common.Model.Icon
                 {
                     Id = x.Value<string>("id")!,
                     Name = x.Value<string>("name"),
@@ -142,7 +142,7 @@ namespace Elrevo.Services
         /// Returned ids are written back into the same array by position, so the n-th icon in the
         /// response must match the n-th icon sent. On failure the icons come back without new ids.
         /// </summary>
-        public Velvotro.DTO.Icon[] AddIconsToCollection(Velvotro.DTO.Icon[] icons, Collection collection)
+        public Velvotro.Icons.Common.Model.Icon[] AddIconsToCollection(Velvotro.Icons.Common.Model.Icon[] icons, Collection collection)
         {
             try
             {
@@ -196,7 +196,7 @@ namespace Elrevo.Services
             return collection;
         }
 
-        public void RemoveIconFromCollection(Collection collection, Velvotro.DTO.Icon icon)
+        public void RemoveIconFromCollection(Collection collection, Velvotro.Icons.Common.Model.Icon icon)
         {
             try
             {

@@ -1,9 +1,9 @@
 // ReSharper disable UnusedAutoPropertyAccessor.Global
-namespace Velvotro.Settings
+namespace Elrevo.Settings
 {
     using System;
-    using Core;
-    using Core.Enums;
+    using Velvotro.Core;
+    using Velvotro.Core.Enums;
 
     public class ExportSettings : SettingsBase
     {

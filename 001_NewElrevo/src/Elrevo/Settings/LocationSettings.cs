@@ -1,6 +1,6 @@
-namespace Velvotro.Settings
+namespace Elrevo.Settings
 {
-    using Core;
+    using Velvotro.Core;
 
     /// <summary>
     /// Window bounds as whole numbers. Any fractional part of the window's double values is lost

@@ -1,7 +1,8 @@
-namespace Velvotro.Settings
+namespace Elrevo.Settings
 {
-    using Core;
-    using Core.Interfaces;
+    using System;
+    using Velvotro.Core;
+    using Velvotro.Core.Interfaces;
     using Messages;
 
     /// <summary>
@@ -42,6 +43,31 @@ namespace Velvotro.Settings
         /// </summary>
         public string LastChoosenColor { get; set; }
 
+        /// <summary>
+        /// Dark theme on; FixMode keeps the theme from following the icon colour.
+        /// </summary>
+        public bool IsDarkModeWasEnabled { get; set; }
+
+        public bool FixMode { get; set; }
+
+        public string LastChoosenSecondaryColor { get; set; }
+
+        public int RateUsCounter { get; set; }
+
+        public bool DontAskAgainRateUs { get; set; }
+
+        /// <summary>
+        /// The product version of the last run, for the what's-new notice.
+        /// </summary>
+        public string LastVersion { get; set; }
+
+        public string[] Ids { get; set; }
+
+        /// <summary>
+        /// Ids of the news already shown.
+        /// </summary>
+        public Guid[] NewsViewed { get; set; }
+
         #endregion
 
         #region Methods
@@ -58,6 +84,8 @@ namespace Velvotro.Settings
             TopMost = true;
             SimplifiedSvg = true;
             LastChoosenColor = null;
+            Ids = Array.Empty<string>();
+            NewsViewed = Array.Empty<Guid>();
         }
 
         /// <summary>

@@ -2,7 +2,7 @@ using System;
 using System.Linq;
 using System.Windows;
 
-namespace Velvotro.Utils
+namespace Elrevo.Utils
 {
     public static class ThemeManager
     {

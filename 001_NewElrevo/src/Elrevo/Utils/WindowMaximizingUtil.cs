@@ -2,7 +2,7 @@ using System;
 using System.Runtime.InteropServices;
 using System.Windows.Interop;
 
-namespace Velvotro.Utils
+namespace Elrevo.Utils
 {
     /// <summary>
     /// Field order in these structures must match the native layouts they are marshalled to.

@@ -6,8 +6,8 @@ using System.Windows;
 using Velvotro.Core;
 using Velvotro.Core.Enums;
 using Velvotro.Core.Model;
-using Velvotro.DTO;
-using Velvotro.Messages;
+using Velvotro.Icons.Common.Enums;
+using Velvotro.Icons.Common.Model;
 using Velvotro.Repository;
 using Lunacy.Logging;
 using Lunacy.Mvvm;
@@ -118,7 +118,7 @@ namespace Elrevo.ViewModels
         public RelayCommand CopyLinkToCdnCommand => new RelayCommand(OnCopyLinkToCdnCommandExecute);
         public RelayCommand<CollectionViewModel> AddToCollectionCommand => new RelayCommand<CollectionViewModel>(OnAddToCollectionCommandExecute);
 
-        public IconViewModel(IconsListViewModel iconsListViewModel, Icon icon, bool isExportable, bool isCollectionMode)
+        public IconViewModel(IconsListViewModel iconsListViewModel, Icon icon, bool isExportable = false, bool isCollectionMode = false)
         {
             _iconsListViewModel = iconsListViewModel;
             Icon = icon;

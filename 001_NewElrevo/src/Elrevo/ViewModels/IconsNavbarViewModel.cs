@@ -4,7 +4,6 @@ using System.Linq;
 using System.Threading.Tasks;
 using Velvotro.Core.Enums;
 using Velvotro.Icons.Common.Enums;
-using Velvotro.Messages;
 using Velvotro.Virtualizing;
 using Lunacy.Base;
 using Lunacy.Mvvm;

@@ -1,4 +1,3 @@
-using Velvotro.Messages;
 using Lunacy.Mvvm;
 using Elrevo.Controls;
 using Elrevo.Messages;

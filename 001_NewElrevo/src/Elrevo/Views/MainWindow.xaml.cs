@@ -1,7 +1,8 @@
-using Hardcodet.Wpf.TaskbarNotification;
+using H.NotifyIcon;
 using Velvotro.Core;
 using Velvotro.Core.Enums;
 using Velvotro.Core.Interfaces;
+using Velvotro.Core.Messages;
 using Velvotro.Virtualizing;
 using Lunacy.Base;
 using Lunacy.Logging;
@@ -54,6 +55,7 @@ public partial class MainWindow
             SearchTextBox.Focus();
             SearchTextBox.SelectAll();
         });
+        InputBindings.Add(new KeyBinding(SearchCommand, Key.F, ModifierKeys.Control));
 
         Loaded += OnMainWindowLoaded;
         // Every state, size, move or visibility change asks for a save; SaveLocationSettings
@@ -154,6 +156,8 @@ public partial class MainWindow
         Messenger.Default.Register<NeedToShowRegister>(this, (NeedToShowRegister s) => SettingsButton.IsChecked = true);
         Messenger.Default.Register<NeedToShowAuthentification>(this, (NeedToShowAuthentification s) => SettingsButton.IsChecked = true);
         Messenger.Default.Register<NeedToShowAccount>(this, (NeedToShowAccount s) => SettingsButton.IsChecked = true);
+        // A second start of the program and a finished browser sign-in bring the window forward.
+        Messenger.Default.Register<BringMainWindowToForegroundMessage>(this, _ => Dispatcher.InvokeAsync(ShowApplication));
 
         // Sent without ShowNoUpdates at start; the tray item sets it to true.
         Messenger.Default.Send(new CheckForUpdatesMessage());

@@ -19,6 +19,11 @@ public abstract class ViewModelBase : INotifyPropertyChanged
 
     public event PropertyChangedEventHandler? PropertyChanged;
 
+    /// <summary>
+    /// True while something, such as a binding, listens for changes.
+    /// </summary>
+    protected bool HasPropertyChangedSubscriptions => PropertyChanged is not null;
+
     protected void RaisePropertyChanged([CallerMemberName] string? propertyName = null)
     {
         if (MainThread is null || Dispatcher is null || Thread.CurrentThread == MainThread)

@@ -1,4 +1,4 @@
-using Velvotro.Core.Model;
+using Lunacy.Icons.Model;
 
 namespace Velvotro.Common
 {

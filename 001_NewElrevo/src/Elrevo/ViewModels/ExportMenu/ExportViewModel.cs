@@ -10,7 +10,6 @@ using Lunacy.Base;
 using Lunacy.License;
 using Lunacy.Logging;
 using Lunacy.Mvvm;
-using Elrevo.Base;
 using Elrevo.Messages;
 using Elrevo.Messages.FUE;
 using Elrevo.Settings;

@@ -142,7 +142,7 @@ namespace Elrevo.ViewModels.OptionsPanel
 
                     if (turnOn) // turn on
                     {
-                        key.SetValue("Elrevo", '\"' + new Uri(System.Reflection.Assembly.GetExecutingAssembly().CodeBase).LocalPath + '\"');
+                        key.SetValue("Elrevo", '\"' + Environment.ProcessPath + '\"');
                         _settings.AutoRun = true;
                     } 
                     else // turn off

@@ -1,4 +1,4 @@
-namespace Velvotro.ViewModels.ExportMenu.Base
+namespace Elrevo.ViewModels.ExportMenu.Base
 {
     /// <summary>
     /// Value type that does not derive from EventArgs. Its default value has Size 0 and IsChecked
