@@ -8,6 +8,7 @@ using Velvotro.Core;
 using Velvotro.Core.Extensions;
 using Velvotro.Core.Interfaces;
 using Velvotro.Core.Messages;
+using Velvotro.Icons.Common.Model;
 using Velvotro.Repository;
 using Velvotro.Sync;
 using Lunacy.Base;
@@ -60,8 +61,10 @@ namespace Elrevo
             container.RegisterInstance<IAuthSettingsService>(settings);
             
             container.RegisterSingleton<ILaunchService, LaunchService>();
-            // 002's sign-in flows open the browser through the framework's container.
+            // 002's sign-in flows and the framework's AuthService take these from the framework's
+            // container.
             Lunacy.Base.IoC.Global.Register(IoC.Get<ILaunchService>());
+            Lunacy.Base.IoC.Global.Register<IAuthSettingsService>(settings);
             container.RegisterSingleton<INetworkService, NetworkService>();
             var authService = new AuthService();
             // Not awaited. The callback brings the main window to the front through the messenger.
@@ -86,6 +89,8 @@ namespace Elrevo
             container.RegisterInstance<IAuthService>(authService);
             container.RegisterInstance<NewUserRepository>(UserRepo);
             container.RegisterSingleton<ILicenseService, LicenseService>();
+            // The views and collections read the account and licence through Icons8Core.
+            IoC.Get<ILicenseService>().Updated.SubscribeGlobal(UpdateCoreLicense);
             container.RegisterSingleton<ISyncService, SyncService>();
             container.RegisterSingleton<IStoreService, StoreService>();
             container.RegisterSingleton<ISelectionService, SelectionService>();
@@ -109,6 +114,24 @@ namespace Elrevo
             });
             _tasksManager = new AppTasksManager();
             SingleInstancePipeService.MessageReceived += (_, _) => Messenger.Default.Send(new BringMainWindowToForegroundMessage());
+        }
+
+        /// <summary>
+        /// Icons8Core's licence follows the signed-in account and its assets licence, which the
+        /// framework's services keep.
+        /// </summary>
+        private static void UpdateCoreLicense()
+        {
+            var auth = IoC.Get<IAuthService>().Auth;
+            Icons8Core.License = auth == null ? null : new License
+            {
+                Token = auth.Token,
+                Hash = auth.Token,
+                UserInfo = new UserInfo { Email = auth.Email },
+                LicenseInfo = IoC.Get<ILicenseService>().AssetsLicense.Active
+                    ? new LicenseInfo { ProductInfo = new ProductInfo { Name = "Assets" }, Expires = DateTime.MaxValue }
+                    : null
+            };
         }
 
         public static void OnStartup(StartupEventArgs e)

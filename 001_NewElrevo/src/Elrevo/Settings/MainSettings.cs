@@ -1,6 +1,9 @@
 namespace Elrevo.Settings
 {
     using System;
+    using System.Threading.Tasks;
+    using Lunacy.License;
+    using Velvotro.Auth;
     using Velvotro.Core;
     using Velvotro.Core.Interfaces;
     using Messages;
@@ -8,7 +11,7 @@ namespace Elrevo.Settings
     /// <summary>
     /// Represents the application settings that keep a state between startups.
     /// </summary>
-    public class MainSettings : SettingsBase, ISettingsService
+    public class MainSettings : SettingsBase, ISettingsService, IAuthSettingsService
     {
         #region Props
 
@@ -68,6 +71,11 @@ namespace Elrevo.Settings
         /// </summary>
         public Guid[] NewsViewed { get; set; }
 
+        /// <summary>
+        /// The signed-in account, kept for the next start; null when signed out.
+        /// </summary>
+        public Icons8AuthResponse Auth { get; set; }
+
         #endregion
 
         #region Methods
@@ -95,6 +103,15 @@ namespace Elrevo.Settings
         void ISettingsService.Save()
         {
             Save();
+        }
+
+        public Task<Icons8AuthResponse> GetAuth() => Task.FromResult(Auth);
+
+        public Task SetAuth(Icons8AuthResponse auth)
+        {
+            Auth = auth;
+            Save();
+            return Task.CompletedTask;
         }
 
         #endregion
