@@ -8,5 +8,7 @@ app.MapBillingRoutes();
 app.MapNewsRoutes();
 app.MapUpdateRoutes();
 app.MapReportRoutes();
+app.MapCatalogueRoutes();
+app.MapCollectionsRoutes();
 app.MapSyncRoutes();
 app.Run();
