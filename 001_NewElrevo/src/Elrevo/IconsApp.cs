@@ -7,8 +7,8 @@ using System.Windows.Threading;
 using Velvotro.Core;
 using Velvotro.Core.Extensions;
 using Velvotro.Core.Interfaces;
-using Velvotro.Core.IO;
 using Velvotro.Core.Messages;
+using Velvotro.Icons.Common.Model;
 using Velvotro.Repository;
 using Velvotro.Sync;
 using Lunacy.Base;
@@ -16,6 +16,7 @@ using Lunacy.License;
 using Lunacy.Logging;
 using Lunacy.Mvvm;
 using Elrevo.AppTasks;
+using Elrevo.Messages;
 using Elrevo.Services;
 using Elrevo.Settings;
 using Elrevo.ViewModels;
@@ -60,6 +61,10 @@ namespace Elrevo
             container.RegisterInstance<IAuthSettingsService>(settings);
             
             container.RegisterSingleton<ILaunchService, LaunchService>();
+            // 002's sign-in flows and the framework's AuthService take these from the framework's
+            // container.
+            Lunacy.Base.IoC.Global.Register(IoC.Get<ILaunchService>());
+            Lunacy.Base.IoC.Global.Register<IAuthSettingsService>(settings);
             container.RegisterSingleton<INetworkService, NetworkService>();
             var authService = new AuthService();
             // Not awaited. The callback brings the main window to the front through the messenger.
@@ -82,8 +87,10 @@ namespace Elrevo
                 view.CustomMetric2 = Environment.ProcessorCount;
             }));
             container.RegisterInstance<IAuthService>(authService);
-            container.RegisterInstance(UserRepo);
+            container.RegisterInstance<NewUserRepository>(UserRepo);
             container.RegisterSingleton<ILicenseService, LicenseService>();
+            // The views and collections read the account and licence through Icons8Core.
+            IoC.Get<ILicenseService>().Updated.SubscribeGlobal(UpdateCoreLicense);
             container.RegisterSingleton<ISyncService, SyncService>();
             container.RegisterSingleton<IStoreService, StoreService>();
             container.RegisterSingleton<ISelectionService, SelectionService>();
@@ -102,8 +109,29 @@ namespace Elrevo
                 // it. IndexLoadTask completes once both calls are issued.
                 Repo.LoadIconsIndex().DoNotWait();
                 DispatcherHelper.RunAsync(() => { IoC.Get<IconsListViewModel>().InitIcons(); });
+                // Views made before the index was read (the navbar's categories) fill themselves now.
+                Messenger.Default.Send(new SystemIconsLoadedMessage());
             });
             _tasksManager = new AppTasksManager();
+            SingleInstancePipeService.MessageReceived += (_, _) => Messenger.Default.Send(new BringMainWindowToForegroundMessage());
+        }
+
+        /// <summary>
+        /// Icons8Core's licence follows the signed-in account and its assets licence, which the
+        /// framework's services keep.
+        /// </summary>
+        private static void UpdateCoreLicense()
+        {
+            var auth = IoC.Get<IAuthService>().Auth;
+            Icons8Core.License = auth == null ? null : new License
+            {
+                Token = auth.Token,
+                Hash = auth.Token,
+                UserInfo = new UserInfo { Email = auth.Email },
+                LicenseInfo = IoC.Get<ILicenseService>().AssetsLicense.Active
+                    ? new LicenseInfo { ProductInfo = new ProductInfo { Name = "Assets" }, Expires = DateTime.MaxValue }
+                    : null
+            };
         }
 
         public static void OnStartup(StartupEventArgs e)

@@ -1,13 +1,17 @@
-namespace Velvotro.Settings
+namespace Elrevo.Settings
 {
-    using Core;
-    using Core.Interfaces;
+    using System;
+    using System.Threading.Tasks;
+    using Lunacy.License;
+    using Velvotro.Auth;
+    using Velvotro.Core;
+    using Velvotro.Core.Interfaces;
     using Messages;
 
     /// <summary>
     /// Represents the application settings that keep a state between startups.
     /// </summary>
-    public class MainSettings : SettingsBase, ISettingsService
+    public class MainSettings : SettingsBase, ISettingsService, IAuthSettingsService
     {
         #region Props
 
@@ -42,6 +46,36 @@ namespace Velvotro.Settings
         /// </summary>
         public string LastChoosenColor { get; set; }
 
+        /// <summary>
+        /// Dark theme on; FixMode keeps the theme from following the icon colour.
+        /// </summary>
+        public bool IsDarkModeWasEnabled { get; set; }
+
+        public bool FixMode { get; set; }
+
+        public string LastChoosenSecondaryColor { get; set; }
+
+        public int RateUsCounter { get; set; }
+
+        public bool DontAskAgainRateUs { get; set; }
+
+        /// <summary>
+        /// The product version of the last run, for the what's-new notice.
+        /// </summary>
+        public string LastVersion { get; set; }
+
+        public string[] Ids { get; set; }
+
+        /// <summary>
+        /// Ids of the news already shown.
+        /// </summary>
+        public Guid[] NewsViewed { get; set; }
+
+        /// <summary>
+        /// The signed-in account, kept for the next start; null when signed out.
+        /// </summary>
+        public Icons8AuthResponse Auth { get; set; }
+
         #endregion
 
         #region Methods
@@ -58,6 +92,8 @@ namespace Velvotro.Settings
             TopMost = true;
             SimplifiedSvg = true;
             LastChoosenColor = null;
+            Ids = Array.Empty<string>();
+            NewsViewed = Array.Empty<Guid>();
         }
 
         /// <summary>
@@ -67,6 +103,15 @@ namespace Velvotro.Settings
         void ISettingsService.Save()
         {
             Save();
+        }
+
+        public Task<Icons8AuthResponse> GetAuth() => Task.FromResult(Auth);
+
+        public Task SetAuth(Icons8AuthResponse auth)
+        {
+            Auth = auth;
+            Save();
+            return Task.CompletedTask;
         }
 
         #endregion
