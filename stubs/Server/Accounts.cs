@@ -17,6 +17,9 @@ public static class Accounts
 {
     public const string TestCodePrefix = "test-code:";
 
+    /// <summary>Tokens begin as the account server's do, with a JWT's HS256 header, by which NewElrevo takes a pasted one.</summary>
+    private const string JwtHeader = "eyJhbGciOiJIUzI1NiIsInR5cCI6IkpXVCJ9.";
+
     private static readonly ConcurrentDictionary<string, Account> ByEmail = new(StringComparer.OrdinalIgnoreCase);
     private static readonly ConcurrentDictionary<string, Account> ByToken = new();
     private static readonly ConcurrentDictionary<string, Account> BySocialUser = new();
@@ -36,7 +39,7 @@ public static class Accounts
 
     public static string IssueToken(Account account)
     {
-        var token = Convert.ToHexString(RandomNumberGenerator.GetBytes(24));
+        var token = JwtHeader + Convert.ToHexString(RandomNumberGenerator.GetBytes(24));
         ByToken[token] = account;
         return token;
     }

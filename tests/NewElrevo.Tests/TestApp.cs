@@ -3,6 +3,8 @@ using Avalonia.Headless;
 using Velvotro.Tests.Stubs;
 
 [assembly: AvaloniaTestApplication(typeof(NewElrevo.Tests.TestApp))]
+// One App for all tests, as the program has one: its container and MainViewModel.Locator are made once.
+[assembly: AvaloniaTestIsolation(AvaloniaTestIsolationLevel.PerAssembly)]
 
 namespace NewElrevo.Tests;
 

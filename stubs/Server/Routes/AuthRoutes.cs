@@ -66,6 +66,16 @@ public static class AuthRoutes
             Accounts.FromBearer(request) is { } account
                 ? Results.Json(new { purchaseToken = Accounts.IssueToken(account), collectionsToken = Accounts.IssueToken(account), success = true })
                 : Refuse("Unauthorized", 401)).RequireHost(Host, "payments.pictoshop.example");
+
+        // Social sign-in in the browser: a provider's authorize page sends its signed-in user, user@ its
+        // host, back to the redirect_uri with a code for that user; the account server's callback hands
+        // the code on to the program's local listener (002's SocialAuthBase).
+        app.MapGet("/{**page}", (HttpRequest request) => Results.Redirect(
+                $"{request.Query["redirect_uri"]}?code={Uri.EscapeDataString($"{Accounts.TestCodePrefix}user@{request.Host.Host}")}"))
+            .RequireHost("github.com", "accounts.google.com", "login.microsoftonline.com", "appleid.apple.com", "www.facebook.com");
+
+        app.MapGet("/auth/v1/socials-callback", (string code) => Results.Redirect($"http://localhost:27096/?code={Uri.EscapeDataString(code)}"))
+            .RequireHost(Host, "api.provider.example");
     }
 
     private static IResult SignedIn(Account account)
