@@ -3,11 +3,13 @@ using Avalonia.Headless;
 using Velvotro.Tests.Stubs;
 
 [assembly: AvaloniaTestApplication(typeof(NewElrevo.Tests.TestApp))]
+[assembly: AvaloniaTestIsolation(AvaloniaTestIsolationLevel.PerAssembly)]
 
 namespace NewElrevo.Tests;
 
 /// <summary>
-/// The tests run in the program's own App (its theme, resources and ServiceLocator), headless, with
+/// The tests run in the program's own App (its theme, resources and ServiceLocator), one for the
+/// assembly as the program has one (its view models are static: MainViewModel.Locator), headless, with
 /// the stand-in servers started first and the program's data folder in a folder of its own.
 /// </summary>
 public static class TestApp

@@ -16,6 +16,7 @@ using Lunacy.Views;
 using NewElrevo.Export;
 using NewElrevo.Services;
 using NewElrevo.Settings;
+using NewElrevo.ViewModels;
 using NewElrevo.ViewModels.Assets;
 
 namespace NewElrevo.Utils;
@@ -75,7 +76,8 @@ public static class ServiceLocator
 
     /// <summary>
     /// Starts what runs from the start: commands raise their changes on the UI thread, the toast
-    /// view, the news, and the watch for the machine waking up.
+    /// view, the news, the watch for the machine waking up, and the account view model, which signs
+    /// the kept account in again (its sign-in reloads the collections).
     /// </summary>
     public static void ServicesInitialize()
     {
@@ -83,5 +85,6 @@ public static class ServiceLocator
         LazyView.Register(LazyViewType.Toast, () => new ToastView());
         IoC.Get<INewsService>().Initialize();
         PowerResumeWatcher.Start();
+        _ = MainViewModel.Locator.AccountViewModel;
     }
 }

@@ -89,10 +89,12 @@ public class IconsCollectionsNavigatorViewModel : ViewModelBase, ILoaderNavigato
             using var loading = Loading.Block();
 
             // All collections are fetched with zeroed paging and flags, then each one's content is
-            // loaded in parallel.
+            // loaded in parallel. The answer replaces the list, which a reload that ran at the same
+            // time (the sign-in's and the expanded section's at the start) may have filled already.
             var res = await IoC.Get<IIConsCollectionsClient>()
                 .GetCollections(new IconsCollectionsRequest(0, 0, null, false, false, 0, false, false), CancellationToken.None);
             
+            IconsCollectionsViewModels.Clear();
             IconsCollectionsViewModels.AddRange(res.Docs.Select(IconsCollectionViewModel.Create));
             await Task.WhenAll(IconsCollectionsViewModels.Select(p => p.UpdateContent(CancellationToken.None)));
 
