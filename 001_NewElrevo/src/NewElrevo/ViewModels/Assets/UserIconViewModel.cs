@@ -15,10 +15,10 @@ using SkiaSharp;
 namespace NewElrevo.ViewModels.Assets;
 
 /// <summary>
-/// View model for one icon inside a user's collection; rename and delete act on that collection
-/// through the icons client.
+/// View model for one icon inside a user's collection; rename (in place, through its rename view
+/// model) and delete act on that collection through the icons client.
 /// </summary>
-public class UserIconViewModel : AssetViewModelBase<UserIconData>, IIconSvg, IDeletable, IColorElement
+public class UserIconViewModel : AssetViewModelBase<UserIconData>, IIconSvg, IDeletable, IColorElement, IRename
 {
     private static readonly IIConsCollectionsClient Client = IoC.Get<IIConsCollectionsClient>();
 
@@ -79,7 +79,10 @@ public class UserIconViewModel : AssetViewModelBase<UserIconData>, IIconSvg, IDe
         // change is raised.
         ExportSize = 40;
         UpdateColor(color);
+        RenameViewModel = new RenameViewModel(p => _ = UpdateName(p)) { NameValue = name };
     }
+
+    public RenameViewModel RenameViewModel { get; }
 
     public SKColor Color { get; private set; }
 
