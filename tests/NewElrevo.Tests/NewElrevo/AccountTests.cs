@@ -32,6 +32,7 @@ public class AccountTests
     [AvaloniaFact]
     public void RegisterLogOutAndLogInWithThePassword()
     {
+        Auth.Logout();
         var (account, form) = (Account, Account.AuthorizationViewModel);
         var email = $"{Guid.NewGuid():N}@example.com";
         (form.Email, form.Password) = (email, Password);
@@ -79,6 +80,7 @@ public class AccountTests
         // No browser here: the stand-in's (stubs/Browser) opens the provider's page through the stand-in.
         var browser = Path.GetFullPath(Path.Combine(AppContext.BaseDirectory, "../../../../../stubs/Browser"));
         Environment.SetEnvironmentVariable("PATH", browser + Path.PathSeparator + Environment.GetEnvironmentVariable("PATH"));
+        Auth.Logout();
 
         Account.AuthorizationSocialViewModel.GitHubAuthCommand.Execute(null);
 

@@ -76,8 +76,8 @@ public static class ServiceLocator
 
     /// <summary>
     /// Starts what runs from the start: commands raise their changes on the UI thread, the toast
-    /// view, the news, the watch for the machine waking up, and the account (its view model signs
-    /// the kept account in and loads its subscriptions).
+    /// view, the news, the watch for the machine waking up, and the account view model, which signs
+    /// the kept account in again (its sign-in loads its subscriptions and reloads the collections).
     /// </summary>
     public static void ServicesInitialize()
     {
