@@ -152,11 +152,11 @@ public static class CatalogueRoutes
                 using var full = SKImage.FromBitmap(original);
                 return Results.File(Encode(full, SKEncodedImageFormat.Png), "image/png");
             }
-            if (!PhotoWidths.TryGetValue(size, out var width) || extension != "jpg")
+            if (!PhotoWidths.TryGetValue(size, out var width) || extension != "png")
                 return Results.NotFound();
             using var scaled = original.Resize(new SKImageInfo(width, original.Height * width / original.Width), SKFilterQuality.Medium);
             using var image = SKImage.FromBitmap(scaled);
-            return Results.File(Encode(image, SKEncodedImageFormat.Jpeg), "image/jpeg");
+            return Results.File(Encode(image, SKEncodedImageFormat.Png), "image/png");
         }).RequireHost(PhotosHost);
     }
 
@@ -190,9 +190,9 @@ public static class CatalogueRoutes
     private static object IllustrationFile(Illustration p, string size) =>
         new { url = $"https://{IllustrationsHost}/files/{p.Id}/{size}.png", width = (double)IllustrationWidths[size], height = IllustrationWidths[size] * 0.75 };
 
-    /// <summary>{url, width, height} of a photo's JPEG at a named size (photos are 3:2).</summary>
+    /// <summary>{url, width, height} of a photo's PNG at a named size (photos are 3:2); the program saves it as it comes, as .png.</summary>
     private static object PhotoFile(Photo p, string size) =>
-        new { url = $"https://{PhotosHost}/files/{p.Id}/{size}.jpg", width = (double)PhotoWidths[size], height = PhotoWidths[size] * 2 / 3d };
+        new { url = $"https://{PhotosHost}/files/{p.Id}/{size}.png", width = (double)PhotoWidths[size], height = PhotoWidths[size] * 2 / 3d };
 
     private static IResult Svg(string text) => Results.Text(text, "image/svg+xml");
 

@@ -36,8 +36,10 @@ public sealed class IconsExportViewModel : AssetExportViewModelBase
             new SvgExportGenerator(),
             new PdfExportGenerator(),
             new IcoExportGenerator()
-        ]);
-        UpdateSizes(IconSize.DefaultIconSizes().ToArray());
+        ], null);
+        // Nothing is selected here, which would store the first format and size over the saved
+        // ones; OnUpdate selects the saved ones once the style's sizes are listed.
+        UpdateSizes(IconSize.DefaultIconSizes().ToArray(), null);
         IoC.Get<IWorkspaceNavigator>().NavigatorChanged += OnNavigatorChanged;
     }
 
@@ -59,7 +61,8 @@ public sealed class IconsExportViewModel : AssetExportViewModelBase
         {
             _maxFreeExportSize = IconViewModel.GetMaxFreeExportSize(nav.GetPlatformCode(), nav.SelectedPlatform.ExportSizes);
             _platformSizes = nav.SelectedPlatform.ExportSizes.Select(p => new IconSize(p));
-            UpdateSizes(GetAllSizes());
+            UpdateSizes(GetAllSizes(), null);
+            OnUpdate();
         }
     }
 

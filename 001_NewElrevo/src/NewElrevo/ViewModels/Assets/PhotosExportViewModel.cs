@@ -84,7 +84,9 @@ namespace NewElrevo.ViewModels.Assets
                 _ => Enumerable.Empty<IAssetSize>()
             };
 
-            UpdateSizes(sizes);
+            // No size is selected here: selecting one would store its index over the saved one
+            // that OnUpdate applies next.
+            UpdateSizes(sizes, null);
         }
     }
 }
