@@ -3,6 +3,8 @@ using Avalonia.Headless;
 using Velvotro.Tests.Stubs;
 
 [assembly: AvaloniaTestApplication(typeof(NewElrevo.Tests.TestApp))]
+// One App for the whole run, as the program has: its view models (MainViewModel.Locator) are made once.
+[assembly: AvaloniaTestIsolation(AvaloniaTestIsolationLevel.PerAssembly)]
 
 namespace NewElrevo.Tests;
 
