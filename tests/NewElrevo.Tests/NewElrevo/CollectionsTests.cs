@@ -25,7 +25,7 @@ namespace NewElrevo.Tests.NewElrevo;
 /// The collections jobs through the program's own view models and commands, as the side bar, the
 /// grid's menus and the drops call them, each test signed in to an account of its own on the stand-in.
 /// </summary>
-public class CollectionsTests
+public class CollectionsTests : IDisposable
 {
     private const string Dot = """<svg xmlns="http://www.w3.org/2000/svg" viewBox="0 0 10 10"><circle cx="5" cy="5" r="4"/></svg>""";
 
@@ -34,6 +34,13 @@ public class CollectionsTests
     private static IconsCollectionsViewModel Collections => MainViewModel.Locator.WorkspaceViewModel.IconsAsset.IconsCollections.Model;
 
     private static ObservableCollection<IconsCollectionViewModel> List => Collections.IconsCollections;
+
+    /// <summary>Each test leaves the program as it starts: signed out, on the icons page.</summary>
+    public void Dispose()
+    {
+        Auth.Logout();
+        Messenger.Default.Send(new IconsAssetOpenPage(0));
+    }
 
     [AvaloniaFact]
     public void CreatingLoggedOutOpensTheAccountDialog()
