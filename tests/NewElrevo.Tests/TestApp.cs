@@ -3,6 +3,8 @@ using Avalonia.Headless;
 using Velvotro.Tests.Stubs;
 
 [assembly: AvaloniaTestApplication(typeof(NewElrevo.Tests.TestApp))]
+// One App for all the tests, as the program has one: its services and view models are kept in statics.
+[assembly: AvaloniaTestIsolation(AvaloniaTestIsolationLevel.PerAssembly)]
 
 namespace NewElrevo.Tests;
 

@@ -65,6 +65,7 @@ public class ControlsTests
         canRun = true;
         menu.Open(target);
         Assert.True(autoHide.IsVisible);
+        menu.Close();
     }
 
     [AvaloniaFact]
