@@ -18,7 +18,6 @@ public interface IEnvironmentService
 public enum AppVariantType
 {
     Elrevo,
-    Release,
     Beta,
     Debug,
     MsStore,
@@ -27,9 +26,10 @@ public enum AppVariantType
     Dedicated,
     AppStore,
 
-    // Names other readers use for the same variants: this program's own build, and the debug and
-    // Snap builds.
+    // Names other readers use for the same variants: this program's own build (the one its installer
+    // ships, which the update service calls Release), and the debug and Snap builds.
     Normal = Elrevo,
+    Release = Elrevo,
     Standalone = Elrevo,
     Development = Debug,
     Snapcraft = Snap
