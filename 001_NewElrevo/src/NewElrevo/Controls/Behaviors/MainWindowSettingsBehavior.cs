@@ -287,6 +287,10 @@ namespace NewElrevo.Controls.Behaviors
                 return;
 
             var screen = AssociatedObject.Screens.ScreenFromVisual(AssociatedObject) ?? AssociatedObject.Screens.Primary;
+            // No size was stored nor recorded (a first start with no resize): the window's own size
+            // is saved, as on the other systems.
+            if (_size == default)
+                _size = new Size(AssociatedObject.Width, AssociatedObject.Height);
 
             // Linux saves the position absolute, without subtracting the working area.
             _settingsSettings.Set(ElrevoSettings.MainWindow, new MainWindowSettings(
