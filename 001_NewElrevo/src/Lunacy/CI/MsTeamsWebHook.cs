@@ -6,13 +6,14 @@ namespace Lunacy.CI.DTO;
 
 /// <summary>
 /// Posts a report card (title, text and a list of facts) to a Teams incoming webhook. A failure
-/// is only logged, so a crash report cannot raise another crash.
+/// is only logged, so a crash report cannot raise another crash. It returns once the card is
+/// sent, as the crash handlers call it just before the process ends.
 /// </summary>
 public static class MsTeamsWebHook
 {
     private static readonly HttpClient Http = new();
 
-    public static async Task Send(string url, string title, string text, (string Name, string Value)[] facts)
+    public static void Send(string url, string title, string text, (string Name, string Value)[] facts)
     {
         try
         {
@@ -28,7 +29,7 @@ public static class MsTeamsWebHook
                     ["facts"] = new JsonArray(facts.Select(f => (JsonNode)new JsonObject { ["name"] = f.Name, ["value"] = f.Value }).ToArray())
                 })
             };
-            using var response = await Http.PostAsync(url, new StringContent(card.ToJsonString(), Encoding.UTF8, "application/json"));
+            using var response = Http.Send(new HttpRequestMessage(HttpMethod.Post, url) { Content = new StringContent(card.ToJsonString(), Encoding.UTF8, "application/json") });
         }
         catch (Exception e)
         {

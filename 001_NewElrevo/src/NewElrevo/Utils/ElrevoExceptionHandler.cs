@@ -70,6 +70,7 @@ public static class ElrevoExceptionHandler
         // fixes glew_context is empty issue on windows 10 with nvidia cards #52712
         // will restart whole application :(
         Logger.Log(ex);
+        LogTarget?.Flush();
         if (ex is Avalonia.OpenGL.OpenGlException && ex.Message.Contains("CONTEXT_LOST"))
         {
             Restart();
