@@ -99,6 +99,7 @@ public class CollectionsTests : IDisposable
     [AvaloniaFact]
     public void CopyLinkSharesTheCollection()
     {
+        MainWindowTests.CloseToasts();
         SignIn();
         var collection = Create();
 
@@ -141,6 +142,7 @@ public class CollectionsTests : IDisposable
     [AvaloniaFact]
     public void DroppingFilesImportsTheSvgFilesOnly()
     {
+        MainWindowTests.CloseToasts();
         SignIn();
         var collection = Create();
         var folder = Directory.CreateTempSubdirectory().FullName;

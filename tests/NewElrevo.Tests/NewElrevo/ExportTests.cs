@@ -55,6 +55,7 @@ public sealed class ExportTests : IDisposable
     [InlineData(".ico")]
     public async Task AFreeIconExportsToAFileInEachFormat(string extension)
     {
+        MainWindowTests.CloseToasts();
         var detail = await SelectIcons("Circle");
         Choose(detail.ExportViewModel, extension, 100);
 
@@ -79,7 +80,6 @@ public sealed class ExportTests : IDisposable
                 break;
         }
 
-        // Shown once the toasts before it (of earlier jobs) have timed out.
         await WaitUntil(() => IoC.Get<ToastViewModel>().Toast is ActionToast { ActionText: "Open file location" });
     }
 

@@ -1,3 +1,5 @@
+using Lunacy.ViewModels;
+using Lunacy.Base;
 using Avalonia.Controls;
 using Avalonia.Headless.XUnit;
 using Avalonia.Threading;
@@ -27,6 +29,20 @@ public class MainWindowTests
                    workspace.GetVisualDescendants().OfType<IconControl>().Any(c => c.IsEffectivelyVisible && c.Preview != null);
         }));
         Assert.Contains(sideBar.GetVisualDescendants().OfType<TextBlock>(), t => t.Text == "Categories");
+    }
+
+    /// <summary>
+    /// Closes the toasts that earlier tests left showing or waiting, so that a test sees its own toast
+    /// at once rather than after theirs have timed out.
+    /// </summary>
+    internal static void CloseToasts()
+    {
+        var toasts = IoC.Get<ToastViewModel>();
+        for (var i = 0; i < 50 && toasts.Toast != null; i++)
+        {
+            toasts.CloseCommand.Execute(null);
+            Dispatcher.UIThread.RunJobs();
+        }
     }
 
     /// <summary>Runs the UI thread's work until the condition holds, for at most 20 seconds.</summary>
