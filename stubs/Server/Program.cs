@@ -2,6 +2,7 @@
 using Stubs.Server;
 
 var app = StubHost.Build(args);
+app.MapNetworkRoutes();
 app.MapAuthRoutes();
 app.MapLicenceRoutes();
 app.MapBillingRoutes();

@@ -92,12 +92,13 @@ public abstract class LoaderBaseViewModel : ViewModelBase
     public async void ActivateForce() => await Initialize();
 
     /// <summary>
-    /// After a failure: initialises again when that failed, else loads the list anew.
+    /// After a failure: initialises again when that failed, else loads the list anew with a new loader
+    /// of the navigator's choice (which tells its header again).
     /// </summary>
     public async void RetryNow()
     {
         if (_init is { IsCompletedSuccessfully: true, Result: true })
-            await ResetAsync();
+            NavigatorOnUpdated(_navigator, new LoaderEventArgs());
         else
             await Initialize();
     }
@@ -112,7 +113,8 @@ public abstract class LoaderBaseViewModel : ViewModelBase
     /// </summary>
     public async Task ResetAsync(Func<bool> loadMoreWhile = null)
     {
-        await _load.CancelAsync();
+        // Cancelled at once: a reset that waited here could start after a later one and load its list twice.
+        _load.Cancel();
         var load = _load = new CancellationTokenSource();
         Collection.Clear();
         Status = AssetStatus.Loaded;
