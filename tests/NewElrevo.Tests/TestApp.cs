@@ -3,6 +3,9 @@ using Avalonia.Headless;
 using Velvotro.Tests.Stubs;
 
 [assembly: AvaloniaTestApplication(typeof(NewElrevo.Tests.TestApp))]
+// One App for all tests, as in a run: the program's statics (MainViewModel.Locator and what it registered)
+// are made once per process.
+[assembly: AvaloniaTestIsolation(AvaloniaTestIsolationLevel.PerAssembly)]
 
 namespace NewElrevo.Tests;
 

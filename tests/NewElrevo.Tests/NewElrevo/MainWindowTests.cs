@@ -30,7 +30,7 @@ public class MainWindowTests
     }
 
     /// <summary>Runs the UI thread's work until the condition holds, for at most 20 seconds.</summary>
-    private static bool WaitUntil(Func<bool> condition)
+    internal static bool WaitUntil(Func<bool> condition)
     {
         for (var end = DateTime.UtcNow.AddSeconds(20); DateTime.UtcNow < end; Thread.Sleep(20))
         {
