@@ -37,6 +37,8 @@ public class ShortcutsTests
         }));
         Press(Key.F, RawInputModifiers.Control);
         Assert.True(ProgramCommands.Find.IsFocused);
+        // Out of the search box again (which takes Delete, Copy, Paste and Select all as text keys).
+        window.Focus();
 
         // Each key reaches the command bound to its type.
         var shortcuts = IoC.Get<IShortcutsService>();
