@@ -14,7 +14,7 @@ using static NewElrevo.Tests.NewElrevo.MainWindowTests;
 namespace NewElrevo.Tests.NewElrevo;
 
 /// <summary>The Account dialog's view models and the paywall, over the program's IAuthService and the stand-in's accounts.</summary>
-public class AccountTests
+public class AccountTests : IDisposable
 {
     private const string Password = "secret1";
 
@@ -29,10 +29,12 @@ public class AccountTests
         public bool CanExport() => true;
     }
 
+    /// <summary>Each test leaves the program as it starts: signed out, no dialog.</summary>
+    public void Dispose() => Restore();
+
     [AvaloniaFact]
     public void RegisterLogOutAndLogInWithThePassword()
     {
-        Auth.Logout();
         var (account, form) = (Account, Account.AuthorizationViewModel);
         var email = $"{Guid.NewGuid():N}@example.com";
         (form.Email, form.Password) = (email, Password);
@@ -70,8 +72,6 @@ public class AccountTests
         account.LoginViewModel.LogInCommand.Execute(null);
         Assert.True(WaitUntil(() => account.CurrentPage is AccountProfileViewModel));
         Assert.Equal(email, Auth.Auth!.Email);
-        account.ProfileViewModel.LogOutCommand.Execute(null);
-        MainViewModel.Locator.CloseDialogCommand.Execute(null);
     }
 
     [AvaloniaFact]
@@ -80,13 +80,11 @@ public class AccountTests
         // No browser here: the stand-in's (stubs/Browser) opens the provider's page through the stand-in.
         var browser = Path.GetFullPath(Path.Combine(AppContext.BaseDirectory, "../../../../../stubs/Browser"));
         Environment.SetEnvironmentVariable("PATH", browser + Path.PathSeparator + Environment.GetEnvironmentVariable("PATH"));
-        Auth.Logout();
 
         Account.AuthorizationSocialViewModel.GitHubAuthCommand.Execute(null);
 
         Assert.True(WaitUntil(() => Account.CurrentPage is AccountProfileViewModel));
         Assert.Equal("user@github.com", Auth.Auth!.Email);
-        Auth.Logout();
     }
 
     [AvaloniaFact]
@@ -121,9 +119,6 @@ public class AccountTests
         finally
         {
             subscriptions.Reset();
-            selection.Clear();
-            icons.Icons.Model.Navigation.SearchText = null;
-            MainViewModel.Locator.CloseDialogCommand.Execute(null);
             window.Close();
         }
     }

@@ -3,10 +3,12 @@ using System.Windows.Input;
 using Avalonia;
 using Avalonia.Controls;
 using Avalonia.Controls.Primitives;
+using Avalonia.Controls.Shapes;
 using Avalonia.Headless;
 using Avalonia.Headless.XUnit;
 using Avalonia.Input;
 using Avalonia.VisualTree;
+using Lunacy.Abstract;
 using Lunacy.Base;
 using Lunacy.IO;
 using Lunacy.ViewModels;
@@ -28,8 +30,18 @@ namespace NewElrevo.Tests.NewElrevo;
 /// </summary>
 public class BrowseTests : IDisposable
 {
-    /// <summary>The tests share the program's workspace: each ends in the icons, where the program starts.</summary>
-    public void Dispose() => Workspace.SelectedAsset = Workspace.IconsAsset;
+    private readonly List<Window> _windows = [];
+
+    /// <summary>The tests share the program: each leaves it online, in its first colours and as it starts.</summary>
+    public void Dispose()
+    {
+        _windows.ForEach(p => p.Close());
+        Offline(false);
+        var colors = Workspace.IconsAsset.ColorInspectorViewModel;
+        colors.ResetCommand.Execute(colors.IconsColor);
+        colors.ResetCommand.Execute(colors.Background);
+        Restore();
+    }
 
     private static WorkspaceViewModel Workspace => MainViewModel.Locator.WorkspaceViewModel;
 
@@ -69,15 +81,16 @@ public class BrowseTests : IDisposable
         WaitUntil(() => true);
     }
 
-    private static MainWindow ShowWindow()
+    private MainWindow ShowWindow()
     {
         var window = new MainWindow();
+        _windows.Add(window);
         window.Show();
-        // The news splash comes first; its close button leads to the workspace.
+        // The news splash comes first (once the start's news is in); its close button leads to the workspace.
         Assert.True(WaitUntil(() =>
         {
             MainViewModel.Locator.SplashScreen.Content?.CloseCommand.Execute(null);
-            return window.GetVisualDescendants().OfType<TabStrip>().Any(p => p.IsEffectivelyVisible);
+            return IoC.Get<INewsService>().Data != null && window.GetVisualDescendants().OfType<TabStrip>().Any(p => p.IsEffectivelyVisible);
         }));
         return window;
     }
@@ -99,23 +112,17 @@ public class BrowseTests : IDisposable
         Assert.True(WaitUntil(() => Groups(icons).SequenceEqual(["Free Icons", "Arrows", "Weather", "Media", "Files", "Travel"])));
         Assert.True(icons.CurrentLoader.IsLoadComplete);
 
-        try
-        {
-            navigation.Platforms.First(p => p.Code == "all").ClickCommand.Execute(null);
-            Assert.True(WaitUntil(() => navigation.SelectedPlatform.Code == "all" && !icons.IsResetLoading));
-            Search("star");
-            Assert.True(WaitUntil(() => navigation.Header == "4 'star' icons found" && icons.Collection.Count == 4));
-            // A right click selects the icon; "Search in This Style" searches its style.
-            Workspace.WorkspaceSelector.Collection.Add(icons.Collection.OfType<IconViewModel>().First(p => p.Platform == "ios_filled"));
-            Cmd.OpenIconPlatform.Execute(Workspace.WorkspaceSelector.Collection[0]);
-            Assert.True(WaitUntil(() => navigation.Header == "1 'star' icons found"));
-            Assert.Equal("ios_filled", navigation.SelectedPlatform.Code);
-            Assert.Equal(["ios_filled-star"], icons.Collection.OfType<IconViewModel>().Select(p => p.Id));
-        }
-        finally
-        {
-            Search(null);
-        }
+        navigation.Platforms.First(p => p.Code == "all").ClickCommand.Execute(null);
+        Assert.True(WaitUntil(() => navigation.SelectedPlatform.Code == "all" && !icons.IsResetLoading));
+        Search("star");
+        Assert.True(WaitUntil(() => navigation.Header == "4 'star' icons found" && icons.Collection.Count == 4));
+        // A right click selects the icon; "Search in This Style" searches its style.
+        Workspace.WorkspaceSelector.Collection.Add(icons.Collection.OfType<IconViewModel>().First(p => p.Platform == "ios_filled"));
+        Cmd.OpenIconPlatform.Execute(Workspace.WorkspaceSelector.Collection[0]);
+        // The header (the count) and the list come in two answers.
+        Assert.True(WaitUntil(() => navigation.Header == "1 'star' icons found" && !icons.IsResetLoading));
+        Assert.Equal("ios_filled", navigation.SelectedPlatform.Code);
+        Assert.Equal(["ios_filled-star"], icons.Collection.OfType<IconViewModel>().Select(p => p.Id));
     }
 
     [AvaloniaFact]
@@ -123,40 +130,30 @@ public class BrowseTests : IDisposable
     {
         var window = ShowWindow();
         var box = window.GetVisualDescendants().OfType<TextBox>().First(p => p.Watermark == "Search");
-        try
-        {
-            var icons = Open(Workspace.IconsAsset).Icons.Model;
-            icons.Navigation.Platforms.First(p => p.Code == "all").ClickCommand.Execute(null);
-            Assert.True(WaitUntil(() => icons.Navigation.SelectedPlatform.Code == "all" && !icons.IsResetLoading));
-            box.Text = "arrow";
-            Assert.True(WaitUntil(() => icons.Navigation.Header == "6 'arrow' icons found" && icons.Collection.Count == 6 && Notice == null));
-            box.Text = "no such icon";
-            Assert.True(WaitUntil(() => Notice is ContentNotFoundNotificationMessage));
-            Assert.Equal($"No icons found for{Environment.NewLine}'no such icon'", ((ContentNotFoundNotificationMessage)Notice).Text);
+        var icons = Open(Workspace.IconsAsset).Icons.Model;
+        icons.Navigation.Platforms.First(p => p.Code == "all").ClickCommand.Execute(null);
+        Assert.True(WaitUntil(() => icons.Navigation.SelectedPlatform.Code == "all" && !icons.IsResetLoading));
+        box.Text = "arrow";
+        Assert.True(WaitUntil(() => icons.Navigation.Header == "6 'arrow' icons found" && icons.Collection.Count == 6 && Notice == null));
+        box.Text = "no such icon";
+        Assert.True(WaitUntil(() => Notice is ContentNotFoundNotificationMessage));
+        Assert.Equal($"No icons found for{Environment.NewLine}'no such icon'", ((ContentNotFoundNotificationMessage)Notice).Text);
 
-            // Each section keeps its own search text; the box shows the open section's.
-            var illustrations = Open(Workspace.IllustrationsAsset).Illustrations.Model;
-            illustrations.Navigation.SelectedStyle = illustrations.Navigation.Styles.First(p => p.Code == "flat");
-            illustrations.Navigation.SelectedCategory = illustrations.Navigation.Categories.First(p => p.Code == "business");
-            Assert.True(WaitUntil(() => string.IsNullOrEmpty(box.Text)));
-            box.Text = "office";
-            Assert.True(WaitUntil(() => illustrations.Navigation.Header == "1 'office' illustrations found" && Titles(illustrations).SequenceEqual(["City Office"])));
-            Search(null);
+        // Each section keeps its own search text; the box shows the open section's.
+        var illustrations = Open(Workspace.IllustrationsAsset).Illustrations.Model;
+        illustrations.Navigation.SelectedStyle = illustrations.Navigation.Styles.First(p => p.Code == "flat");
+        illustrations.Navigation.SelectedCategory = illustrations.Navigation.Categories.First(p => p.Code == "business");
+        Assert.True(WaitUntil(() => string.IsNullOrEmpty(box.Text)));
+        box.Text = "office";
+        Assert.True(WaitUntil(() => illustrations.Navigation.Header == "1 'office' illustrations found" && Titles(illustrations).SequenceEqual(["City Office"])));
+        Search(null);
 
-            var photos = Open(Workspace.PhotosAsset).Photos.Model;
-            photos.Navigation.SelectedType = photos.Navigation.Types.First(p => p.Code == "photo");
-            box.Text = "sun";
-            Assert.True(WaitUntil(() => photos.Navigation.Header == "1 'sun' photos found" && Titles(photos).SequenceEqual(["Beach Sunset"])));
-            box.Text = "moon";
-            Assert.True(WaitUntil(() => Notice is ContentNotFoundNotificationMessage { Text: var text } && text.StartsWith("No photos found")));
-            Search(null);
-        }
-        finally
-        {
-            Open(Workspace.IconsAsset);
-            Search(null);
-            window.Close();
-        }
+        var photos = Open(Workspace.PhotosAsset).Photos.Model;
+        photos.Navigation.SelectedType = photos.Navigation.Types.First(p => p.Code == "photo");
+        box.Text = "sun";
+        Assert.True(WaitUntil(() => photos.Navigation.Header == "1 'sun' photos found" && Titles(photos).SequenceEqual(["Beach Sunset"])));
+        box.Text = "moon";
+        Assert.True(WaitUntil(() => Notice is ContentNotFoundNotificationMessage { Text: var text } && text.StartsWith("No photos found")));
     }
 
     [AvaloniaFact]
@@ -167,26 +164,18 @@ public class BrowseTests : IDisposable
         navigation.SelectedStyle = navigation.Styles.First(p => p.Code == "flat");
         navigation.SelectedCategory = navigation.Categories.First(p => p.Code == "business");
         Assert.True(WaitUntil(() => Titles(illustrations).SequenceEqual(["City Office"])));
-        try
-        {
-            Offline(true);
-            Search("office");
-            Assert.True(WaitUntil(() => Notice is ServerOfflineNotificationMessage));
-            Assert.Empty(illustrations.Collection);
-            // Still offline: trying again says so again.
-            Cmd.RetryLoad.Execute(null);
-            Assert.True(WaitUntil(() => !illustrations.Loading.IsBlocked && illustrations.Status == AssetStatus.OfflineNoItemsCache));
-            Offline(false);
+        Offline(true);
+        Search("office");
+        Assert.True(WaitUntil(() => Notice is ServerOfflineNotificationMessage));
+        Assert.Empty(illustrations.Collection);
+        // Still offline: trying again says so again.
+        Cmd.RetryLoad.Execute(null);
+        Assert.True(WaitUntil(() => !illustrations.Loading.IsBlocked && illustrations.Status == AssetStatus.OfflineNoItemsCache));
+        Offline(false);
 
-            Cmd.RetryLoad.Execute(null);
-            Assert.True(WaitUntil(() => Titles(illustrations).SequenceEqual(["City Office"]) && Notice == null));
-            Assert.True(WaitUntil(() => navigation.Header == "1 'office' illustrations found"));
-        }
-        finally
-        {
-            Offline(false);
-            Search(null);
-        }
+        Cmd.RetryLoad.Execute(null);
+        Assert.True(WaitUntil(() => Titles(illustrations).SequenceEqual(["City Office"]) && Notice == null));
+        Assert.True(WaitUntil(() => navigation.Header == "1 'office' illustrations found"));
     }
 
     [AvaloniaFact]
@@ -195,58 +184,44 @@ public class BrowseTests : IDisposable
         var window = ShowWindow();
         ComboBox TopBarChoice(object items) => window.GetVisualDescendants().OfType<ComboBox>().First(p => p.IsEffectivelyVisible && p.ItemsSource == items);
         ListBox SideBarChoice(object items) => window.GetVisualDescendants().OfType<ListBox>().First(p => p.IsEffectivelyVisible && p.ItemsSource == items);
-        try
-        {
-            var illustrations = Open(Workspace.IllustrationsAsset).Illustrations.Model;
-            var navigation = illustrations.Navigation;
-            Assert.True(WaitUntil(() => window.GetVisualDescendants().OfType<ComboBox>().Any(p => p.IsEffectivelyVisible && p.ItemsSource == navigation.Styles)));
-            TopBarChoice(navigation.Styles).SelectedItem = navigation.Styles.First(p => p.Code == "outline");
-            SideBarChoice(navigation.Categories).SelectedItem = navigation.Categories.First(p => p.Code == "nature");
-            Assert.True(WaitUntil(() => Titles(illustrations).SequenceEqual(["Lonely Tree"]) && navigation.Header == "Nature"));
-            SideBarChoice(navigation.Categories).SelectedItem = navigation.Categories.First(p => p.Code == "business");
-            Assert.True(WaitUntil(() => Titles(illustrations).SequenceEqual(["Growth Chart"]) && navigation.Header == "Business"));
+        var illustrations = Open(Workspace.IllustrationsAsset).Illustrations.Model;
+        var navigation = illustrations.Navigation;
+        Assert.True(WaitUntil(() => window.GetVisualDescendants().OfType<ComboBox>().Any(p => p.IsEffectivelyVisible && p.ItemsSource == navigation.Styles)));
+        TopBarChoice(navigation.Styles).SelectedItem = navigation.Styles.First(p => p.Code == "outline");
+        SideBarChoice(navigation.Categories).SelectedItem = navigation.Categories.First(p => p.Code == "nature");
+        Assert.True(WaitUntil(() => Titles(illustrations).SequenceEqual(["Lonely Tree"]) && navigation.Header == "Nature"));
+        SideBarChoice(navigation.Categories).SelectedItem = navigation.Categories.First(p => p.Code == "business");
+        Assert.True(WaitUntil(() => Titles(illustrations).SequenceEqual(["Growth Chart"]) && navigation.Header == "Business"));
 
-            var photos = Open(Workspace.PhotosAsset).Photos.Model;
-            Assert.True(WaitUntil(() => window.GetVisualDescendants().OfType<ComboBox>().Any(p => p.IsEffectivelyVisible && p.ItemsSource == photos.Navigation.Orders)));
-            SideBarChoice(photos.Navigation.Types).SelectedItem = photos.Navigation.Types.First(p => p.Code == "photo");
-            TopBarChoice(photos.Navigation.Orders).SelectedItem = photos.Navigation.Orders.First(p => p.Code == "latest");
-            Assert.True(WaitUntil(() => Titles(photos).SequenceEqual(["Beach Sunset", "Forest Path"]) && photos.Navigation.Header == "Photo"));
-            TopBarChoice(photos.Navigation.Orders).SelectedItem = photos.Navigation.Orders.First(p => p.Code == "oldest");
-            Assert.True(WaitUntil(() => Titles(photos).SequenceEqual(["Forest Path", "Beach Sunset"])));
-            SideBarChoice(photos.Navigation.Types).SelectedItem = photos.Navigation.Types.First(p => p.Code == "model");
-            Assert.True(WaitUntil(() => Titles(photos).SequenceEqual(["Studio Portrait"]) && photos.Navigation.Header == "Model"));
-        }
-        finally
-        {
-            window.Close();
-        }
+        var photos = Open(Workspace.PhotosAsset).Photos.Model;
+        Assert.True(WaitUntil(() => window.GetVisualDescendants().OfType<ComboBox>().Any(p => p.IsEffectivelyVisible && p.ItemsSource == photos.Navigation.Orders)));
+        SideBarChoice(photos.Navigation.Types).SelectedItem = photos.Navigation.Types.First(p => p.Code == "photo");
+        TopBarChoice(photos.Navigation.Orders).SelectedItem = photos.Navigation.Orders.First(p => p.Code == "latest");
+        Assert.True(WaitUntil(() => Titles(photos).SequenceEqual(["Beach Sunset", "Forest Path"]) && photos.Navigation.Header == "Photo"));
+        TopBarChoice(photos.Navigation.Orders).SelectedItem = photos.Navigation.Orders.First(p => p.Code == "oldest");
+        Assert.True(WaitUntil(() => Titles(photos).SequenceEqual(["Forest Path", "Beach Sunset"])));
+        SideBarChoice(photos.Navigation.Types).SelectedItem = photos.Navigation.Types.First(p => p.Code == "model");
+        Assert.True(WaitUntil(() => Titles(photos).SequenceEqual(["Studio Portrait"]) && photos.Navigation.Header == "Model"));
     }
 
     [AvaloniaFact]
     public void QuickLookShowsTheIconIllustrationOrPhotoDoubleClicked()
     {
         var window = ShowWindow();
-        try
+        foreach (var asset in new IWorkspaceAsset[] { Workspace.IconsAsset, Workspace.IllustrationsAsset, Workspace.PhotosAsset })
         {
-            foreach (var asset in new IWorkspaceAsset[] { Workspace.IconsAsset, Workspace.IllustrationsAsset, Workspace.PhotosAsset })
-            {
-                Open(asset);
-                Assert.True(WaitUntil(() => asset.LoaderModel.Collection.Count > 0 && !asset.LoaderModel.IsResetLoading));
-                var element = asset.LoaderModel.Collection[0] is IconSubcategoryViewModel group ? group.Collection[0] : asset.LoaderModel.Collection[0];
-                TreeViewItem Item() => window.GetVisualDescendants().OfType<TreeViewItem>().FirstOrDefault(p => p.DataContext == element && p.IsEffectivelyVisible);
-                Assert.True(WaitUntil(() => Item() != null && ((dynamic)element).Preview != null));
-                Click(window, Item(), clicks: 2);
+            Open(asset);
+            Assert.True(WaitUntil(() => asset.LoaderModel.Collection.Count > 0 && !asset.LoaderModel.IsResetLoading));
+            var element = asset.LoaderModel.Collection[0] is IconSubcategoryViewModel group ? group.Collection[0] : asset.LoaderModel.Collection[0];
+            TreeViewItem Item() => window.GetVisualDescendants().OfType<TreeViewItem>().FirstOrDefault(p => p.DataContext == element && p.IsEffectivelyVisible);
+            Assert.True(WaitUntil(() => Item() != null && ((dynamic)element).Preview != null));
+            Click(window, Item(), clicks: 2);
 
-                var dialog = Assert.IsType<AssetPreviewViewModel>(MainViewModel.Locator.Dialog.Content);
-                Assert.True(WaitUntil(() => !dialog.Loading.IsBlocked && dialog.Preview.Data != null));
-                Assert.Equal(((dynamic)element).Title, dialog.Preview.Title);
-                Assert.True(element is IconViewModel ? dialog.Preview.Data == element : dialog.Preview.Data is Avalonia.Media.Imaging.Bitmap);
-                MainViewModel.Locator.CloseDialogCommand.Execute(null);
-            }
-        }
-        finally
-        {
-            window.Close();
+            var dialog = Assert.IsType<AssetPreviewViewModel>(MainViewModel.Locator.Dialog.Content);
+            Assert.True(WaitUntil(() => !dialog.Loading.IsBlocked && dialog.Preview.Data != null));
+            Assert.Equal(((dynamic)element).Title, dialog.Preview.Title);
+            Assert.True(element is IconViewModel ? dialog.Preview.Data == element : dialog.Preview.Data is Avalonia.Media.Imaging.Bitmap);
+            MainViewModel.Locator.CloseDialogCommand.Execute(null);
         }
     }
 
@@ -264,51 +239,44 @@ public class BrowseTests : IDisposable
         bool IconsIn(SKColor color) => icons.Collection.OfType<IconSubcategoryViewModel>().SelectMany(p => p.Collection).All(p => p.Color == color);
         Assert.True(WaitUntil(() => icons.Collection.Count > 0 && window.GetVisualDescendants().OfType<SelectorColorView>().Any(p => p.IsEffectivelyVisible)));
 
-        try
-        {
-            // The icon colour's swatch opens the picker; the hex box, the canvas and the hue slider change the colour.
-            Click(window, Button(colors.OpenCommand, colors.IconsColor));
-            Assert.Equal(colors.IconsColor, MainViewModel.Locator.Popup.Content);
-            var hex = Part<ColorTextBox>();
-            hex.Text = "123456";
-            hex.RaiseEvent(new KeyEventArgs { RoutedEvent = InputElement.KeyDownEvent, Key = Key.Enter });
-            Assert.True(WaitUntil(() => IconsIn(new SKColor(0x12, 0x34, 0x56))));
-            Assert.Equal("#ff123456", settings.Get(ElrevoSettings.Workspace).IconColor);
-            var canvas = Part<ColorCanvas>();
-            // Its square of saturation (across) and value (up) stands in its middle: the top right is the brightest.
-            Click(window, canvas, new Point((canvas.Bounds.Width + canvas.Bounds.Height) / 2 - 2, 2));
-            bool Bright() { colors.IconsColor.Value.ToHsv(out _, out var saturation, out var value); return saturation > 90 && value > 90; }
-            Assert.True(WaitUntil(() => Bright() && IconsIn(colors.IconsColor.Value)));
-            var hue = colors.IconsColor.Value;
-            Click(window, Part<ColorSpectrumSlider>(), new Point(2, 8));
-            Assert.True(WaitUntil(() => colors.IconsColor.Value != hue && IconsIn(colors.IconsColor.Value)));
+        // The icon colour's swatch opens the picker; the hex box, the canvas and the hue slider change the colour.
+        Click(window, Button(colors.OpenCommand, colors.IconsColor));
+        Assert.Equal(colors.IconsColor, MainViewModel.Locator.Popup.Content);
+        var hex = Part<ColorTextBox>();
+        hex.Text = "123456";
+        hex.RaiseEvent(new KeyEventArgs { RoutedEvent = InputElement.KeyDownEvent, Key = Key.Enter });
+        Assert.True(WaitUntil(() => IconsIn(new SKColor(0x12, 0x34, 0x56))));
+        Assert.Equal("#ff123456", settings.Get(ElrevoSettings.Workspace).IconColor);
+        var canvas = Part<ColorCanvas>();
+        // Its square of saturation (across) and value (up) stands in its middle: the top right is the
+        // brightest. It takes clicks once it is drawn, as its colours are worked out in the background.
+        Assert.True(WaitUntil(() => canvas.GetVisualDescendants().OfType<Rectangle>().Any(p => p.Name == "PART_SpectrumRectangle" && p.Fill != null)));
+        Click(window, canvas, new Point((canvas.Bounds.Width + canvas.Bounds.Height) / 2 - 2, 2));
+        bool Bright() { colors.IconsColor.Value.ToHsv(out _, out var saturation, out var value); return saturation > 90 && value > 90; }
+        Assert.True(WaitUntil(() => Bright() && IconsIn(colors.IconsColor.Value)));
+        var hue = colors.IconsColor.Value;
+        Click(window, Part<ColorSpectrumSlider>(), new Point(2, 8));
+        Assert.True(WaitUntil(() => colors.IconsColor.Value != hue && IconsIn(colors.IconsColor.Value)));
 
-            // Closing keeps the new colour at the head of the palette.
-            var chosen = colors.IconsColor.Value;
-            Click(window, Button(colors.CloseCommand));
-            Assert.Null(MainViewModel.Locator.Popup.Content);
-            Assert.Equal(chosen, colors.ColorCollection[0]);
-            Assert.Equal(colors.ColorCollection.ToHexStrings(), settings.Get(ElrevoSettings.Workspace).Palette);
+        // Closing keeps the new colour at the head of the palette.
+        var chosen = colors.IconsColor.Value;
+        Click(window, Button(colors.CloseCommand));
+        Assert.Null(MainViewModel.Locator.Popup.Content);
+        Assert.Equal(chosen, colors.ColorCollection[0]);
+        Assert.Equal(colors.ColorCollection.ToHexStrings(), settings.Get(ElrevoSettings.Workspace).Palette);
 
-            // The background's swatch: a palette colour, then reset; the swap button exchanges the two.
-            Click(window, Button(colors.OpenCommand, colors.Background));
-            Click(window, Part<ColorPalette>().GetVisualDescendants().OfType<Border>().Where(p => p.DataContext is SKColor).ElementAt(3));
-            Assert.Equal(colors.ColorCollection[3], colors.Background.Value);
-            Click(window, Button(colors.ResetCommand, colors.Background));
-            Assert.Equal(colors.Background.DefaultColor, colors.Background.Value);
-            Click(window, Button(colors.CloseCommand));
-            var (background, icon) = (colors.Background.Value, colors.IconsColor.Value);
-            Click(window, Button(colors.SwapColorsCommand));
-            Assert.Equal((icon, background), (colors.Background.Value, colors.IconsColor.Value));
-            Assert.True(WaitUntil(() => IconsIn(background)));
-            Assert.Equal(background.ToString(), settings.Get(ElrevoSettings.Workspace).IconColor);
-        }
-        finally
-        {
-            colors.ResetCommand.Execute(colors.IconsColor);
-            colors.ResetCommand.Execute(colors.Background);
-            window.Close();
-        }
+        // The background's swatch: a palette colour, then reset; the swap button exchanges the two.
+        Click(window, Button(colors.OpenCommand, colors.Background));
+        Click(window, Part<ColorPalette>().GetVisualDescendants().OfType<Border>().Where(p => p.DataContext is SKColor).ElementAt(3));
+        Assert.Equal(colors.ColorCollection[3], colors.Background.Value);
+        Click(window, Button(colors.ResetCommand, colors.Background));
+        Assert.Equal(colors.Background.DefaultColor, colors.Background.Value);
+        Click(window, Button(colors.CloseCommand));
+        var (background, icon) = (colors.Background.Value, colors.IconsColor.Value);
+        Click(window, Button(colors.SwapColorsCommand));
+        Assert.Equal((icon, background), (colors.Background.Value, colors.IconsColor.Value));
+        Assert.True(WaitUntil(() => IconsIn(background)));
+        Assert.Equal(background.ToString(), settings.Get(ElrevoSettings.Workspace).IconColor);
     }
 
     [AvaloniaFact]
@@ -367,6 +335,5 @@ public class BrowseTests : IDisposable
         Assert.Equal(column.ActualWidth, next.Get(ElrevoSettings.Panels).WidthLayersPanel, 0.5);
         var restarted = ShowWindow();
         Assert.True(WaitUntil(() => Math.Abs(restarted.Get<Grid>("ViewGrid").ColumnDefinitions[0].ActualWidth - column.ActualWidth) < 1));
-        restarted.Close();
     }
 }

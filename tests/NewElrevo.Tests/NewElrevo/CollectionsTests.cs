@@ -36,18 +36,11 @@ public class CollectionsTests : IDisposable
     private static ObservableCollection<IconsCollectionViewModel> List => Collections.IconsCollections;
 
     /// <summary>Each test leaves the program as it starts: signed out, on the icons page.</summary>
-    public void Dispose()
-    {
-        Auth.Logout();
-        Messenger.Default.Send(new IconsAssetOpenPage(0));
-    }
+    public void Dispose() => MainWindowTests.Restore();
 
     [AvaloniaFact]
     public void CreatingLoggedOutOpensTheAccountDialog()
     {
-        Auth.Logout();
-        MainViewModel.Locator.CloseDialogCommand.Execute(null);
-
         Run(Command.CreateIconsCollections, null);
 
         Assert.IsType<AccountViewModel>(MainViewModel.Locator.Dialog.Content);

@@ -41,11 +41,13 @@ public sealed class ExportTests : IDisposable
         _window.Show();
     }
 
+    /// <summary>Each test leaves the program's own file dialogs, and the program as it starts.</summary>
     public void Dispose()
     {
         IoC.Global.Register(_dialogs);
         _window.Close();
         Directory.Delete(_folder, true);
+        MainWindowTests.Restore();
     }
 
     [AvaloniaTheory]
@@ -148,7 +150,6 @@ public sealed class ExportTests : IDisposable
         Choose(photos.DetailViewModel.ExportViewModel, ".png", 120);
         await Select(() => photos.Photos.Model.Collection.OfType<PhotoViewModel>().Where(p => p.Title == "Forest Path"));
         Assert.Equal(120, photos.DetailViewModel.ExportViewModel.SelectedSize.Width);
-        Workspace.SelectedAsset = Workspace.IconsAsset;
     }
 
     [AvaloniaFact]
@@ -181,28 +182,20 @@ public sealed class ExportTests : IDisposable
         var auth = IoC.Get<IAuthService>();
         await auth.Register("export@example.com", "secret123", false);
         Assert.True((await auth.Login("export@example.com", "secret123")).Success);
-        try
-        {
-            Workspace.SelectedAsset = Workspace.IllustrationsAsset;
-            var illustrations = Workspace.IllustrationsAsset;
-            var export = illustrations.DetailViewModel.ExportViewModel;
-            await Select(() => illustrations.Illustrations.Model.Collection.OfType<IllustrationViewModel>().Where(p => p.Title == "Mountain Lake"));
-            // The SVG is offered once the illustration's formats are loaded for the signed-in account.
-            await WaitUntil(() => export.Generators.Any(p => p.FileExtension == ".svg"));
+        Workspace.SelectedAsset = Workspace.IllustrationsAsset;
+        var illustrations = Workspace.IllustrationsAsset;
+        var export = illustrations.DetailViewModel.ExportViewModel;
+        await Select(() => illustrations.Illustrations.Model.Collection.OfType<IllustrationViewModel>().Where(p => p.Title == "Mountain Lake"));
+        // The SVG is offered once the illustration's formats are loaded for the signed-in account.
+        await WaitUntil(() => export.Generators.Any(p => p.FileExtension == ".svg"));
 
-            Choose(export, ".png", 800);
-            await Run(() => illustrations.DetailViewModel.DownloadCommand.Execute(null));
-            Assert.Equal(new SKSizeI(800, 600), PngSize(Path.Combine(_folder, "Mountain Lake.png")));
+        Choose(export, ".png", 800);
+        await Run(() => illustrations.DetailViewModel.DownloadCommand.Execute(null));
+        Assert.Equal(new SKSizeI(800, 600), PngSize(Path.Combine(_folder, "Mountain Lake.png")));
 
-            Choose(export, ".svg", 800);
-            await Run(() => illustrations.DetailViewModel.DownloadCommand.Execute(null));
-            Assert.Equal("svg", XDocument.Load(Path.Combine(_folder, "Mountain Lake.svg")).Root!.Name.LocalName);
-        }
-        finally
-        {
-            auth.Logout();
-            Workspace.SelectedAsset = Workspace.IconsAsset;
-        }
+        Choose(export, ".svg", 800);
+        await Run(() => illustrations.DetailViewModel.DownloadCommand.Execute(null));
+        Assert.Equal("svg", XDocument.Load(Path.Combine(_folder, "Mountain Lake.svg")).Root!.Name.LocalName);
     }
 
     /// <summary>Opens the icons of every category of iOS 7 and selects those of the titles.</summary>

@@ -4,7 +4,11 @@ using Avalonia.Controls;
 using Avalonia.Headless.XUnit;
 using Avalonia.Threading;
 using Avalonia.VisualTree;
+using Lunacy.Common.Messages;
 using Lunacy.Controls;
+using Lunacy.License;
+using Lunacy.Mvvm;
+using NewElrevo.ViewModels;
 using NewElrevo.Views;
 
 namespace NewElrevo.Tests.NewElrevo;
@@ -29,6 +33,34 @@ public class MainWindowTests
                    workspace.GetVisualDescendants().OfType<IconControl>().Any(c => c.IsEffectivelyVisible && c.Preview != null);
         }));
         Assert.Contains(sideBar.GetVisualDescendants().OfType<TextBlock>(), t => t.Text == "Categories");
+        window.Close();
+    }
+
+    /// <summary>
+    /// Puts the program that the tests share back as it starts, once its lists are loaded: signed out,
+    /// no dialog, popup, splash or toast, no search, the photos' and illustrations' first choices, the
+    /// icons section on its first page with the start's style and category, nothing selected.
+    /// </summary>
+    internal static void Restore()
+    {
+        if (IoC.Get<IAuthService>().IsLoggedIn)
+            IoC.Get<IAuthService>().Logout();
+        MainViewModel.Locator.CloseDialogCommand.Execute(null);
+        Messenger.Default.Send(new PopupMessage(null));
+        Messenger.Default.Send(new SplashScreenMessage(null));
+        var workspace = MainViewModel.Locator.WorkspaceViewModel;
+        var (icons, photos, illustrations) = (workspace.IconsAsset.Icons.Model, workspace.PhotosAsset.Photos.Model, workspace.IllustrationsAsset.Illustrations.Model);
+        var (photo, illustration) = (photos.Navigation, illustrations.Navigation);
+        (photo.SearchText, photo.SelectedType, photo.SelectedOrder) = (null, photo.Types.FirstOrDefault(), photo.Orders.FirstOrDefault());
+        (illustration.SearchText, illustration.SelectedStyle, illustration.SelectedCategory) = (null, illustration.Styles.FirstOrDefault(), illustration.Categories.FirstOrDefault());
+        icons.Navigation.SearchText = null;
+        Messenger.Default.Send(new IconsAssetOpenPage(0));
+        workspace.SelectedAsset = workspace.IconsAsset;
+        Messenger.Default.Send(new IconsNavigationMessage("all", "free-icons"));
+        Assert.True(WaitUntil(() => icons.Navigation.SelectedPlatform?.Code == "all" && icons.Navigation.SelectedCategory?.Code == "free-icons" &&
+                                    !icons.IsResetLoading && !photos.IsResetLoading && !illustrations.IsResetLoading));
+        workspace.WorkspaceSelector.Collection.Clear();
+        CloseToasts();
     }
 
     /// <summary>

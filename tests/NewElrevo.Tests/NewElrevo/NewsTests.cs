@@ -14,8 +14,11 @@ using static NewElrevo.Tests.NewElrevo.MainWindowTests;
 
 namespace NewElrevo.Tests.NewElrevo;
 
-public class NewsTests
+public class NewsTests : IDisposable
 {
+    /// <summary>The test leaves the program as it starts, with no splash.</summary>
+    public void Dispose() => Restore();
+
     private sealed class Launches : ILaunchService
     {
         public List<string> Opened { get; } = new();

@@ -1,7 +1,7 @@
 using System.Net.Http.Json;
 using Avalonia.Headless.XUnit;
-using Lunacy.IO;
 using Lunacy.Threading;
+using NewElrevo.Utils;
 using NewElrevo.ViewModels;
 using Velvotro.Tests.Stubs;
 using static NewElrevo.Tests.NewElrevo.MainWindowTests;
@@ -24,8 +24,8 @@ public class ReportsTests
         var message = "Crash of the reports test " + Guid.NewGuid();
         TaskPipe.Run(() => throw new InvalidOperationException(message));
 
-        var log = Path.Combine(PathsHelper.LogsDirectoryPath, $"log_{DateTime.Now:yyyy-MM-dd}.txt");
-        Assert.Contains(message, File.ReadAllText(log));
+        // The file of the day the program started on.
+        Assert.Contains(message, File.ReadAllText(ElrevoExceptionHandler.LogTarget.FilePath));
         // Sent before the handler returns: an unhandled exception ends the process right after.
         Assert.True(Reported("webhook.example", message));
 

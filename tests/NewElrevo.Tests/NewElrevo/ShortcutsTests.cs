@@ -1,8 +1,14 @@
+using Avalonia;
+using Avalonia.Controls;
 using Avalonia.Headless;
 using Avalonia.Headless.XUnit;
 using Avalonia.Input;
+using Avalonia.VisualTree;
+using Lunacy.Abstract;
 using Lunacy.Base;
 using Lunacy.Input;
+using Lunacy.ViewModels;
+using NewElrevo.ViewModels;
 using NewElrevo.ViewModels.Assets;
 using NewElrevo.Views;
 using ProgramCommands = NewElrevo.Commands.Commands;
@@ -10,7 +16,7 @@ using static NewElrevo.Tests.NewElrevo.MainWindowTests;
 
 namespace NewElrevo.Tests.NewElrevo;
 
-public class ShortcutsTests
+public class ShortcutsTests : IDisposable
 {
     private sealed class Recorder(CommandType type, List<CommandType> runs) : IOpCommand
     {
@@ -19,26 +25,42 @@ public class ShortcutsTests
         public void Execute(object? parameter) => runs.Add(type);
     }
 
+    /// <summary>The test leaves the program as it starts: nothing selected.</summary>
+    public void Dispose() => Restore();
+
     [AvaloniaFact]
     public void TheKeysOfExportRenameDeleteFindCopyPasteAndSelectAll_ReachTheirCommands()
     {
         var window = new MainWindow();
         window.Show();
-        // The keys go where the focus is, as after a click in the window.
-        window.Focus();
         void Press(Key key, RawInputModifiers modifiers = RawInputModifiers.None) => window.KeyPress(key, modifiers, PhysicalKey.None, null);
+        // The keys go where the focus is: a click on an icon of the grid puts it there (once the
+        // start's news is in and its splash closed).
+        TreeViewItem Icon() => window.GetVisualDescendants().OfType<TreeViewItem>().FirstOrDefault(p => p.DataContext is IconViewModel && p.IsEffectivelyVisible);
+        void ClickAnIcon()
+        {
+            var point = Icon().TranslatePoint(new Point(10, 10), window)!.Value;
+            window.MouseDown(point, MouseButton.Left);
+            window.MouseUp(point, MouseButton.Left);
+        }
+        Assert.True(WaitUntil(() =>
+        {
+            MainViewModel.Locator.SplashScreen.Content?.CloseCommand.Execute(null);
+            return IoC.Get<INewsService>().Data != null && Icon() != null;
+        }));
+        ClickAnIcon();
 
         // The program's own commands: select all that is shown (once it is loaded: loading clears
         // the selection), go to the search.
         Assert.True(WaitUntil(() =>
         {
             Press(Key.A, RawInputModifiers.Control);
-            return IoC.Get<IWorkspaceSelector>().Collection.Count > 0;
+            return IoC.Get<IWorkspaceSelector>().Collection.Count > 1;
         }));
         Press(Key.F, RawInputModifiers.Control);
-        Assert.True(ProgramCommands.Find.IsFocused);
+        Assert.True(WaitUntil(() => window.FocusManager!.GetFocusedElement() is TextBox { Watermark: "Search" }));
         // Out of the search box again (which takes Delete, Copy, Paste and Select all as text keys).
-        window.Focus();
+        ClickAnIcon();
 
         // Each key reaches the command bound to its type.
         var shortcuts = IoC.Get<IShortcutsService>();
