@@ -1,10 +1,16 @@
 using System.Collections.ObjectModel;
 using System.Net;
+using Avalonia;
 using Avalonia.Controls;
+using Avalonia.Controls.Primitives;
+using Avalonia.Headless;
 using Avalonia.Headless.XUnit;
 using Avalonia.Input;
 using Avalonia.Threading;
+using Avalonia.VisualTree;
+using Lunacy.Abstract;
 using Lunacy.Base;
+using Lunacy.Controls;
 using Lunacy.DTO.Icons;
 using Lunacy.Gdf.Abstract;
 using Lunacy.Input;
@@ -17,6 +23,7 @@ using NewElrevo.Controls.Behaviors;
 using NewElrevo.ViewModels;
 using NewElrevo.ViewModels.Account;
 using NewElrevo.ViewModels.Assets;
+using NewElrevo.Views;
 using Command = NewElrevo.Commands.Commands;
 
 namespace NewElrevo.Tests.NewElrevo;
@@ -236,6 +243,25 @@ public class CollectionsTests : IDisposable
 
         Assert.Equal(["Circle.svg", "Square.svg"], Directory.GetFiles(folder).Select(Path.GetFileName).Order());
         Assert.StartsWith("<svg", File.ReadAllText(Path.Combine(folder, "Circle.svg")).TrimStart());
+
+        // One icon goes to a file, named and typed as it is written, whatever the export panel's format.
+        var single = Create(Icon("ios-star", "Star"));
+        var panel = MainViewModel.Locator.WorkspaceViewModel.IconsAsset.DetailViewModel.ExportViewModel;
+        var format = panel.SelectedGenerator;
+        panel.SelectedGenerator = panel.Generators.Single(p => p.FileExtension == ".ico");
+        try
+        {
+            WithDialogs(new Chosen([folder]), () =>
+            {
+                single.ExportCommand.Execute(null);
+                WaitUntil(() => Directory.GetFiles(folder).Length == 3);
+            });
+        }
+        finally
+        {
+            panel.SelectedGenerator = format;
+        }
+        Assert.StartsWith("<svg", File.ReadAllText(Path.Combine(folder, "Star.svg")).TrimStart());
     }
 
     [AvaloniaFact]
@@ -276,6 +302,64 @@ public class CollectionsTests : IDisposable
         Wait(IoC.Get<IAuthSettingsService>().SetAuth(kept));
         Reloaded(() => Wait(Auth.Initialize()));
         Assert.Equal([collection.Id], List.Select(p => p.Id));
+    }
+
+    [AvaloniaFact]
+    public void AFirstCollectionOpensWithTheWindowsBarsAndStaysOpenAcrossTabs()
+    {
+        var window = new MainWindow();
+        window.Show();
+        try
+        {
+            WaitUntil(() =>
+            {
+                MainViewModel.Locator.SplashScreen.Content?.CloseCommand.Execute(null);
+                return IoC.Get<INewsService>().Data != null;
+            });
+            SignIn();
+            Control[] bars = [window.FindControl<WorkspaceLeftSideBarView>("LeftSideBar")!, window.FindControl<WorkspaceTopBarView>("WorkspaceBar")!,
+                window.FindControl<WorkspaceRightSideBarView>("RightSideBar")!];
+            T Shown<T>(Func<T, bool> which) where T : Control
+            {
+                T? found = null;
+                WaitUntil(() => (found = window.GetVisualDescendants().OfType<T>().FirstOrDefault(p => p.IsEffectivelyVisible && which(p))) != null);
+                return found!;
+            }
+            void Click(Control control)
+            {
+                var point = control.TranslatePoint(new Point(control.Bounds.Width / 2, control.Bounds.Height / 2), window)!.Value;
+                window.MouseDown(point, MouseButton.Left);
+                window.MouseUp(point, MouseButton.Left);
+            }
+            // The collection, its title in the top bar and its icon in the workspace, with the bars.
+            void Open()
+            {
+                Shown<TextBlock>(p => p.Text == "Collection 1" && bars[1].IsVisualAncestorOf(p));
+                Shown<IconControl>(p => p.DataContext is UserIconViewModel { Title: "Circle" });
+                Assert.All(bars, p => Assert.True(p.IsVisible));
+            }
+
+            Select(Icon("ios-circle", "Circle"));
+            Click(Shown<Button>(p => p.Content is "+ Create collection"));
+            WaitUntil(() => List.Count == 1 && List[0].IconsCount == "1");
+            Click(Shown<ListBoxItem>(p => p.DataContext == List[0]));
+            Open();
+
+            var workspace = MainViewModel.Locator.WorkspaceViewModel;
+            Click(Shown<TabStripItem>(p => p.DataContext == workspace.PhotosAsset));
+            WaitUntil(() => workspace.SelectedAsset == workspace.PhotosAsset);
+            Click(Shown<TabStripItem>(p => p.DataContext == workspace.IconsAsset));
+            Open();
+
+            // Another account with no collections, signed in on that page: the page's own notice, and the bars.
+            SignIn();
+            WaitUntil(() => MainViewModel.Locator.Notification.Content is IconsCollectionEmptyNotificationMessage);
+            Assert.All(bars, p => Assert.True(p.IsVisible));
+        }
+        finally
+        {
+            window.Close();
+        }
     }
 
     private static IIConsCollectionsClient Client => IoC.Get<IIConsCollectionsClient>();
@@ -365,7 +449,8 @@ public class CollectionsTests : IDisposable
 
     private sealed class Chosen(string[] paths) : IDialogService
     {
-        public Task<DialogPath?> SaveAsync(string fileName, string[] extensions) => Task.FromResult<DialogPath?>(null);
+        public Task<DialogPath?> SaveAsync(string fileName, string[] extensions) =>
+            Task.FromResult<DialogPath?>(new(Path.Combine(paths[0], fileName + extensions[0])));
 
         public Task<DialogPath?> SelectFolderAsync() => Task.FromResult<DialogPath?>(new(paths[0]));
 

@@ -19,6 +19,8 @@ public class FileTargetExport : ITargetExport
     public async Task ExportSingle(IExportData exportData, IExportInfo exportInfo, Action? progress,
         CancellationToken token)
     {
+        // An item with a generator of its own is named and typed by it, as it is written.
+        ExportAssist.TryUpdate(exportInfo, exportData);
         var destinationPath = await _dialogService.SaveAsync(exportData.GetName(),
             [exportInfo.FileExportGenerator.FileExtension]);
 

@@ -55,11 +55,13 @@ public class ExpanderEventBehavior : Behavior<Expander>
 
     /// <summary>
     /// The command runs before expansion, and the cancel argument is never set, so the command
-    /// cannot stop the expansion.
+    /// cannot stop the expansion. An expander that is open already (its template confirms
+    /// IsExpanded when a view is built again) is not expanding.
     /// </summary>
     private void OnExpanding(object? sender, CancelRoutedEventArgs e)
     {
-        Command?.Execute(null);
+        if (AssociatedObject?.IsExpanded != true)
+            Command?.Execute(null);
     }
 
     protected override void OnDetaching()

@@ -98,9 +98,10 @@ public class IconsCollectionsNavigatorViewModel : ViewModelBase, ILoaderNavigato
             IconsCollectionsViewModels.AddRange(res.Docs.Select(IconsCollectionViewModel.Create));
             await Task.WhenAll(IconsCollectionsViewModels.Select(p => p.UpdateContent(CancellationToken.None)));
 
-            // Returns true only if at least one collection exists; any exception is logged and
-            // gives false, and collections added before the failure stay in the list.
-            return IconsCollectionsViewModels.Any();
+            // Returns true once the list is fetched, empty or not (an account with no collections is
+            // no failure); any exception is logged and gives false, and collections added before the
+            // failure stay in the list.
+            return true;
         }
         catch (Exception e)
         {
