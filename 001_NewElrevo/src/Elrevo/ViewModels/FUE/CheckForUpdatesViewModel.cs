@@ -52,6 +52,7 @@ namespace Elrevo.ViewModels.FUE
 
         private void RaiseUpdates()
         {
+            RaisePropertyChanged("GetUpdateText");
             RaisePropertyChanged("Title");
             RaisePropertyChanged("Text");
             RaisePropertyChanged("CancelText");

@@ -53,6 +53,7 @@ namespace Elrevo.ViewModels.FUE
             Header = msg.Header;
             Line1 = msg.Line1;
             Line2 = msg.Line2;
+            RaisePropertyChanged(nameof(Header), nameof(Line1), nameof(Line2));
 
             NewsViewModel.IsBlocked = true;
             IsVisible = true;

@@ -64,6 +64,7 @@ public class NewsViewModel : ViewModelBase
             var data = await httpClient.GetFromJsonAsync<NewsData>(
                 "https://news.example/news/get?platform=1");
             _data = data;
+            RaisePropertyChanged(nameof(Header), nameof(Message), nameof(ButtonText));
             // IsBlocked is read after the response arrives, so setting it at any point before then
             // still suppresses the banner.
             if (IsBlocked || _data is null || _settings.NewsViewed.Contains(_data.Id))

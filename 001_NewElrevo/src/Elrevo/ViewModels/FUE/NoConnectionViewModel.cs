@@ -93,6 +93,7 @@ public class NoConnectionViewModel : ViewModelBase
     private void OnNoConnectionMessage(NoConnectionMessage msg)
     {
         _currentMessage = msg;
+        RaisePropertyChanged(nameof(Text), nameof(IsRetryVisible));
         IsVisible = true;
     }
 }
