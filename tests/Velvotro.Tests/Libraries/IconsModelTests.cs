@@ -14,6 +14,8 @@ public class IconsModelTests
         Assert.Equal(IconStyleType.Glyphs, style);
         Assert.Equal(new[] { 30, 60, 90, 480 }, style.GetExportSizes());
         Assert.Throws<KeyNotFoundException>(() => "IOS_GLYPHS".ParsePlatformCode());
+        // Elrevo asks for the user's own icons by PurchasedVelvotro; an uploaded one is FreeCustom.
+        Assert.Equal(IconStyleType.FreeCustom, IconStyleType.PurchasedVelvotro);
     }
 
     [Fact]

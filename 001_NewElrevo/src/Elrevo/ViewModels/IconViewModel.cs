@@ -85,8 +85,8 @@ namespace Elrevo.ViewModels
         }
 
         /// <summary>
-        /// Find similar is shown only for purchased icons and the web-link item only for other
-        /// icons, so the two never appear together.
+        /// Find similar is shown only for the user's own icons and the web-link item only for
+        /// other icons, so the two never appear together.
         /// </summary>
         public Visibility IsFindSimilarVisiblity => Platform == IconStyleType.PurchasedVelvotro
             ? Visibility.Visible
@@ -411,7 +411,7 @@ namespace Elrevo.ViewModels
         }
 
         /// <summary>
-        /// Drops the built image. Except for purchased icons, it also drops the SVG text, so the
+        /// Drops the built image. Except for the user's own icons, it drops the SVG text, so the
         /// next build converts from the Icon itself.
         /// </summary>
         public void ClearIconData()

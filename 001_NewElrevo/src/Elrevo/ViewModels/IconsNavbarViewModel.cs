@@ -120,7 +120,7 @@ namespace Elrevo.ViewModels
             // The bound Categories collection is changed only on the dispatcher.
             DispatcherHelper.RunAsync(() =>
             {
-                // Categories are not rebuilt while the purchased style is selected.
+                // Categories are not rebuilt while the user's own style is selected.
                 if(SelectedPlatformViewModel == null || SelectedPlatformViewModel.PlatformType != IconStyleType.PurchasedVelvotro)
                 {
                     LoadCategories();

@@ -54,12 +54,11 @@ namespace Velvotro.Icons.Common.Enums
 
         /// <summary>
         /// Names the programs use for values above: All, Default, Free and PlatformArIco mean every
-        /// style; User, FreeCustom and Sample are the user's own icons. Only PurchasedVelvotro is a
-        /// value of its own, and it is never shown as a style.
+        /// style; User, FreeCustom, Sample and PurchasedVelvotro are the user's own icons.
         /// </summary>
         All = Any, Default = Any, Free = Any, PlatformArIco = Any, iOS = Ios7,
         User = My, FreeCustom = My, Sample = My,
-        PurchasedVelvotro = 101
+        PurchasedVelvotro = My
     }
 
     public static class IconStyleTypeExtensions
