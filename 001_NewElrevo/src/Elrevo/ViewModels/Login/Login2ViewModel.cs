@@ -1,3 +1,4 @@
+using Lunacy.License;
 using Lunacy.Mvvm;
 using System.Windows;
 using Velvotro.Core;
@@ -27,7 +28,7 @@ namespace Elrevo.ViewModels.Login
             Messenger.Default.Register<NeedToShowRegister>(this, ToRegister);
             Messenger.Default.Register<NeedToShowAuthentification>(this, ToAuthentification);
             Messenger.Default.Register<NeedToShowAccount>(this, ToAccount);
-
+            IoC.Get<ILicenseService>().Updated.SubscribeGlobal(OnLicenseUpdated);
 
             if (Icons8Core.IsAuthentificated)
             {
@@ -45,8 +46,22 @@ namespace Elrevo.ViewModels.Login
             Messenger.Default.Unregister<NeedToShowRegister>(this, ToRegister);
             Messenger.Default.Unregister<NeedToShowAuthentification>(this, ToAuthentification);
             Messenger.Default.Unregister<NeedToShowAccount>(this, ToAccount);
+            IoC.Get<ILicenseService>().Updated.UnsubscribeGlobal(OnLicenseUpdated);
 
             base.CleanUp();
+        }
+
+        /// <summary>
+        /// The kept sign-in ends after the window is built; the licence panel is shown then, on the
+        /// dispatcher, without NeedToShowAccount, which would also open the options panel.
+        /// </summary>
+        private void OnLicenseUpdated()
+        {
+            DispatcherHelper.RunAsync(() =>
+            {
+                if (Icons8Core.IsAuthentificated && CurrentViewModel is not LicensePanelViewModel)
+                    ToAccount(null);
+            });
         }
 
         public void ToAuthentification(NeedToShowAuthentification obj)
