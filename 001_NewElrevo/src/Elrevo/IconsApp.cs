@@ -17,6 +17,7 @@ using Lunacy.Logging;
 using Lunacy.Mvvm;
 using Elrevo.AppTasks;
 using Elrevo.Messages;
+using Elrevo.Messages.FUE;
 using Elrevo.Services;
 using Elrevo.Settings;
 using Elrevo.ViewModels;
@@ -106,8 +107,13 @@ namespace Elrevo
             IndexLoadTask = Task.Run(() =>
             {
                 // The load is started but not awaited, so InitIcons is queued without waiting for
-                // it. IndexLoadTask completes once both calls are issued.
-                Repo.LoadIconsIndex().DoNotWait();
+                // it. IndexLoadTask completes once both calls are issued. The load reads at once, so
+                // a damaged index is known here; its notice is queued like InitIcons, after the
+                // window that shows it is made.
+                var load = Repo.LoadIconsIndex();
+                load.DoNotWait();
+                if (load.Exception?.InnerException is DatabaseCorruptedException)
+                    DispatcherHelper.RunAsync(() => Messenger.Default.Send(new DatabaseCorruptedMessage()));
                 DispatcherHelper.RunAsync(() => { IoC.Get<IconsListViewModel>().InitIcons(); });
                 // Views made before the index was read (the navbar's categories) fill themselves now.
                 Messenger.Default.Send(new SystemIconsLoadedMessage());
