@@ -118,7 +118,7 @@ namespace Elrevo
 
         /// <summary>
         /// Icons8Core's licence follows the signed-in account and its assets licence, which the
-        /// framework's services keep.
+        /// framework's services keep, until the plan that grants it expires.
         /// </summary>
         private static void UpdateCoreLicense()
         {
@@ -128,8 +128,8 @@ namespace Elrevo
                 Token = auth.Token,
                 Hash = auth.Token,
                 UserInfo = new UserInfo { Email = auth.Email },
-                LicenseInfo = IoC.Get<ILicenseService>().AssetsLicense.Active
-                    ? new LicenseInfo { ProductInfo = new ProductInfo { Name = "Assets" }, Expires = DateTime.MaxValue }
+                LicenseInfo = IoC.Get<ILicenseService>().AssetsLicense is { Active: true } assets
+                    ? new LicenseInfo { ProductInfo = new ProductInfo { Name = "Assets" }, Expires = assets.Expires }
                     : null
             };
         }

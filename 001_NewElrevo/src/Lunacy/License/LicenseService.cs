@@ -19,12 +19,17 @@ public interface ILicenseService
     LunacyEvent Updated { get; }
 }
 
+/// <param name="Expires">when the last plan that grants the licence expires: it is active until then.</param>
 /// <param name="MsStorePurchased">bought in the Microsoft Store; no store is sold through here.</param>
-public sealed record LicenseStatus(bool Active, bool MsStorePurchased = false);
+public sealed record LicenseStatus(DateTime Expires = default, bool MsStorePurchased = false)
+{
+    public bool Active => Expires > DateTime.Now;
+}
 
 /// <summary>
-/// The licences are what the signed-in account's subscriptions allow, read again at every sign-in
-/// and sign-out; signed out, or when they can't be read, none is active.
+/// The licences are what the signed-in account's unexpired subscriptions allow, read again at every
+/// sign-in and sign-out; signed out, or when they can't be read, none is active. A licence runs until
+/// the last plan that grants it expires.
 /// </summary>
 public sealed class LicenseService : ILicenseService
 {
@@ -38,27 +43,32 @@ public sealed class LicenseService : ILicenseService
             Refresh();
     }
 
-    public LicenseStatus AssetsLicense { get; private set; } = new(false);
+    public LicenseStatus AssetsLicense { get; private set; } = new();
 
-    public LicenseStatus PersonalCloudLicense { get; private set; } = new(false);
+    public LicenseStatus PersonalCloudLicense { get; private set; } = new();
 
     public LunacyEvent Updated { get; } = new();
 
     private async void Refresh()
     {
-        string?[] resources = [];
+        (DateTime Expires, string?[] Resources)[] plans = [];
         try
         {
             var subscriptions = await _authService.GetSubscriptions();
-            resources = (subscriptions.Docs ?? []).SelectMany(x => x.Products ?? []).SelectMany(x => x.Allowances ?? []).Select(x => x.Resource).ToArray();
+            // ExpireAt is in Unix milliseconds, as the account server's other times are.
+            plans = (subscriptions.Docs ?? []).Select(x => (DateTimeOffset.FromUnixTimeMilliseconds(x.ExpireAt).LocalDateTime,
+                (x.Products ?? []).SelectMany(p => p.Allowances ?? []).Select(a => a.Resource).ToArray())).ToArray();
         }
         catch (Exception e)
         {
             Logger.Log("Licence: " + e.Message, LogStatus.Error, "Auth");
         }
 
-        AssetsLicense = new(resources.Any(Icons8Allowances.Assets.Contains));
-        PersonalCloudLicense = new(resources.Any(Icons8Allowances.PersonalCloud.Contains));
+        AssetsLicense = Grant(plans, Icons8Allowances.Assets);
+        PersonalCloudLicense = Grant(plans, Icons8Allowances.PersonalCloud);
         Updated.InvokeForAllTabs();
     }
+
+    private static LicenseStatus Grant((DateTime Expires, string?[] Resources)[] plans, string[] allowed)
+        => new(plans.Where(x => x.Resources.Any(allowed.Contains)).Select(x => x.Expires).DefaultIfEmpty().Max());
 }
