@@ -1,6 +1,7 @@
 // A stand-in for the vendor's servers (not their code): the account API that 002's Icons8AuthClient and MsStoreAuth call.
 using System.Collections.Concurrent;
 using System.Security.Cryptography;
+using System.Text.Json;
 
 namespace Stubs.Server;
 
@@ -14,6 +15,11 @@ public static class AuthRoutes
     public record Credentials(string? Email, string? Password);
 
     public record SocialLogin(string? Token, string? Email, string? Password);
+
+    /// <summary>Subscription documents that a test's own call listed for an account, by e-mail.</summary>
+    private static readonly ConcurrentDictionary<string, JsonElement> Plans = new(StringComparer.OrdinalIgnoreCase);
+
+    public record Subscriptions(string? Email, JsonElement Docs);
 
     public static void MapAuthRoutes(this WebApplication app)
     {
@@ -54,9 +60,18 @@ public static class AuthRoutes
         app.MapGet("/user/v2", (HttpRequest request) =>
             Accounts.FromBearer(request) is { } account ? SignedIn(account) : Refuse("Unauthorized", 401)).RequireHost(Host);
 
-        // No paid plan: an account has no subscription documents.
+        // No paid plan: an account has no subscription documents, but those a test's own
+        // POST /_stub/subscriptions {"email": ..., "docs": [...]} to the stand-in's port lists.
         app.MapGet("/user/v2/subscriptions", (HttpRequest request) =>
-            Accounts.FromBearer(request) != null ? Results.Json(new { docs = Array.Empty<object>() }) : Refuse("Unauthorized", 401)).RequireHost(Host);
+            Accounts.FromBearer(request) is { } account
+                ? Results.Json(new { docs = Plans.TryGetValue(account.Email, out var docs) ? docs : (object)Array.Empty<object>() })
+                : Refuse("Unauthorized", 401)).RequireHost(Host);
+
+        app.MapPost("/_stub/subscriptions", (Subscriptions body) =>
+        {
+            Plans[body.Email ?? ""] = body.Docs;
+            return Results.Ok();
+        }).RequireHost(StubHost.TestHosts);
 
         // The store: no licence to restore; a signed-in account gets a purchase token.
         app.MapPost("/siteApi/payments/microsoft/restoreLicense", () =>

@@ -89,17 +89,37 @@ public class AccountTests(StubServerFixture stubs)
     }
 
     [Fact]
-    public async Task LicenceIsInactiveWithoutAPaidPlan()
+    public async Task LicenceIsInactiveWithoutAnUnexpiredPaidPlan()
     {
         var auth = NewAuthService(new LocalSettingsStorage(NewSettingsFile()));
         var licences = new LicenseService(auth);
         var updated = new TaskCompletionSource();
         licences.Updated.SubscribeGlobal(() => updated.TrySetResult());
+        var email = await NewAccount();
+        using var http = new HttpClient();
 
-        await auth.Login(await NewAccount(), Password);
-        await updated.Task.WaitAsync(TimeSpan.FromSeconds(20));
+        // The stand-in lists no plan until the test lists one, with an icon allowance, expiring at the given time.
+        async Task SignIn(long? expireAt = null)
+        {
+            if (expireAt != null)
+                (await http.PostAsJsonAsync(new Uri(stubs.Address, "_stub/subscriptions"),
+                    new { email, docs = new[] { new { expireAt, products = new[] { new { allowances = new[] { new { resource = "icon" } } } } } } })).EnsureSuccessStatusCode();
+            updated = new TaskCompletionSource();
+            await auth.Login(email, Password);
+            await updated.Task.WaitAsync(TimeSpan.FromSeconds(20));
+        }
 
+        await SignIn();
         Assert.False(licences.AssetsLicense.Active);
+        Assert.False(licences.PersonalCloudLicense.Active);
+
+        await SignIn(DateTimeOffset.Now.AddDays(-1).ToUnixTimeMilliseconds());
+        Assert.False(licences.AssetsLicense.Active);
+
+        var expireAt = DateTimeOffset.Now.AddDays(30).ToUnixTimeMilliseconds();
+        await SignIn(expireAt);
+        Assert.True(licences.AssetsLicense.Active);
+        Assert.Equal(expireAt, new DateTimeOffset(licences.AssetsLicense.Expires).ToUnixTimeMilliseconds());
         Assert.False(licences.PersonalCloudLicense.Active);
     }
 
