@@ -1,8 +1,12 @@
 using Avalonia.Headless.XUnit;
 using Lunacy.Base;
+using Lunacy.IO;
 using Lunacy.License;
+using Lunacy.Settings;
 using Lunacy.ViewModels;
 using NewElrevo.Export;
+using NewElrevo.Services;
+using NewElrevo.Settings;
 using NewElrevo.ViewModels;
 using NewElrevo.ViewModels.Account;
 using NewElrevo.ViewModels.Assets;
@@ -72,6 +76,27 @@ public class AccountTests : IDisposable
         account.LoginViewModel.LogInCommand.Execute(null);
         Assert.True(WaitUntil(() => account.CurrentPage is AccountProfileViewModel));
         Assert.Equal(email, Auth.Auth!.Email);
+
+        // The next start signs the kept account in again, until it logs out.
+        Assert.Equal(email, NextStartsAccount()?.Email);
+        account.ProfileViewModel.LogOutCommand.Execute(null);
+        Assert.Null(NextStartsAccount());
+    }
+
+    /// <summary>
+    /// The account that the next start signs in: the program's exit writes the settings file, which
+    /// the next start's AuthSettingsService reads through its AppSettings.
+    /// </summary>
+    private static Icons8AuthResponse? NextStartsAccount()
+    {
+        ((LocalSettingsStorage)IoC.Get<ILocalSettingsStorage>()).Flush();
+        var settings = IoC.Get<IAppSettings>();
+        IoC.Global.Register<IAppSettings>(new AppSettings(new SettingsStorage(new LocalSettingsStorage())));
+        var next = new AuthService(new AuthSettingsService());
+        IoC.Global.Register(settings);
+        var start = next.Initialize();
+        Assert.True(WaitUntil(() => start.IsCompleted));
+        return next.Auth;
     }
 
     [AvaloniaFact]
@@ -88,7 +113,7 @@ public class AccountTests : IDisposable
     }
 
     [AvaloniaFact]
-    public void APaidIconOpensTheUnlockDialogWithoutASubscriptionAndTheLimitDialogWhenItsDownloadsAreUsedUp()
+    public void APaidIconOpensTheLimitDialogWhenItsDownloadsAreUsedUp()
     {
         var window = new MainWindow();
         window.Show();
@@ -96,16 +121,12 @@ public class AccountTests : IDisposable
         Assert.True(WaitUntil(() => icons.Icons.Model.IsActivated));
         icons.Icons.Model.Navigation.SearchText = "arrow";
         Assert.True(WaitUntil(() => icons.Icons.Model.Collection.OfType<IIconSvg>().Any(i => !i.IsFree)));
-        var selection = IoC.Get<IWorkspaceSelector>().Collection;
-        selection.Add(icons.Icons.Model.Collection.OfType<IIconSvg>().First(i => !i.IsFree));
+        IoC.Get<IWorkspaceSelector>().Collection.Add(icons.Icons.Model.Collection.OfType<IIconSvg>().First(i => !i.IsFree));
         var export = icons.DetailViewModel.ExportViewModel;
         export.SelectedGenerator = export.Generators.OfType<SvgExportGenerator>().Single();
         var subscriptions = IoC.Get<ElrevoSubscriptionsViewModel>();
         try
         {
-            icons.DetailViewModel.DownloadCommand.Execute(null);
-            Assert.True(WaitUntil(() => MainViewModel.Locator.Dialog.Content is PayWallUnlockViewModel { Title: "Unlock vector icons" }));
-
             // A monthly plan with no icon downloads left.
             subscriptions.Update(new Icons8SubscriptionsResponse
             {

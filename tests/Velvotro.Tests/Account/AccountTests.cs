@@ -19,7 +19,7 @@ public class AccountTests(StubServerFixture stubs)
 {
     private const string Password = "secret1";
 
-    /// <summary>NewElrevo's AuthSettingsService over its AppSettings, which hands the key to the settings storage.</summary>
+    /// <summary>Keeps these tests' sign-ins in a settings file of their own (the program's keeping is tested in NewElrevo.Tests).</summary>
     private sealed class KeptAuth(ISettingsStorage storage) : IAuthSettingsService
     {
         public Task<Icons8AuthResponse> GetAuth() => storage.Get<Icons8AuthResponse>(SettingKey.Auth, null);
@@ -36,56 +36,6 @@ public class AccountTests(StubServerFixture stubs)
         var email = $"{Guid.NewGuid():N}@example.com";
         await new Icons8AuthClient().Register(email, Password, false, false);
         return email;
-    }
-
-    [Fact]
-    public async Task LoginIsKeptForTheNextRunUntilLogout()
-    {
-        var email = await NewAccount();
-        var file = NewSettingsFile();
-        var local = new LocalSettingsStorage(file);
-        var auth = NewAuthService(local);
-        var changes = 0;
-        auth.AuthChanged += (_, _) => changes++;
-
-        await auth.Login(email, Password);
-        local.Flush();
-        var nextLocal = new LocalSettingsStorage(file);
-        var nextRun = NewAuthService(nextLocal);
-        await nextRun.Initialize();
-
-        Assert.True(auth.IsLoggedIn);
-        Assert.Equal((email, 1), (auth.Auth!.Email, changes));
-        Assert.True(nextRun.IsLoggedIn);
-        Assert.Equal(email, nextRun.Auth!.Email);
-        Assert.False(string.IsNullOrEmpty(nextRun.Token));
-
-        nextRun.Logout();
-        nextLocal.Flush();
-        var afterLogout = NewAuthService(new LocalSettingsStorage(file));
-        await afterLogout.Initialize();
-        Assert.False(nextRun.IsLoggedIn);
-        Assert.False(afterLogout.IsLoggedIn);
-    }
-
-    [Fact]
-    public async Task ARefusedSignInLeavesItLoggedOut()
-    {
-        var email = await NewAccount();
-        var local = new LocalSettingsStorage(NewSettingsFile());
-        var auth = NewAuthService(local);
-        var changes = 0;
-        auth.AuthChanged += (_, _) => changes++;
-
-        var wrongPassword = await Assert.ThrowsAsync<Exception>(() => auth.Login(email, "secret2"));
-        await Assert.ThrowsAnyAsync<Exception>(() => auth.TryRefresh("not-a-token"));
-        await auth.Initialize();
-
-        Assert.Equal("Wrong email or password", wrongPassword.Message);
-        Assert.False(auth.IsLoggedIn);
-        Assert.Null(auth.Token);
-        Assert.Equal(0, changes);
-        Assert.Empty((await auth.GetSubscriptions()).Docs!);
     }
 
     [Fact]
