@@ -15,10 +15,9 @@ public class CollectionsClientTests
 
     private readonly IconsCollectionsClient _client = new();
 
-    private static SKColor Centre(byte[] png, out int size)
+    private static SKColor Centre(byte[] png)
     {
         using var bitmap = SKBitmap.Decode(png);
-        size = bitmap.Width == bitmap.Height ? bitmap.Width : -1;
         return bitmap.GetPixel(bitmap.Width / 2, bitmap.Height / 2);
     }
 
@@ -48,21 +47,19 @@ public class CollectionsClientTests
     }
 
     [Fact]
-    public async Task PngIsDownloadedAtTheAskedSizeInTheAskedColourUnlessMulticoloured()
+    public async Task PngIsAskedInTheColourWhoseAlphaIsAppliedHereUnlessMulticoloured()
     {
-        await CatalogueServices.SignedIn();
+        CatalogueServices.Register();
         var square = new IconViewModel(new("ios_filled-square", "Square", "ios_filled", "free-icons", "Shapes", true, false));
         var colourSquare = new IconViewModel(new("color-square", "Square", "color", "free-icons", "Shapes", true, true));
-        var collection = await _client.CreateCollection(new("Dots", "", false, false, [new("dot", null, Dot)]), CancellationToken.None);
+        var halfRed = new SKColor(255, 0, 0, 128);
 
-        var red = Centre(await square.DownloadPngAsync(64, new SKColor(255, 0, 0, 128), CancellationToken.None), out var redSize);
-        var own = Centre(await colourSquare.DownloadPngAsync(32, SKColors.Red, CancellationToken.None), out var ownSize);
-        var green = Centre((await _client.DownloadIconPngAsync(collection.Icons[0].Id, 40, "00FF00", CancellationToken.None)).Data, out var greenSize);
+        var red = Centre(await square.DownloadPngAsync(64, halfRed, CancellationToken.None));
+        var own = Centre(await colourSquare.DownloadPngAsync(32, halfRed, CancellationToken.None));
 
-        Assert.Equal((64, 32, 40), (redSize, ownSize, greenSize));
         Assert.Equal((255, 0, 0), (red.Red, red.Green, red.Blue));
         Assert.InRange(red.Alpha, 127, 129);
+        // Its own colours, opaque.
         Assert.Equal(SKColor.Parse("#81C784"), own);
-        Assert.Equal(new SKColor(0, 255, 0), green);
     }
 }

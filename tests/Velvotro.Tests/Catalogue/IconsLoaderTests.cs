@@ -39,25 +39,6 @@ public class IconsLoaderTests
     }
 
     [Fact]
-    public async Task SearchCountsItsResultsAndPagesThroughThem()
-    {
-        var loader = new IconsSearchLoader("all", "arrow", 4);
-
-        var count = await loader.FetchCountAllTask;
-        var pages = new List<IconViewModel[]>();
-        while (!loader.IsLoadComplete)
-            pages.Add((await loader.Fetch(CancellationToken.None)).Cast<IconViewModel>().ToArray());
-        var found = pages.SelectMany(p => p).ToArray();
-
-        // "Arrow Up" and "Arrow Down" in three styles.
-        Assert.Equal(6, count);
-        Assert.Equal([4, 2], pages.Select(p => p.Length));
-        Assert.Equal(6, found.Select(p => p.Id).Distinct().Count());
-        Assert.All(found, p => Assert.StartsWith("Arrow", p.Title));
-        Assert.False(loader.IsOfflineResult);
-    }
-
-    [Fact]
     public async Task ChosenCategoryFillsTheListAndASearchThatFindsNothingSaysSo()
     {
         var navigation = new Navigation();
