@@ -1,5 +1,6 @@
 using System.Xml.Linq;
 using Avalonia.Headless.XUnit;
+using Avalonia.Input;
 using Avalonia.Threading;
 using Lunacy.Base;
 using Lunacy.Common.Messages;
@@ -9,6 +10,7 @@ using Lunacy.License;
 using Lunacy.Mvvm;
 using Lunacy.Notifications;
 using Lunacy.ViewModels;
+using NewElrevo.Controls.Behaviors;
 using NewElrevo.Export;
 using NewElrevo.Settings;
 using NewElrevo.ViewModels;
@@ -158,15 +160,11 @@ public sealed class ExportTests : IDisposable
         var detail = await SelectIcons("Heart");
         Choose(detail.ExportViewModel, ".svg", 50);
 
-        // What WorkspaceSelectorDoDrop does before handing the files to the drag.
-        var target = new FileDoDropTargetExport();
-        detail.SetTargetExport(target);
-        var files = (await target.CreateFiles(IoC.Get<IWorkspaceSelector>(), IoC.Get<IExchangeService>().ExportInfo)).ToArray();
-        Assert.Equal(0, new FileInfo(Assert.Single(files)).Length);
-        await Run(() => detail.Download());
+        // What a drag of the grid hands on.
+        var file = Assert.Single((await WorkspaceSelectorDoDrop.Instance.GetDataObject(_window.StorageProvider)).TryGetFiles()!).Path.LocalPath;
 
-        Assert.Equal("50px", XDocument.Load(files[0]).Root!.Attribute("width")!.Value);
-        File.Delete(files[0]);
+        Assert.Equal("50px", XDocument.Load(file).Root!.Attribute("width")!.Value);
+        File.Delete(file);
     }
 
     [AvaloniaFact]
