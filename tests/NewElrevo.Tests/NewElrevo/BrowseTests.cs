@@ -13,6 +13,7 @@ using Lunacy.Base;
 using Lunacy.IO;
 using Lunacy.ViewModels;
 using NewElrevo.Controls.ColorPicker;
+using NewElrevo.Controls.SelectionBoxControl;
 using NewElrevo.Settings;
 using NewElrevo.ViewModels;
 using NewElrevo.ViewModels.Assets;
@@ -98,6 +99,7 @@ public class BrowseTests : IDisposable
     [AvaloniaFact]
     public void IconsAreBrowsedByStyleAndCategoryPagedOnScrollAndSearchedInAnIconsStyle()
     {
+        var window = ShowWindow();
         var icons = Open(Workspace.IconsAsset).Icons.Model;
         var navigation = icons.Navigation;
         navigation.Platforms.First(p => p.Code == "ios").ClickCommand.Execute(null);
@@ -105,10 +107,10 @@ public class BrowseTests : IDisposable
         navigation.Categories.First(p => p.Code == "arrows").ClickCommand.Execute(null);
         Assert.True(WaitUntil(() => Groups(icons).SequenceEqual(["Directional", "Circular"]) && navigation.Header == "Arrows"));
 
-        // "All" lists the style's categories five at a time; the next come when the list is scrolled to its end.
+        // "All" lists the style's categories five at a time; the next come when the grid is scrolled to its end.
         navigation.Categories[0].ClickCommand.Execute(null);
         Assert.True(WaitUntil(() => Groups(icons).Length == 5 && !icons.IsResetLoading));
-        icons.LoadMoreCommand.Execute(null);
+        window.GetVisualDescendants().OfType<SelectionBoxControl>().First(p => p.IsEffectivelyVisible).GetVisualDescendants().OfType<ScrollViewer>().First().ScrollToEnd();
         Assert.True(WaitUntil(() => Groups(icons).SequenceEqual(["Free Icons", "Arrows", "Weather", "Media", "Files", "Travel"])));
         Assert.True(icons.CurrentLoader.IsLoadComplete);
 
