@@ -1,9 +1,14 @@
 using System.Collections.ObjectModel;
 using System.Net;
+using Avalonia;
 using Avalonia.Controls;
+using Avalonia.Headless;
 using Avalonia.Headless.XUnit;
 using Avalonia.Input;
+using Avalonia.Input.Raw;
 using Avalonia.Threading;
+using Avalonia.VisualTree;
+using Lunacy.Abstract;
 using Lunacy.Base;
 using Lunacy.DTO.Icons;
 using Lunacy.Gdf.Abstract;
@@ -13,17 +18,18 @@ using Lunacy.Mvvm;
 using Lunacy.Notifications;
 using Lunacy.Services;
 using Lunacy.ViewModels;
-using NewElrevo.Controls.Behaviors;
 using NewElrevo.ViewModels;
 using NewElrevo.ViewModels.Account;
 using NewElrevo.ViewModels.Assets;
+using NewElrevo.Views;
 using Command = NewElrevo.Commands.Commands;
 
 namespace NewElrevo.Tests.NewElrevo;
 
 /// <summary>
-/// The collections jobs through the program's own view models and commands, as the side bar, the
-/// grid's menus and the drops call them, each test signed in to an account of its own on the stand-in.
+/// The collections jobs through the program's own view models and commands, as the side bar and the
+/// grid's menus call them, and its main window where a name is typed or a drop made, each test
+/// signed in to an account of its own on the stand-in.
 /// </summary>
 public class CollectionsTests : IDisposable
 {
@@ -60,20 +66,16 @@ public class CollectionsTests : IDisposable
     }
 
     [AvaloniaFact]
-    public void RenameInPlaceRenamesTheCollection()
+    public void RenameInPlaceRenamesTheCollection() => InWindow(window =>
     {
         SignIn();
         var collection = Create();
 
-        Run(Command.Rename, collection);
-        Assert.True(collection.RenameViewModel.IsRenameMode);
-        // What Enter does in the name's text box.
-        collection.RenameViewModel.NameValue = "Weather";
-        collection.RenameViewModel.IsRenameMode = false;
+        Rename(window, collection, "Weather");
 
         WaitUntil(() => collection.Name == "Weather");
         Assert.Equal("Weather", Server(collection.Id).Name);
-    }
+    });
 
     [AvaloniaFact]
     public void DeleteRemovesTheCollection()
@@ -119,21 +121,21 @@ public class CollectionsTests : IDisposable
     }
 
     [AvaloniaFact]
-    public void DroppingTheSelectionOnACollectionAddsIt()
+    public void DroppingTheSelectionOnACollectionAddsIt() => InWindow(window =>
     {
         SignIn();
         var collection = Create();
         Select(Icon("ios-star", "Star"));
 
         // The program's own drag carries a DataTransfer: the selection is dropped.
-        Assert.True(Drop(collection, target => new DragEventArgs(DragDrop.DropEvent, new DataTransfer(), target, default, KeyModifiers.None)));
+        Drop(window, collection, (at, type) => window.DragDrop(at, type, new DataTransfer(), DragDropEffects.Copy, RawInputModifiers.None));
 
         WaitUntil(() => collection.IconsCount == "1");
         Assert.Equal(["ios-star"], Server(collection.Id).Icons.Select(p => p.Id));
-    }
+    });
 
     [AvaloniaFact]
-    public void DroppingFilesImportsTheSvgFilesOnly()
+    public void DroppingFilesImportsTheSvgFilesOnly() => InWindow(window =>
     {
         MainWindowTests.CloseToasts();
         SignIn();
@@ -146,13 +148,13 @@ public class CollectionsTests : IDisposable
 #pragma warning disable CS0618
         var files = new DataObject();
         files.Set(DataFormats.FileNames, new[] { Path.Combine(folder, "dot.svg"), Path.Combine(folder, "note.txt") });
-        Assert.True(Drop(collection, target => new DragEventArgs(DragDrop.DropEvent, files, target, default, KeyModifiers.None)));
+        Drop(window, collection, (at, type) => window.DragDrop(at, type, files, DragDropEffects.Copy, RawInputModifiers.None));
 #pragma warning restore CS0618
 
         WaitUntil(() => IoC.Get<IToastService>() is ToastViewModel { Toast.Text: "note.txt not added: collections take SVG files only" });
         WaitUntil(() => collection.IconsCount == "1");
         Assert.Equal([(true, "dot")], Server(collection.Id).Icons.Select(p => (p.IsUserSource, p.Name)));
-    }
+    });
 
     [AvaloniaFact]
     public void AddIconsImportsTheChosenSvgFiles()
@@ -189,7 +191,7 @@ public class CollectionsTests : IDisposable
     }
 
     [AvaloniaFact]
-    public void RenameInPlaceRenamesAnIconOfTheOpenCollection()
+    public void RenameInPlaceRenamesAnIconOfTheOpenCollection() => InWindow(window =>
     {
         SignIn();
         var collection = Create(Icon("ios-circle", "Circle"));
@@ -197,13 +199,11 @@ public class CollectionsTests : IDisposable
         WaitUntil(() => Collections.Collection.Count == 1);
         var icon = (UserIconViewModel)Collections.Collection[0];
 
-        Run(Command.Rename, icon);
-        icon.RenameViewModel.NameValue = "Ring";
-        icon.RenameViewModel.IsRenameMode = false;
+        Rename(window, icon, "Ring");
 
         WaitUntil(() => icon.Title == "Ring");
         Assert.Equal(["Ring"], Server(collection.Id).Icons.Select(p => p.Name));
-    }
+    });
 
     [AvaloniaFact]
     public void DeleteRemovesAnIconOfTheOpenCollection()
@@ -331,11 +331,54 @@ public class CollectionsTests : IDisposable
         WaitUntil(() => IoC.Get<IWorkspaceNavigator>().CurrentLoaderElement == collection);
     }
 
-    /// <summary>Drops on the collection in the side bar.</summary>
-    private static bool Drop(IconsCollectionViewModel collection, Func<Border, DragEventArgs> drop)
+    /// <summary>
+    /// Runs the test in the program's main window (the start's news splash closed), which loads the
+    /// collections anew as its side bar's section opens.
+    /// </summary>
+    private static void InWindow(Action<MainWindow> test)
     {
-        var target = new Border { DataContext = collection };
-        return Wait(IconsCollectionsElrevoDropHandler.Instance.Execute(target, drop(target), null!, null!, null!));
+        var window = new MainWindow();
+        try
+        {
+            Reloaded(window.Show);
+            WaitUntil(() =>
+            {
+                MainViewModel.Locator.SplashScreen.Content?.CloseCommand.Execute(null);
+                return IoC.Get<INewsService>().Data != null;
+            });
+            test(window);
+        }
+        finally
+        {
+            window.Close();
+        }
+    }
+
+    /// <summary>The item's control once it shows: a collection in the side bar, an icon of the open collection in the grid.</summary>
+    private static Control Shown(MainWindow window, object item)
+    {
+        Control Find() => window.GetVisualDescendants().OfType<Control>().FirstOrDefault(p => p is ListBoxItem or TreeViewItem && p.DataContext == item && p.IsEffectivelyVisible);
+        WaitUntil(() => Find() != null);
+        return Find();
+    }
+
+    /// <summary>The item's Rename (from its menu), then the name typed in the name box that shows and Enter.</summary>
+    private static void Rename(MainWindow window, object item, string name)
+    {
+        Shown(window, item);
+        Run(Command.Rename, item);
+        WaitUntil(() => window.FocusManager!.GetFocusedElement() is TextBox { IsEffectivelyVisible: true } box && box.DataContext == item);
+        window.KeyTextInput(name);
+        window.KeyPress(Key.Enter, RawInputModifiers.None, PhysicalKey.Enter, null);
+    }
+
+    /// <summary>Drags onto the collection in the side bar and drops there.</summary>
+    private static void Drop(MainWindow window, IconsCollectionViewModel collection, Action<Point, RawDragEventType> drag)
+    {
+        var item = Shown(window, collection);
+        var at = item.TranslatePoint(new Point(item.Bounds.Width / 2, 20), window)!.Value;
+        drag(at, RawDragEventType.DragEnter);
+        drag(at, RawDragEventType.Drop);
     }
 
     /// <summary>As the menus do: the command runs when it can.</summary>
