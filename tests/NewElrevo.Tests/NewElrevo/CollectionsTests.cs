@@ -6,6 +6,7 @@ using Avalonia.Controls.Primitives;
 using Avalonia.Headless;
 using Avalonia.Headless.XUnit;
 using Avalonia.Input;
+using Avalonia.Input.Raw;
 using Avalonia.Threading;
 using Avalonia.VisualTree;
 using Lunacy.Abstract;
@@ -19,7 +20,6 @@ using Lunacy.Mvvm;
 using Lunacy.Notifications;
 using Lunacy.Services;
 using Lunacy.ViewModels;
-using NewElrevo.Controls.Behaviors;
 using NewElrevo.ViewModels;
 using NewElrevo.ViewModels.Account;
 using NewElrevo.ViewModels.Assets;
@@ -29,8 +29,9 @@ using Command = NewElrevo.Commands.Commands;
 namespace NewElrevo.Tests.NewElrevo;
 
 /// <summary>
-/// The collections jobs through the program's own view models and commands, as the side bar, the
-/// grid's menus and the drops call them, each test signed in to an account of its own on the stand-in.
+/// The collections jobs through the program's own view models and commands, as the side bar and the
+/// grid's menus call them, and its main window where a name is typed or a drop made, each test
+/// signed in to an account of its own on the stand-in.
 /// </summary>
 public class CollectionsTests : IDisposable
 {
@@ -67,20 +68,16 @@ public class CollectionsTests : IDisposable
     }
 
     [AvaloniaFact]
-    public void RenameInPlaceRenamesTheCollection()
+    public void RenameInPlaceRenamesTheCollection() => InWindow(window =>
     {
         SignIn();
         var collection = Create();
 
-        Run(Command.Rename, collection);
-        Assert.True(collection.RenameViewModel.IsRenameMode);
-        // What Enter does in the name's text box.
-        collection.RenameViewModel.NameValue = "Weather";
-        collection.RenameViewModel.IsRenameMode = false;
+        Rename(window, collection, "Weather");
 
         WaitUntil(() => collection.Name == "Weather");
         Assert.Equal("Weather", Server(collection.Id).Name);
-    }
+    });
 
     [AvaloniaFact]
     public void DeleteRemovesTheCollection()
@@ -126,21 +123,21 @@ public class CollectionsTests : IDisposable
     }
 
     [AvaloniaFact]
-    public void DroppingTheSelectionOnACollectionAddsIt()
+    public void DroppingTheSelectionOnACollectionAddsIt() => InWindow(window =>
     {
         SignIn();
         var collection = Create();
         Select(Icon("ios-star", "Star"));
 
         // The program's own drag carries a DataTransfer: the selection is dropped.
-        Assert.True(Drop(collection, target => new DragEventArgs(DragDrop.DropEvent, new DataTransfer(), target, default, KeyModifiers.None)));
+        Drop(window, collection, (at, type) => window.DragDrop(at, type, new DataTransfer(), DragDropEffects.Copy, RawInputModifiers.None));
 
         WaitUntil(() => collection.IconsCount == "1");
         Assert.Equal(["ios-star"], Server(collection.Id).Icons.Select(p => p.Id));
-    }
+    });
 
     [AvaloniaFact]
-    public void DroppingFilesImportsTheSvgFilesOnly()
+    public void DroppingFilesImportsTheSvgFilesOnly() => InWindow(window =>
     {
         MainWindowTests.CloseToasts();
         SignIn();
@@ -153,13 +150,13 @@ public class CollectionsTests : IDisposable
 #pragma warning disable CS0618
         var files = new DataObject();
         files.Set(DataFormats.FileNames, new[] { Path.Combine(folder, "dot.svg"), Path.Combine(folder, "note.txt") });
-        Assert.True(Drop(collection, target => new DragEventArgs(DragDrop.DropEvent, files, target, default, KeyModifiers.None)));
+        Drop(window, collection, (at, type) => window.DragDrop(at, type, files, DragDropEffects.Copy, RawInputModifiers.None));
 #pragma warning restore CS0618
 
         WaitUntil(() => IoC.Get<IToastService>() is ToastViewModel { Toast.Text: "note.txt not added: collections take SVG files only" });
         WaitUntil(() => collection.IconsCount == "1");
         Assert.Equal([(true, "dot")], Server(collection.Id).Icons.Select(p => (p.IsUserSource, p.Name)));
-    }
+    });
 
     [AvaloniaFact]
     public void AddIconsImportsTheChosenSvgFiles()
@@ -196,7 +193,7 @@ public class CollectionsTests : IDisposable
     }
 
     [AvaloniaFact]
-    public void RenameInPlaceRenamesAnIconOfTheOpenCollection()
+    public void RenameInPlaceRenamesAnIconOfTheOpenCollection() => InWindow(window =>
     {
         SignIn();
         var collection = Create(Icon("ios-circle", "Circle"));
@@ -204,13 +201,11 @@ public class CollectionsTests : IDisposable
         WaitUntil(() => Collections.Collection.Count == 1);
         var icon = (UserIconViewModel)Collections.Collection[0];
 
-        Run(Command.Rename, icon);
-        icon.RenameViewModel.NameValue = "Ring";
-        icon.RenameViewModel.IsRenameMode = false;
+        Rename(window, icon, "Ring");
 
         WaitUntil(() => icon.Title == "Ring");
         Assert.Equal(["Ring"], Server(collection.Id).Icons.Select(p => p.Name));
-    }
+    });
 
     [AvaloniaFact]
     public void DeleteRemovesAnIconOfTheOpenCollection()
@@ -305,62 +300,36 @@ public class CollectionsTests : IDisposable
     }
 
     [AvaloniaFact]
-    public void AFirstCollectionOpensWithTheWindowsBarsAndStaysOpenAcrossTabs()
+    public void AFirstCollectionOpensWithTheWindowsBarsAndStaysOpenAcrossTabs() => InWindow(window =>
     {
-        var window = new MainWindow();
-        window.Show();
-        try
+        SignIn();
+        Control[] bars = [window.FindControl<WorkspaceLeftSideBarView>("LeftSideBar")!, window.FindControl<WorkspaceTopBarView>("WorkspaceBar")!,
+            window.FindControl<WorkspaceRightSideBarView>("RightSideBar")!];
+        // The collection, its title in the top bar and its icon in the workspace, with the bars.
+        void Open()
         {
-            WaitUntil(() =>
-            {
-                MainViewModel.Locator.SplashScreen.Content?.CloseCommand.Execute(null);
-                return IoC.Get<INewsService>().Data != null;
-            });
-            SignIn();
-            Control[] bars = [window.FindControl<WorkspaceLeftSideBarView>("LeftSideBar")!, window.FindControl<WorkspaceTopBarView>("WorkspaceBar")!,
-                window.FindControl<WorkspaceRightSideBarView>("RightSideBar")!];
-            T Shown<T>(Func<T, bool> which) where T : Control
-            {
-                T? found = null;
-                WaitUntil(() => (found = window.GetVisualDescendants().OfType<T>().FirstOrDefault(p => p.IsEffectivelyVisible && which(p))) != null);
-                return found!;
-            }
-            void Click(Control control)
-            {
-                var point = control.TranslatePoint(new Point(control.Bounds.Width / 2, control.Bounds.Height / 2), window)!.Value;
-                window.MouseDown(point, MouseButton.Left);
-                window.MouseUp(point, MouseButton.Left);
-            }
-            // The collection, its title in the top bar and its icon in the workspace, with the bars.
-            void Open()
-            {
-                Shown<TextBlock>(p => p.Text == "Collection 1" && bars[1].IsVisualAncestorOf(p));
-                Shown<IconControl>(p => p.DataContext is UserIconViewModel { Title: "Circle" });
-                Assert.All(bars, p => Assert.True(p.IsVisible));
-            }
-
-            Select(Icon("ios-circle", "Circle"));
-            Click(Shown<Button>(p => p.Content is "+ Create collection"));
-            WaitUntil(() => List.Count == 1 && List[0].IconsCount == "1");
-            Click(Shown<ListBoxItem>(p => p.DataContext == List[0]));
-            Open();
-
-            var workspace = MainViewModel.Locator.WorkspaceViewModel;
-            Click(Shown<TabStripItem>(p => p.DataContext == workspace.PhotosAsset));
-            WaitUntil(() => workspace.SelectedAsset == workspace.PhotosAsset);
-            Click(Shown<TabStripItem>(p => p.DataContext == workspace.IconsAsset));
-            Open();
-
-            // Another account with no collections, signed in on that page: the page's own notice, and the bars.
-            SignIn();
-            WaitUntil(() => MainViewModel.Locator.Notification.Content is IconsCollectionEmptyNotificationMessage);
+            Shown<TextBlock>(window, p => p.Text == "Collection 1" && bars[1].IsVisualAncestorOf(p));
+            Shown<IconControl>(window, p => p.DataContext is UserIconViewModel { Title: "Circle" });
             Assert.All(bars, p => Assert.True(p.IsVisible));
         }
-        finally
-        {
-            window.Close();
-        }
-    }
+
+        Select(Icon("ios-circle", "Circle"));
+        Click(window, Shown<Button>(window, p => p.Content is "+ Create collection"));
+        WaitUntil(() => List.Count == 1 && List[0].IconsCount == "1");
+        Click(window, Shown(window, List[0]));
+        Open();
+
+        var workspace = MainViewModel.Locator.WorkspaceViewModel;
+        Click(window, Shown<TabStripItem>(window, p => p.DataContext == workspace.PhotosAsset));
+        WaitUntil(() => workspace.SelectedAsset == workspace.PhotosAsset);
+        Click(window, Shown<TabStripItem>(window, p => p.DataContext == workspace.IconsAsset));
+        Open();
+
+        // Another account with no collections, signed in on that page: the page's own notice, and the bars.
+        SignIn();
+        WaitUntil(() => MainViewModel.Locator.Notification.Content is IconsCollectionEmptyNotificationMessage);
+        Assert.All(bars, p => Assert.True(p.IsVisible));
+    });
 
     private static IIConsCollectionsClient Client => IoC.Get<IIConsCollectionsClient>();
 
@@ -415,11 +384,61 @@ public class CollectionsTests : IDisposable
         WaitUntil(() => IoC.Get<IWorkspaceNavigator>().CurrentLoaderElement == collection);
     }
 
-    /// <summary>Drops on the collection in the side bar.</summary>
-    private static bool Drop(IconsCollectionViewModel collection, Func<Border, DragEventArgs> drop)
+    /// <summary>Runs the test in the program's main window (the start's news splash closed).</summary>
+    private static void InWindow(Action<MainWindow> test)
     {
-        var target = new Border { DataContext = collection };
-        return Wait(IconsCollectionsElrevoDropHandler.Instance.Execute(target, drop(target), null!, null!, null!));
+        var window = new MainWindow();
+        try
+        {
+            window.Show();
+            WaitUntil(() =>
+            {
+                MainViewModel.Locator.SplashScreen.Content?.CloseCommand.Execute(null);
+                return IoC.Get<INewsService>().Data != null;
+            });
+            test(window);
+        }
+        finally
+        {
+            window.Close();
+        }
+    }
+
+    /// <summary>The window's first control of the kind that shows and fits, once it shows.</summary>
+    private static T Shown<T>(MainWindow window, Func<T, bool> which) where T : Control
+    {
+        T? found = null;
+        WaitUntil(() => (found = window.GetVisualDescendants().OfType<T>().FirstOrDefault(p => p.IsEffectivelyVisible && which(p))) != null);
+        return found!;
+    }
+
+    /// <summary>The item's control once it shows: a collection in the side bar, an icon of the open collection in the grid.</summary>
+    private static Control Shown(MainWindow window, object item) => Shown<Control>(window, p => p is ListBoxItem or TreeViewItem && p.DataContext == item);
+
+    private static void Click(MainWindow window, Control control)
+    {
+        var point = control.TranslatePoint(new Point(control.Bounds.Width / 2, control.Bounds.Height / 2), window)!.Value;
+        window.MouseDown(point, MouseButton.Left);
+        window.MouseUp(point, MouseButton.Left);
+    }
+
+    /// <summary>The item's Rename (from its menu), then the name typed in the name box that shows and Enter.</summary>
+    private static void Rename(MainWindow window, object item, string name)
+    {
+        Shown(window, item);
+        Run(Command.Rename, item);
+        WaitUntil(() => window.FocusManager!.GetFocusedElement() is TextBox { IsEffectivelyVisible: true } box && box.DataContext == item);
+        window.KeyTextInput(name);
+        window.KeyPress(Key.Enter, RawInputModifiers.None, PhysicalKey.Enter, null);
+    }
+
+    /// <summary>Drags onto the collection in the side bar and drops there.</summary>
+    private static void Drop(MainWindow window, IconsCollectionViewModel collection, Action<Point, RawDragEventType> drag)
+    {
+        var item = Shown(window, collection);
+        var at = item.TranslatePoint(new Point(item.Bounds.Width / 2, 20), window)!.Value;
+        drag(at, RawDragEventType.DragEnter);
+        drag(at, RawDragEventType.Drop);
     }
 
     /// <summary>As the menus do: the command runs when it can.</summary>
