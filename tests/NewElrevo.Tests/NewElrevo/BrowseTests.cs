@@ -104,6 +104,8 @@ public class BrowseTests : IDisposable
         var navigation = icons.Navigation;
         navigation.Platforms.First(p => p.Code == "ios").ClickCommand.Execute(null);
         Assert.True(WaitUntil(() => navigation.SelectedPlatform.Code == "ios" && navigation.Categories.Count > 1));
+        // The stand-in's retired styles are left out.
+        Assert.DoesNotContain(navigation.Platforms, p => IconPlatformViewModel.IgnoredPlatformCodes[1..].Contains(p.Code));
         navigation.Categories.First(p => p.Code == "arrows").ClickCommand.Execute(null);
         Assert.True(WaitUntil(() => Groups(icons).SequenceEqual(["Directional", "Circular"]) && navigation.Header == "Arrows"));
 

@@ -11,7 +11,7 @@ using Velvotro.Auth;
 
 namespace Velvotro.Tests.Catalogue;
 
-/// <summary>The services the catalogue and collections code takes from IoC, as the program registers them.</summary>
+/// <summary>The services the catalogue code takes from IoC, as the program registers them.</summary>
 internal static class CatalogueServices
 {
     private sealed class AuthInMemory : IAuthSettingsService
@@ -34,16 +34,6 @@ internal static class CatalogueServices
         IoC.Global.Register(new ElrevoSubscriptionsViewModel());
         IoC.Global.Register<IPurchaseClient>(new ElrevoPurchaseClient(api));
         IconViewModel.EditColor = SKColors.Black;
-        return auth;
-    }
-
-    /// <summary>Registers them, signed in to a new account of the stand-in.</summary>
-    public static async Task<AuthService> SignedIn()
-    {
-        var auth = Register();
-        var email = $"{Guid.NewGuid():N}@example.com";
-        await new Icons8AuthClient().Register(email, "secret1", false, false);
-        await auth.Login(email, "secret1");
         return auth;
     }
 }

@@ -1,19 +1,13 @@
-using Lunacy.Common.Messages;
-using Lunacy.Mvvm;
 using Lunacy.ViewModels;
-using NewElrevo.ViewModels.Subscriptions;
+using SkiaSharp;
 using Velvotro.Tests.Stubs;
 
 namespace Velvotro.Tests.Catalogue;
 
-/// <summary>Browsing and searching the icon catalogue of the stand-in through the framework's loaders.</summary>
+/// <summary>Browsing the icon catalogue of the stand-in through the framework's loaders, and its PNG downloads.</summary>
 [Collection(StubServerCollection.Name)]
 public class IconsLoaderTests
 {
-    private sealed class Navigation : IconNavigationBaseViewModel;
-
-    private sealed class Icons(Navigation navigation) : LoaderBaseViewModel(navigation, new ElrevoSubscriptionsViewModel(), true);
-
     public IconsLoaderTests() => CatalogueServices.Register();
 
     private static string[] Titles(ILoaderElement element) => ((IconSubcategoryViewModel)element).Collection.Select(p => p.Title).ToArray();
@@ -38,29 +32,25 @@ public class IconsLoaderTests
         Assert.All(first.Concat(second).SelectMany(p => ((IconSubcategoryViewModel)p).Collection), p => Assert.Equal("ios", p.Platform));
     }
 
-    [Fact]
-    public async Task ChosenCategoryFillsTheListAndASearchThatFindsNothingSaysSo()
+    private static SKColor Centre(byte[] png)
     {
-        var navigation = new Navigation();
-        var icons = new Icons(navigation);
-        async Task Updated(Action change)
-        {
-            var updated = new TaskCompletionSource<LoaderEventArgs>();
-            navigation.Updated += (_, args) => updated.TrySetResult(args);
-            change();
-            await (await updated.Task.WaitAsync(TimeSpan.FromSeconds(20))).ResetCompletedTask;
-        }
+        using var bitmap = SKBitmap.Decode(png);
+        return bitmap.GetPixel(bitmap.Width / 2, bitmap.Height / 2);
+    }
 
-        Assert.True(await navigation.Init());
-        await Updated(() => Messenger.Default.Send(new IconsNavigationMessage("ios", "arrows")));
-        var found = icons.Collection.ToArray();
-        await Updated(() => navigation.SearchText = "no such icon");
+    [Fact]
+    public async Task PngIsAskedInTheColourWhoseAlphaIsAppliedHereUnlessMulticoloured()
+    {
+        var square = new IconViewModel(new("ios_filled-square", "Square", "ios_filled", "free-icons", "Shapes", true, false));
+        var colourSquare = new IconViewModel(new("color-square", "Square", "color", "free-icons", "Shapes", true, true));
+        var halfRed = new SKColor(255, 0, 0, 128);
 
-        Assert.DoesNotContain(navigation.Platforms, p => IconPlatformViewModel.IgnoredPlatformCodes[1..].Contains(p.Code));
-        Assert.Equal(("ios", "arrows"), (navigation.SelectedPlatform.Code, navigation.SelectedCategory.Code));
-        Assert.Equal(["Directional", "Circular"], found.Select(p => ((IconSubcategoryViewModel)p).Title));
-        Assert.Empty(icons.Collection);
-        Assert.Equal(AssetStatus.EmptySearchResults, icons.Status);
-        Assert.IsType<IconsSearchLoader>(icons.CurrentLoader);
+        var red = Centre(await square.DownloadPngAsync(64, halfRed, CancellationToken.None));
+        var own = Centre(await colourSquare.DownloadPngAsync(32, halfRed, CancellationToken.None));
+
+        Assert.Equal((255, 0, 0), (red.Red, red.Green, red.Blue));
+        Assert.InRange(red.Alpha, 127, 129);
+        // Its own colours, opaque.
+        Assert.Equal(SKColor.Parse("#81C784"), own);
     }
 }
