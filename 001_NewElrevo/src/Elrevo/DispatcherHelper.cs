@@ -45,8 +45,7 @@ namespace Elrevo
         {
             if (_dispatcher.CheckAccess())
             {
-                action();
-                return Task.CompletedTask;
+                return action();
             }
             return _dispatcher.BeginInvoke(action).Task;
         }
