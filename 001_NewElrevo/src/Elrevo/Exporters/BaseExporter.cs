@@ -81,7 +81,7 @@ namespace Elrevo.Exporters
                 using (StreamWriter textWriter = new StreamWriter(stream))
                 {
                     var svg = GetIconSvg("svg", icon, color);
-                    textWriter.Write(ApplyColor(svg, color));
+                    textWriter.Write(svg);
                     // Flush before ToArray, or the text still buffered in the writer is missing
                     // from the returned bytes.
                     textWriter.Flush();
@@ -142,7 +142,15 @@ namespace Elrevo.Exporters
                     }
 
                     // A null or empty result counts as failure, and destPath is not written.
-                    byte[] exportedIconData = ConvertFromSvg(tempSvgPath, outputFormat, width, height);
+                    byte[] exportedIconData;
+                    try
+                    {
+                        exportedIconData = ConvertFromSvg(tempSvgPath, outputFormat, width, height);
+                    }
+                    finally
+                    {
+                        File.Delete(tempSvgPath);
+                    }
                     
                     
                     if (exportedIconData == null || exportedIconData.Length == 0) { return false; }
@@ -304,7 +312,7 @@ namespace Elrevo.Exporters
                 if (!string.IsNullOrEmpty(element.Value))
                 {
                     // E.g. "{fill:#e7e7e7;opacity:.5}" becomes "{fill:#123456;opacity:.5}".
-                    element.Value = StyleRegex.Replace(element.Value, match => ReplaceColorInStyle(match.Value, hexColor));
+                    element.Value = StyleRegex.Replace(element.Value, match => "{" + ReplaceColorInStyle(match.Groups[1].Value, hexColor) + "}");
                 }
             }
 
