@@ -195,7 +195,7 @@ namespace Elrevo.Exporters
                         }
 
                         // Row padding: w=48 writes 6 mask bytes plus 2 zeros, 8 in all.
-                        for (int i = 0; i < (w / 8) % 4; i++) writer.Write((byte)0);
+                        for (int i = 0; i < (4 - (w / 8) % 4) % 4; i++) writer.Write((byte)0);
                     }
                 }
                 data = stream.ToArray();

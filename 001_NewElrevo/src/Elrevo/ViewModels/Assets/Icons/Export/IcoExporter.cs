@@ -163,7 +163,7 @@ public class IcoExporter
                 }
                 writer.Write(b);
             }
-            for (int j = 0; j < w / 8 % 4; j++)
+            for (int j = 0; j < (4 - w / 8 % 4) % 4; j++)
             {
                 writer.Write((byte)0);
             }
