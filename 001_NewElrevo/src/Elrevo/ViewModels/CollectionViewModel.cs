@@ -291,6 +291,11 @@ public class CollectionViewModel : ViewModelBase
 			IconViewModel[] source = data.GetData("icons8svg") as IconViewModel[];
 			UploadIcons(source.Select((IconViewModel i) => i.Icon));
 		}
+		else if (formats.Contains(DataFormats.FileDrop))
+		{
+			string[] source3 = data.GetData(DataFormats.FileDrop) as string[];
+			UploadSvg(source3?.Select((string f) => new FileInfo(f)));
+		}
 		else if (formats.Contains("FileName"))
 		{
 			string[] source2 = data.GetData("FileName") as string[];
