@@ -313,7 +313,7 @@ namespace Elrevo.ViewModels
                 if (Icons8Core.IsAuthentificated)
                     _syncService.RemoveIconFromCollection(message.Collection, message.Icon);
                 _repository.SaveIconsIndex();
-            }).ConfigureAwait(false);
+            });
 
             // After the background removal, the selected collection's icons are reshown and its
             // selection message is re-sent.
