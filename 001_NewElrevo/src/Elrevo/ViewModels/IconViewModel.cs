@@ -150,7 +150,7 @@ namespace Elrevo.ViewModels
                 color = $"/{System.Drawing.ColorTranslator.ToHtml(System.Drawing.Color.FromArgb(currentColor.A, currentColor.R, currentColor.G, currentColor.B)).TrimStart('#')}";
             }
 
-            string iconLink = $"///png.velvotro.com/{iconName}/{platformName}/{size}" + color;
+            string iconLink = $"https://png.velvotro.com/{iconName}/{platformName}/{size}" + color;
 
             ClipboardHelper.SetText(iconLink);
         }
