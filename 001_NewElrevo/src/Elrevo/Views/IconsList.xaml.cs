@@ -32,9 +32,9 @@ public partial class IconsList
 
     void IconsList_OnDrop(object sender, DragEventArgs e) {
         var formats = e.Data.GetFormats();
-        // Only drops that carry the "FileName" format are handled; any other drop is ignored.
-        if (formats.Contains("FileName")) {
-            var dataStr = e.Data.GetData("FileName") as string[];
+        // Only drops that carry the file drop or "FileName" format are handled; any other drop is ignored.
+        if (formats.Contains(DataFormats.FileDrop) || formats.Contains("FileName")) {
+            var dataStr = (e.Data.GetData(DataFormats.FileDrop) ?? e.Data.GetData("FileName")) as string[];
             if (DataContext is IconsListViewModel vm) {
                 var collection = vm.SelectedCollection;
                 // With no collection selected, the dropped files are not added anywhere.
