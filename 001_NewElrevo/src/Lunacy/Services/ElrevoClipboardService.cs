@@ -498,7 +498,7 @@ public class ElrevoClipboardService : IClipboardService
         nodes = null;
         // The marker format proves the clipboard has not been overwritten since the copy; the
         // layers themselves live only in this process, through _layers.
-        if (formats.All(x => x != LunacyClipboardFormat) || _layers == null)
+        if (formats.All(x => x != LunacyClipboardFormat && x != "LunacyData") || _layers == null)
             return false;
         nodes = _layers.Select(x =>
             {
