@@ -172,7 +172,7 @@ public class SelectAllCommand : OpCommandBase
             // which is caught, logged and falls back to the top-level elements.
             if (Elements.FirstOrDefault() is IconSubcategoryViewModel)
                 return Elements
-                    .Cast<IconSubcategoryViewModel>().SelectMany(p => p.Collection);
+                    .Cast<IconSubcategoryViewModel>().SelectMany(p => p.Collection).ToList();
         }
         catch (Exception e)
         {
