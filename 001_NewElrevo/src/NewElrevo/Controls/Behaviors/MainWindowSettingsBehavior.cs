@@ -266,7 +266,11 @@ namespace NewElrevo.Controls.Behaviors
 
             var model = _settingsSettings.Get(ElrevoSettings.MainWindow);
 
-            AssociatedObject.Position = _position = new PixelPoint((int)model.Left, (int)model.Top);
+            // If the position is not finite, the current position is kept.
+            if (double.IsFinite(model.Left) && double.IsFinite(model.Top))
+                AssociatedObject.Position = _position = new PixelPoint((int)model.Left, (int)model.Top);
+            else
+                _position = AssociatedObject.Position;
 
             // If the size is not finite, the current size is kept and _size stays default.
             if (!double.IsNaN(model.Width) && !double.IsInfinity(model.Width) &&
