@@ -61,7 +61,8 @@ public class WorkspaceSelectorDoDrop : IDoDrop
             {
                 // Stops in an attached debugger, then skips the file, so the transfer may hold
                 // fewer files than were created.
-                Debugger.Break();
+                if (Debugger.IsAttached)
+                    Debugger.Break();
                 Logger.Log("Storage file is null: " + fileName);
             }
             else
