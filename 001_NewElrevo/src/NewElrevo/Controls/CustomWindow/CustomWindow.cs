@@ -166,16 +166,19 @@ public class CustomWindow : Window
 
     #region Constructors
 
+    static CustomWindow()
+    {
+        // This registers one class-wide handler on the shared Changed observable, and it serves
+        // every window instance.
+        DialogContentProperty.Changed.AddClassHandler<CustomWindow>((o, e) => o.DialogContentChanged(e));
+    }
+
     public CustomWindow()
     {
         _hideCommand = new CustomWindowCommand(_ => Hide());
         _minimizeCommand = new CustomWindowCommand(_ => WindowState = WindowState.Minimized);
         _maximizeCommand = new CustomWindowCommand(_ => WindowState = WindowState.Maximized);
         _restoreCommand = new CustomWindowCommand(_ => WindowState = WindowState.Normal);
-        
-        // This registers a class-wide handler each time a window is constructed, so every new
-        // instance adds another subscription to the shared Changed observable.
-        DialogContentProperty.Changed.AddClassHandler<CustomWindow>((o, e) => o.DialogContentChanged(e));
     }
 
     #endregion

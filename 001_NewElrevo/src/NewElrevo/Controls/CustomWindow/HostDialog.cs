@@ -63,13 +63,15 @@ public class HostDialog : ContentControl
     private ContentPresenter? _contentPresenter;
 
     /// <summary>
-    /// This registers a class-wide IsOpen handler per constructed instance, so each new HostDialog
-    /// adds another subscription to the shared Changed observable.
+    /// This registers one class-wide IsOpen handler, and it serves every HostDialog.
     /// </summary>
-    public HostDialog()
+    static HostDialog()
     {
         IsOpenProperty.Changed.AddClassHandler<HostDialog>((o, e) => o.IsOpenChanged(e));
-        
+    }
+
+    public HostDialog()
+    {
         // Open is allowed only while closed and Close only while open. IsOpenChanged raises
         // CanExecuteChanged so bound controls re-query these.
         _openCommand = new CustomWindowCommand(Open, _ => !IsOpen);
