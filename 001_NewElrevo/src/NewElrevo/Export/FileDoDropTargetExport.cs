@@ -21,7 +21,8 @@ public class FileDoDropTargetExport : ITargetExport
         var exportDataArray = await sourceExport.GetExportData(exportInfo);
         // Stored so the later export calls fill exactly these files; a second call replaces the
         // earlier set.
-        _fileDropDataArray = exportDataArray.Select(p => CreateFileData(p, exportInfo)).ToArray();
+        _fileDropDataArray = exportDataArray?.Select(p => CreateFileData(p, exportInfo)).ToArray()
+            ?? Array.Empty<FileDropData>();
         return _fileDropDataArray.Select(p => p.FileName);
     }
 
