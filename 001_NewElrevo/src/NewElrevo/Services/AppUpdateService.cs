@@ -242,7 +242,7 @@ namespace NewElrevo.Services
 		}
 
 		private bool IsUpdateAvailable()
-			=> (!_settingsService.AppUpdate.BetaUpdates && _environmentService.AppVariant != AppVariantType.Devtool)
+			=> (!_settingsService.AppUpdate.BetaUpdates && _environmentService.AppVariant != AppVariantType.Devtool && _remoteBuildVersion != _currentBuildVersion)
 			   || _remoteBuildVersion > _currentBuildVersion;
 
 		private async Task DownloadNewVersionInfo(bool manual)
