@@ -189,11 +189,11 @@ namespace NewElrevo.Services
 		private void ShowUpdateToast()
 		{
 			string version = IoC.Get<IAppUpdateService>().NewAppVersion;
-			IoC.Get<IToastService>().Show(new ActionToast(ToastIconType.Update, $"Elrevo {version} is available!", "Update", () =>
+			IoC.Get<IToastService>().Show(new ActionToast(ToastIconType.Update, $"Elrevo {version} is available!", "Update", async () =>
 			{
 				try
 				{
-					InstallUpdate();
+					await InstallUpdateAsync();
 				}
 				catch (Exception e)
 				{
@@ -331,6 +331,11 @@ namespace NewElrevo.Services
 		}
 
 		public async void InstallUpdate()
+		{
+			await InstallUpdateAsync();
+		}
+
+		private async Task InstallUpdateAsync()
 		{
 			GoogleAnalytics.Default.Custom("install_update");
 			switch (_environmentService.AppVariant)

@@ -224,11 +224,11 @@ namespace NewElrevo.Services
             string newVersion = IoC.Get<IAppUpdateService>().NewAppVersion;
             var toast =
                 new ActionToast(
-                    ToastIconType.UpdateAvailable, "Elrevo " + newVersion + " is available!", "Update", () =>
+                    ToastIconType.UpdateAvailable, "Elrevo " + newVersion + " is available!", "Update", async () =>
                     {
                         try
                         {
-                            InstallUpdate();
+                            await InstallUpdateAsync();
                         }
                         catch (Exception ex)
                         {
@@ -387,6 +387,11 @@ namespace NewElrevo.Services
         }
 
         public async void InstallUpdate()
+        {
+            await InstallUpdateAsync();
+        }
+
+        private async Task InstallUpdateAsync()
         {
             BasicAnalytics.Default.Custom("install_update");
             if (_environmentService.AppVariant is AppVariantType.MsStore)
