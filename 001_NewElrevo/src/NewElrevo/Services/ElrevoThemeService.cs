@@ -121,9 +121,8 @@ public class ElrevoThemeService : IThemeService
 
         TextColor = GetColor("TextColor");
 
-        // ThemeChanged fires only while _initial is still false, which means only on the first
-        // call that gets past the headless check.
-        if (!_initial)
+        // ThemeChanged fires on every call after the first one that gets past the headless check.
+        if (_initial)
             ThemeChanged.InvokeForAllTabs();
 
         _initial = true;

@@ -115,7 +115,7 @@ namespace NewElrevo.Services
             ComponentPreviewBackgroundColor = GetColor("ComponentPreviewBackgroundColor");
             SelectionHighlightForegroundColor = GetColor(_appSettings.DarkMode ? "BlackColor" : "WhiteColor");
 
-            if (!_initial) ThemeChanged.InvokeForAllTabs();
+            if (_initial) ThemeChanged.InvokeForAllTabs();
             _initial = true;
         }
 
