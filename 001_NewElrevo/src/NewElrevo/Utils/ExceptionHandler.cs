@@ -38,7 +38,8 @@ public static class ExceptionHandler
     {
         var ex = (Exception)e.ExceptionObject;
         // Pauses only when a debugger is attached.
-        Debugger.Break();
+        if (Debugger.IsAttached)
+            Debugger.Break();
         HandleException(ex);
     }
 
@@ -63,7 +64,8 @@ public static class ExceptionHandler
             }
         }
 
-        Debugger.Break();
+        if (Debugger.IsAttached)
+            Debugger.Break();
         // Marking observed keeps the runtime from treating the fault as unhandled.
         e.SetObserved();
         HandleException(ex);
@@ -97,7 +99,8 @@ public static class ExceptionHandler
 
     public static async void HandleInitCrash(Exception ex)
     {
-        Debugger.Break();
+        if (Debugger.IsAttached)
+            Debugger.Break();
         // Second argument marks the exception as fatal.
         GoogleAnalytics.Default.Exception(ex, true);
 
