@@ -34,7 +34,7 @@ public class IconsCollectionMenuItemsViewModel : NotifyItemCollectionViewModel<I
     {
         // The separator goes in when the first collection arrives and comes out when the last one
         // is removed, moving the insert position between 1 and 2.
-        if (TupleList.Count == 1)
+        if (TupleList.Count == 1 && !Items.Contains(_menuSeparator))
         {
             Items.Insert(1, _menuSeparator);
             InsertStartIndex = 2;
