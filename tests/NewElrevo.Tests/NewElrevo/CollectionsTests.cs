@@ -163,18 +163,21 @@ public class CollectionsTests : IDisposable
     {
         SignIn();
         var collection = Create();
+        var other = Create();
         var file = Path.Combine(Directory.CreateTempSubdirectory().FullName, "peak.svg");
         File.WriteAllText(file, Dot);
 
         WithDialogs(new Chosen([file]), () =>
         {
-            // The side bar's "Add icons".
+            // The side bar's "Add icons", each collection's menu item asked whether it can run.
             Assert.True(collection.ImportCommand.CanExecute(null));
+            Assert.True(other.ImportCommand.CanExecute(null));
             collection.ImportCommand.Execute(null);
             WaitUntil(() => collection.IconsCount == "1");
         });
 
         Assert.Equal(["peak"], Server(collection.Id).Icons.Select(p => p.Name));
+        Assert.Equal("Empty", other.IconsCount);
     }
 
     [AvaloniaFact]

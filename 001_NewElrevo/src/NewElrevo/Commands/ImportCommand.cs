@@ -12,7 +12,8 @@ namespace NewElrevo.Commands
         private ITargetExport _targetExport;
 
         /// <summary>
-        /// CanExecute picks the target. Execute relies on it having run first.
+        /// CanExecute picks the target. Execute takes its own target, or else relies on CanExecute
+        /// having run first.
         /// </summary>
         protected override bool CanExecute(ITargetExport targetExport) => CanImport(targetExport);
 
@@ -20,7 +21,7 @@ namespace NewElrevo.Commands
         {
             // Imports .svg files chosen in a file dialog.
             var sourceExport = new FileDialogSourceExport(".svg");
-            await IoC.Get<ExportProgressViewModel>().Run(sourceExport, _targetExport);
+            await IoC.Get<ExportProgressViewModel>().Run(sourceExport, targetExport ?? _targetExport);
         }
 
         private bool CanImport(ITargetExport targetExport)

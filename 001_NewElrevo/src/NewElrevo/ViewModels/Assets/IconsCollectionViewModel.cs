@@ -226,7 +226,7 @@ namespace NewElrevo.ViewModels.Assets
 
         public ICommand ImportCommand => _importCommand ??= Make(() =>
             {
-                Commands.Commands.Import.Execute(null);
+                Commands.Commands.Import.Execute(new IconsCollectionsTargetExport(this));
             }, 
             () => Commands.Commands.Import.CanExecute(new IconsCollectionsTargetExport(this)));
 
