@@ -55,7 +55,8 @@ public abstract class NotifyItemCollectionViewModel<TModel, TItem> : ViewModelBa
 	private (TModel, TItem)? GetTupleValueByModel(TModel model)
 	{
 		// Important that this method always returns same item by model
-		return TupleList.FirstOrDefault(p => (object)p.Model == (object)model);
+		var index = TupleList.FindIndex(p => (object)p.Model == (object)model);
+		return index < 0 ? ((TModel, TItem)?)null : TupleList[index];
 
 	}
 
