@@ -85,7 +85,7 @@ namespace Velvotro.Controls
             if (e.Key != Key.Return)
                 return;
 
-            if (!(DataContext is CustomSizeItemViewModel vm)) return;
+            if (!(((FrameworkElement)sender).DataContext is CustomSizeItemViewModel vm)) return;
             if (!vm.IsInputMode)
                 return;
 
