@@ -122,7 +122,14 @@ namespace Velvotro.Exporters
                     stream.Write(svgData);
                 }
 
-                data = ConvertFromSvg(svgFile, outputFormat, width, height);
+                try
+                {
+                    data = ConvertFromSvg(svgFile, outputFormat, width, height);
+                }
+                finally
+                {
+                    File.Delete(svgFile);
+                }
 
                 // Only SVG output is rewritten, turning rgb() colours into hex.
                 if (outputFormat == "svg")
@@ -311,7 +318,7 @@ namespace Velvotro.Exporters
                 if (!string.IsNullOrEmpty(xElement.Value))
                 {
                     xElement.Value = StyleRegex.Replace(xElement.Value,
-                                                        match => ReplaceColorInStyle(match.Value, hexColor));
+                                                        match => "{" + ReplaceColorInStyle(match.Groups[1].Value, hexColor) + "}");
                 }
             }
 
@@ -353,9 +360,12 @@ namespace Velvotro.Exporters
             {
                 return null;
             }
-            // The rewrite works on raw bytes for every format, so any 0D 0A pair in the output is
-            // collapsed.
-            pngData = Replace(pngData, new byte[] { 0x0D, 0x0A }, new byte[] { 0x0A });//fix windows CRLF to file from rsvg-convert and be able to override the original one
+            // Only SVG output is rewritten on raw bytes, so each 0D 0A pair in it is collapsed.
+            // Binary formats are left as they are.
+            if (outputFormat == "svg")
+            {
+                pngData = Replace(pngData, new byte[] { 0x0D, 0x0A }, new byte[] { 0x0A });//fix windows CRLF to file from rsvg-convert and be able to override the original one
+            }
             return pngData;
         }
        
