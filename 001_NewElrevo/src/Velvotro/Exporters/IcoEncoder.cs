@@ -158,7 +158,7 @@ namespace Velvotro.Exporters
                             writer.Write(b);
                         }
 
-                        for (int i = 0; i < (width / 8) % 4; i++)
+                        for (int i = 0; i < (4 - (width / 8) % 4) % 4; i++)
                         {
                             writer.Write((byte)0);
                         }
@@ -234,7 +234,7 @@ namespace Velvotro.Exporters
 
             #region Writing actual data
 
-            foreach (var i in imageData.OrderBy(i => i.Key).Select(i => i.Value))
+            foreach (var i in _Images.Select(img => imageData[img.PixelWidth]))
             {
                 writer.Write(i);
             }
