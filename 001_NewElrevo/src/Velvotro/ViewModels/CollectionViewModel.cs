@@ -239,9 +239,9 @@ namespace Velvotro.ViewModels
                 var iconsFromJs = data.GetData("icons8svg") as IconViewModel[];
                 UploadIcons(iconsFromJs.Select(i => i.GetIcon()));
             }
-            else if (formats.Contains("FileName"))
+            else if (formats.Contains(DataFormats.FileDrop) || formats.Contains("FileName"))
             {
-                var fileNames = data.GetData("FileName") as string[];
+                var fileNames = (data.GetData(DataFormats.FileDrop) ?? data.GetData("FileName")) as string[];
                 UploadSvg(fileNames.Select(f => new FileInfo(f)));
             }
             Messenger.Default.Send(new RegisterToStoreInCloudMessage());
