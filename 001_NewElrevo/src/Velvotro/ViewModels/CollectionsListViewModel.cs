@@ -216,9 +216,12 @@ namespace Velvotro.ViewModels
 
         private async Task UploadLocalCollections()
         {
+            var serverCollections = await Task.Run(() => _syncService.LoadCollections());
+            if (serverCollections == null) return;
             var newCollections = Collections
                 .Select(x => x.Collection)
-                .Where(x => x != null && !x.IsDefault && x.Id == null);
+                .Where(x => x != null && !x.IsDefault && serverCollections.All(s => s.Id != x.Id))
+                .ToArray();
             // Collections are uploaded one after another; each waits for the previous one.
             foreach (var collection in newCollections)
             {
