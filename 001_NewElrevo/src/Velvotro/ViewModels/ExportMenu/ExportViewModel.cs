@@ -97,6 +97,7 @@ namespace Velvotro.ViewModels.ExportMenu
             // the buy panel.
             IsLicensed = !AppCore.LicenseIsFree;
             LoadSettings();
+            SelectedIndex = GetSelectedIndex();
 
             // Rebuilds Size0..Size5 as new items for the Any platform. The restored static
             // selection is then reapplied from SelectedIndex.
