@@ -237,7 +237,7 @@ namespace Velvotro.ViewModels
                 // dropped. Opaque red becomes the segment "/FF0000".
                 color = "/" + System.Drawing.ColorTranslator.ToHtml(System.Drawing.Color.FromArgb(c.A, c.R, c.G, c.B)).TrimStart('#');
             }
-            var link = "///png.velvotro.com/" + iconName + "/" + platform + "/" + size + color;
+            var link = "https://png.velvotro.com/" + iconName + "/" + platform + "/" + size + color;
             // Clipboard calls need an STA thread, so the copy runs on the UI dispatcher.
             DispatcherHelper.RunAsync(() => System.Windows.Forms.Clipboard.SetText(link));
         }
