@@ -75,9 +75,10 @@ namespace Velvotro.ViewModels
         }
 
         /// <summary>
-        /// The array length becomes FirstLoadCount, the larger of the list count and maxCount, and
-        /// slots beyond the list stay null and are filtered out. Example: 300 icons with maxCount
-        /// 1000 give 300 icons and FirstLoadCount 1000, while 1500 icons give 1500 and 1500.
+        /// The array length is the larger of the list count and maxCount, and slots beyond the
+        /// list stay null and are filtered out. FirstLoadCount becomes the number of icons copied.
+        /// Example: 300 icons with maxCount 1000 give 300 icons and FirstLoadCount 300, while 1500
+        /// icons give 1500 and 1500.
         /// </summary>
         private IEnumerable<Icon> SafeCopyIcons(int maxCount = -1)
         {
@@ -87,10 +88,12 @@ namespace Velvotro.ViewModels
                 FirstLoadCount = maxCount;
             }
             var yy = new Icon[FirstLoadCount];
-            for (var i = 0; i < Math.Min(FirstLoadCount, _icons.Count); i++)
+            var i = 0;
+            for (; i < Math.Min(FirstLoadCount, _icons.Count); i++)
             {
                 yy[i] = _icons[i];
             }
+            FirstLoadCount = i;
 
             return yy.Where(x => x != null);
         }
