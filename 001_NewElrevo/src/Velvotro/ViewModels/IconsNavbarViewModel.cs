@@ -119,6 +119,7 @@ namespace Velvotro.ViewModels
             // The platform is reset to Any through the field, so the category setter sends the
             // only category message.
             _selectedPlatformViewModel = Platforms[0];
+            RaisePropertyChanged(nameof(SelectedPlatformViewModel));
             SelectedCategory = category;
             Messenger.Default.Send(new PlatformSelectedMessage());
         }
