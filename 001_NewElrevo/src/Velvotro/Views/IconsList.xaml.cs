@@ -177,10 +177,10 @@ namespace Velvotro.Views
 
         private void IconsList_OnDrop(object sender, DragEventArgs e)
         {
-            if (e.Data.GetFormats().Contains("FileName"))
+            if (e.Data.GetDataPresent(DataFormats.FileDrop) || e.Data.GetFormats().Contains("FileName"))
             {
                 // files is null if the data is not a string array.
-                var files = e.Data.GetData("FileName") as string[];
+                var files = (e.Data.GetData(DataFormats.FileDrop) ?? e.Data.GetData("FileName")) as string[];
                 Messenger.Default.Send(new AddUserIconsToCollectionMessage(files));
             }
         }
