@@ -32,4 +32,14 @@ public class IconsModelTests
         Assert.Equal(["house"], copy.Tags);
         Assert.True(copy.IsSvgDataLoaded);
     }
+
+    [Fact]
+    public void ACloneForACollectionTakesTheNewIdAndLeavesTheCataloguesIcon()
+    {
+        var icon = new Icon { Id = "42", Name = "home", Platform = IconStyleType.Color };
+
+        var clone = icon.Clone("c1");
+
+        Assert.Equal(("42", "c1", "home", IconStyleType.Color), (icon.Id, clone.Id, clone.Name, clone.Platform));
+    }
 }

@@ -89,12 +89,22 @@ namespace Velvotro.Icons.Common.Model
         }
 
         /// <summary>
-        /// A shallow copy: the clone shares the IconIndex, SearchIndex and Tags references with
-        /// this icon.
+        /// A shallow copy apart from IconIndex, which is copied: the clone shares the SearchIndex
+        /// and Tags references with this icon.
         /// </summary>
         public Icon Clone(string newId)
         {
             var r = (Icon)MemberwiseClone();
+            r.IconIndex = new IconIndexData
+            {
+                Id = IconIndex.Id,
+                Platform = IconIndex.Platform,
+                Popularity = IconIndex.Popularity,
+                CategoryNumber = IconIndex.CategoryNumber,
+                SvgStart = IconIndex.SvgStart,
+                SvgLength = IconIndex.SvgLength,
+                SvgSLength = IconIndex.SvgSLength
+            };
             r.Id = newId;
             return r;
         }
