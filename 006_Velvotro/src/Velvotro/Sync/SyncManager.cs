@@ -78,7 +78,16 @@ namespace Velvotro.Sync
                 // A fresh source per run, so a result set by a previous run does not complete
                 // waiters on this one.
                 CompletionSource = new TaskCompletionSource<bool>();
-                await UpdateLocalDatabase();
+                try
+                {
+                    await UpdateLocalDatabase();
+                }
+                catch
+                {
+                    IsRunning = false;
+                    CompletionSource?.TrySetResult(false);
+                    throw;
+                }
                 // IsRunning is false here only if it was cleared from outside during the update;
                 // OnApplyRevision has then already saved the index.
                 if (IsRunning) {
