@@ -202,13 +202,13 @@ public class CollectionViewModel : ViewModelBase
 		_applyRename = applyRename;
 		_collectionsListViewModel = collectionsListViewModel;
 		_deleteCollection = deleteCollection;
-		_repository = IoC.Get<NewUserRepository>(null);
-		_syncService = IoC.Get<ISyncService>(null);
-		CreateCollectionCommand = new RelayCommand(createCollection, null);
-		DeleteCommand = new RelayCommand(OnDeleteExecute, null);
-		SyncCollectionCommand = new RelayCommand(syncCollections, null);
-		ShareCommand = new RelayCommand(OnShareCommand, null);
-		UploadSvgCommand = new RelayCommand(OnUploadSvgFilesCommand, null);
+		_repository = IoC.Get<NewUserRepository>();
+		_syncService = IoC.Get<ISyncService>();
+		CreateCollectionCommand = new RelayCommand(createCollection);
+		DeleteCommand = new RelayCommand(OnDeleteExecute);
+		SyncCollectionCommand = new RelayCommand(syncCollections);
+		ShareCommand = new RelayCommand(OnShareCommand);
+		UploadSvgCommand = new RelayCommand(OnUploadSvgFilesCommand);
 	}
 
 	private void OnDeleteExecute()
@@ -277,7 +277,7 @@ public class CollectionViewModel : ViewModelBase
 				Application.Current.Dispatcher.BeginInvoke((Action)delegate
 				{
 					RaisePropertyChanged(propName);
-				}, DispatcherPriority.Loaded, Array.Empty<object>());
+				}, DispatcherPriority.Loaded);
 			}
 		});
 	}
@@ -288,25 +288,25 @@ public class CollectionViewModel : ViewModelBase
 		// The in-app icon format is checked first, so it wins over a file list in the same drop.
 		if (formats.Contains("icons8svg"))
 		{
-			IconViewModel[] source = data.GetData("icons8svg") as IconViewModel[];
-			UploadIcons(source.Select((IconViewModel i) => i.Icon));
+			IconViewModel[] icons = data.GetData("icons8svg") as IconViewModel[];
+			UploadIcons(icons.Select(i => i.Icon));
 		}
 		else if (formats.Contains(DataFormats.FileDrop))
 		{
-			string[] source3 = data.GetData(DataFormats.FileDrop) as string[];
-			UploadSvg(source3?.Select((string f) => new FileInfo(f)));
+			string[] fileNames = data.GetData(DataFormats.FileDrop) as string[];
+			UploadSvg(fileNames?.Select(f => new FileInfo(f)));
 		}
 		else if (formats.Contains("FileName"))
 		{
-			string[] source2 = data.GetData("FileName") as string[];
-			UploadSvg(source2.Select((string f) => new FileInfo(f)));
+			string[] fileNames = data.GetData("FileName") as string[];
+			UploadSvg(fileNames.Select(f => new FileInfo(f)));
 		}
 		Messenger.Default.Send(new RegisterToStoreInCloudMessage());
 	}
 
 	public async void Paste(IconViewModel[] serviceCopiedIcons)
 	{
-		UploadIcons(serviceCopiedIcons.Select((IconViewModel i) => i.Icon));
+		UploadIcons(serviceCopiedIcons.Select(i => i.Icon));
 		// UploadIcons is async void and cannot be awaited, so selection is re-sent after a fixed
 		// 500 ms.
 		await Task.Delay(500);
@@ -346,17 +346,17 @@ public class CollectionViewModel : ViewModelBase
 		}
 		try
 		{
-			IEnumerable<Icon> source = await Task.Run(() => CloneAndSelectIcons(ref newIcons));
+			IEnumerable<Icon> clones = await Task.Run(() => CloneAndSelectIcons(ref newIcons));
 			// Adding runs after the await, back on the calling context. Any failure is swallowed
 			// and adds nothing.
-			List<Icon> list = source.ToList();
-			Collection.Icons.AddRange(list);
+			List<Icon> cleanIcons = clones.ToList();
+			Collection.Icons.AddRange(cleanIcons);
 			Task.Run(delegate
 			{
 				// Server sync runs only when signed in, but the local index is always saved.
 				if (Icons8Core.IsAuthentificated)
 				{
-					_syncService.AddIconsToCollection(list.ToArray(), Collection);
+					_syncService.AddIconsToCollection(cleanIcons.ToArray(), Collection);
 				}
 				_repository.SaveIconsIndex();
 			}).DoNotWait();
@@ -375,23 +375,23 @@ public class CollectionViewModel : ViewModelBase
 		newIcons = newIcons.Select(CloneIconForCollection);
 		if (Collection.Icons != null)
 		{
-			newIcons = newIcons.Where((Icon x) => Collection.Icons.All((Icon y) => x.Svg != y.Svg));
+			newIcons = newIcons.Where(x => Collection.Icons.All(y => x.Svg != y.Svg));
 		}
 		return newIcons.ToList();
 	}
 
 	private static Icon CloneIconForCollection(Icon icon)
 	{
-		Icon icon2 = icon.Clone(Guid.NewGuid().ToString());
-		if (!icon2.IsSvgDataLoaded)
+		Icon clone = icon.Clone(Guid.NewGuid().ToString());
+		if (!clone.IsSvgDataLoaded)
 		{
-			icon2.Svg = IconsApp.Repo.GetIconString(icon, getVariationIfPossible: true);
+			clone.Svg = IconsApp.Repo.GetIconString(icon, getVariationIfPossible: true);
 			if (icon.IconIndex.SvgSLength > 0)
 			{
-				icon2.SvgS = IconsApp.Repo.GetIconString(icon, getVariationIfPossible: false);
+				clone.SvgS = IconsApp.Repo.GetIconString(icon, getVariationIfPossible: false);
 			}
 		}
-		return icon2;
+		return clone;
 	}
 
 	private void TryApplyRename()
@@ -431,10 +431,10 @@ public class CollectionViewModel : ViewModelBase
 		return Task.Run(delegate
 		{
 			// A null link means failure and leaves Link unset.
-			string text = _syncService.ShareCollection(Collection);
-			if (text != null)
+			string link = _syncService.ShareCollection(Collection);
+			if (link != null)
 			{
-				Collection.Link = text;
+				Collection.Link = link;
 				return true;
 			}
 			return false;
