@@ -254,8 +254,8 @@ namespace Elrevo.Exporters
             if (doc.Root == null) return doc.ToString();
 
             // Find all elements with a fill attribute and set its value to the new color
-            var styleElements = doc.Root.XPathSelectElements("//*[@fill]");
-            foreach (XElement element in styleElements)
+            var fillElements = doc.Root.XPathSelectElements("//*[@fill]");
+            foreach (XElement element in fillElements)
             {
                 XAttribute fill = element.Attribute("fill");
                 // there may be empty fills (we don't want/care to change those)
@@ -306,8 +306,8 @@ namespace Elrevo.Exporters
             }
 
             // for svg, if we have a "style" XML element, set the fill color in the style element.
-            var styleElements2 = doc.Root.XPathSelectElements("//svg:style", ns);
-            foreach (XElement element in styleElements2)
+            var styleElements = doc.Root.XPathSelectElements("//svg:style", ns);
+            foreach (XElement element in styleElements)
             {
                 if (!string.IsNullOrEmpty(element.Value))
                 {

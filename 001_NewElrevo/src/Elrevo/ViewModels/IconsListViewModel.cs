@@ -977,13 +977,13 @@ namespace Elrevo.ViewModels
                 // The continuation runs on a pool thread, so Icons is read off the UI thread here.
                 await task.ConfigureAwait(false);
 
-                var icons2 = Icons.ToArray();
+                var currentIcons = Icons.ToArray();
 
                 // A newer clear started within the 30 seconds supersedes this one, and that newer
                 // clear handles the cleanup.
                 if (task == _clearTask)
                 {
-                    var toClear = icons.Except(icons2);
+                    var toClear = icons.Except(currentIcons);
                     foreach (var icon in toClear)
                     {
                         icon?.ClearIconData();

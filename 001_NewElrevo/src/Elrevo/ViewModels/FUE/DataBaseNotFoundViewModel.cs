@@ -33,10 +33,10 @@ namespace Elrevo.ViewModels.FUE
                 try
                 {
                     var dbPath = Icons8Core.FileSystem.GetDataBaseDirectory().FullName;
-                    var fi1 = new FileInfo(Path.Combine(dbPath, "FullIcons.ldb"));
-                    var ii1 = new FileInfo(Path.Combine(dbPath, "FullIconsIndex.ldb"));
+                    var iconsFile = new FileInfo(Path.Combine(dbPath, "FullIcons.ldb"));
+                    var indexFile = new FileInfo(Path.Combine(dbPath, "FullIconsIndex.ldb"));
 
-                    bool visible = !fi1.Exists || !ii1.Exists || ii1.Length < 1024*1024 || fi1.Length < 200*1024*1024;
+                    bool visible = !iconsFile.Exists || !indexFile.Exists || indexFile.Length < 1024*1024 || iconsFile.Length < 200*1024*1024;
                     if (visible) NewsViewModel.IsBlocked = true;
 
                     return visible;
