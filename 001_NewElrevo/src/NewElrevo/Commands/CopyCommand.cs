@@ -21,9 +21,9 @@ namespace NewElrevo.Commands
 
         protected override bool CanExecute()
         {
-            var list = IoC.Get<IWorkspaceSelector>().Collection.OfType<IIconSvg>().ToList();
+            var selectedIcons = IoC.Get<IWorkspaceSelector>().Collection.OfType<IIconSvg>().ToList();
             // An empty selection, or one with any icon that cannot be exported, disables copying.
-            return list.Count > 0 && list.All(p => p.IsExportable);
+            return selectedIcons.Count > 0 && selectedIcons.All(p => p.IsExportable);
         }
 
         protected override void Execute()

@@ -30,10 +30,10 @@ namespace NewElrevo.Commands
             // which can repeat an existing name after deletions.
             var newName = $"Collection {iconsCollectionsViewModel.IconsCollections.Count + 1}";
             // The new collection is filled with the SVG icons currently selected and may be empty.
-            var enumerable = IoC.Get<IWorkspaceSelector>().Collection
+            var addIconRequests = IoC.Get<IWorkspaceSelector>().Collection
                 .OfType<IIconSvg>()
                 .Select(IconsCollectionViewModel.CreateAddIconRequest);
-            await IconsCollectionViewModel.Create(newName, enumerable.ToArray());
+            await IconsCollectionViewModel.Create(newName, addIconRequests.ToArray());
         }
     }
 }

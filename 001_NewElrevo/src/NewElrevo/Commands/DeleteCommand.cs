@@ -31,16 +31,16 @@ namespace NewElrevo.Commands
             }
             else
             {
-                var parameter = IoC.Get<IWorkspaceSelector>();
-                if (parameter != null && parameter.CanDelete())
+                var selector = IoC.Get<IWorkspaceSelector>();
+                if (selector != null && selector.CanDelete())
                 {
-                    _deletable = parameter;
+                    _deletable = selector;
                 }
                 else
                 {
-                    var deletable1 = IoC.Get<IWorkspaceNavigator>().CurrentLoaderElement as IDeletable;
-                    if (deletable1 != null && deletable1.CanDelete())
-                        _deletable = deletable1;
+                    var openElement = IoC.Get<IWorkspaceNavigator>().CurrentLoaderElement as IDeletable;
+                    if (openElement != null && openElement.CanDelete())
+                        _deletable = openElement;
                 }
             }
             return _deletable != null;

@@ -54,16 +54,16 @@ namespace NewElrevo.Commands
             }
             else
             {
-                var parameter = IoC.Get<IWorkspaceSelector>();
-                if (parameter != null && parameter.CanExport())
+                var selector = IoC.Get<IWorkspaceSelector>();
+                if (selector != null && selector.CanExport())
                 {
-                    _sourceExport = parameter;
+                    _sourceExport = selector;
                 }
                 else
                 {
-                    var sourceExport1 = IoC.Get<IWorkspaceNavigator>().CurrentLoaderElement as ISourceExport;
-                    if (sourceExport1 != null && sourceExport1.CanExport())
-                        _sourceExport = sourceExport1;
+                    var openElement = IoC.Get<IWorkspaceNavigator>().CurrentLoaderElement as ISourceExport;
+                    if (openElement != null && openElement.CanExport())
+                        _sourceExport = openElement;
                 }
             }
             return _sourceExport != null;
