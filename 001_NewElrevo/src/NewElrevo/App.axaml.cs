@@ -62,13 +62,13 @@ namespace NewElrevo
 
         private void RestoreWindow()
         {
-            var app = (Current.ApplicationLifetime as IClassicDesktopStyleApplicationLifetime);
-            var w = app.MainWindow;
-            w.Show();
+            var lifetime = (Current.ApplicationLifetime as IClassicDesktopStyleApplicationLifetime);
+            var mainWindow = lifetime.MainWindow;
+            mainWindow.Show();
             // Clears a minimized or maximized state after showing the window.
-            w.WindowState = WindowState.Normal;
-            w.BringIntoView();
-            w.Focus();
+            mainWindow.WindowState = WindowState.Normal;
+            mainWindow.BringIntoView();
+            mainWindow.Focus();
         }
 
         private void OnCloseAppMessage(CloseAppMessage obj)

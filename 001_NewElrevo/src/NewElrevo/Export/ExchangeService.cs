@@ -64,8 +64,8 @@ public sealed class ExchangeService : IExchangeService
         catch (Exception ex)
         {
             var workspaceNavigator = IoC.Get<IWorkspaceNavigator>();
-            var e = workspaceNavigator.Navigator;
-            Logger.Log($"navigator: {e}, Export from {sourceExport} to {targetExport}: {ex}", LogStatus.Error);
+            var navigator = workspaceNavigator.Navigator;
+            Logger.Log($"navigator: {navigator}, Export from {sourceExport} to {targetExport}: {ex}", LogStatus.Error);
             IoC.Get<IToastService>()
                 .Show(new Toast(ToastIconType.Question, "Download failed. Please try again"));
         }

@@ -107,10 +107,10 @@ public abstract class NotifyItemCollectionViewModel<TModel, TItem> : ViewModelBa
 	{
 		// Removes only the tracked items, so any entries placed before InsertStartIndex stay in
 		// Items.
-		foreach (var (template, item) in TupleList)
+		foreach (var (model, item) in TupleList)
 		{
 			Items.Remove(item);
-			OnRemove(template, item);
+			OnRemove(model, item);
 		}
 
 		TupleList.Clear();
@@ -128,7 +128,7 @@ public abstract class NotifyItemCollectionViewModel<TModel, TItem> : ViewModelBa
 		return default;
 	}
 
-	protected virtual void OnRemove(TModel iconsCollectionViewModel, TItem item)
+	protected virtual void OnRemove(TModel model, TItem item)
 	{
 	}
 }

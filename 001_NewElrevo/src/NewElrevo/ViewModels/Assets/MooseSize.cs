@@ -87,15 +87,15 @@ public sealed class MooseSize : AssetSize
 		{
 			if (kv.Value != null)
 			{
-				int width2 = (int)kv.Value.Width;
-				int height2 = (int)kv.Value.Height;
+				int width = (int)kv.Value.Width;
+				int height = (int)kv.Value.Height;
 				if (DataUrlArray.Contains(kv.Key))
 				{
-					yield return new MooseSize(kv.Key, width2, height2, manyAssetSelected);
+					yield return new MooseSize(kv.Key, width, height, manyAssetSelected);
 				}
 				else if (!manyAssetSelected && kv.Key == qualityMediaFormat)
 				{
-					yield return new MooseSize(kv.Key, width2, height2, manyAssetSelected)
+					yield return new MooseSize(kv.Key, width, height, manyAssetSelected)
 					{
 						IsHighQuality = true
 					};

@@ -65,8 +65,8 @@ public class NewsViewModel : ViewModelBase, ISplashScreen
 		_news = IoC.Get<INewsService>().Data;
 		try
 		{
-			using HttpClient wc = new HttpClient();
-			await using Stream stream = await wc.GetStreamAsync(_news.ImageUrl);
+			using HttpClient client = new HttpClient();
+			await using Stream stream = await client.GetStreamAsync(_news.ImageUrl);
 			using MemoryStream ms = new MemoryStream();
 			await stream.CopyToAsync(ms);
 			ms.Position = 0;
