@@ -273,8 +273,8 @@ public class ElrevoClipboardService : IClipboardService
 
         // Lines are split on CRLF only and empty lines are skipped; a line that is not an absolute
         // URI throws and ends the whole file read through the catch.
-        var list = data.Split("\r\n").Where(u => !string.IsNullOrEmpty(u));
-        foreach (var line in list)
+        var lines = data.Split("\r\n").Where(u => !string.IsNullOrEmpty(u));
+        foreach (var line in lines)
         {
             var uri = new Uri(line);
             yield return OperatingSystem.IsLinux() ? Uri.UnescapeDataString(uri.AbsolutePath) : uri.AbsolutePath;
@@ -287,12 +287,12 @@ public class ElrevoClipboardService : IClipboardService
         xmlDocument.LoadXml(xmlText);
         // A missing root element or no matching nodes yields an empty sequence; XML that cannot be
         // parsed throws to the caller.
-        var f = xmlDocument.DocumentElement?.SelectNodes("/plist/array/string");
-        if (f is null)
+        var nodes = xmlDocument.DocumentElement?.SelectNodes("/plist/array/string");
+        if (nodes is null)
             yield break;
-        for (var i = 0; i < f.Count; i++)
+        for (var i = 0; i < nodes.Count; i++)
         {
-            var item = f[i];
+            var item = nodes[i];
             if(item is not null)
                 yield return item.InnerText;
         }
