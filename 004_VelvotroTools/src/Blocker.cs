@@ -28,21 +28,21 @@ namespace Velvotro.Tools {
 		}
 
 		private class BlockToken : IDisposable {
-			private Blocker _storage;
+			private Blocker _owner;
 
-			public BlockToken(Blocker storage) {
-				_storage = storage;
+			public BlockToken(Blocker owner) {
+				_owner = owner;
 			}
 
 			public void Dispose() {
-				if (_storage == null) {
+				if (_owner == null) {
 					return;
 				}
-				Interlocked.Decrement(ref _storage._blocks);
-				_storage.RaiseNotifyPropertyChanged();
+				Interlocked.Decrement(ref _owner._blocks);
+				_owner.RaiseNotifyPropertyChanged();
 				// Clearing the owner makes a later Dispose return early, so each token lowers the
 				// count once.
-				_storage = null;
+				_owner = null;
 			}
 		}
 

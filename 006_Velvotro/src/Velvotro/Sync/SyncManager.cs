@@ -352,24 +352,24 @@ namespace Velvotro.Sync
         {
             bool isSvgChanged = false;
 
-            Icon svgIndex = _localStorage.GetIcon(change.IconID);
+            Icon icon = _localStorage.GetIcon(change.IconID);
 
-            if (svgIndex == null)
+            if (icon == null)
                 throw new ArgumentException("Icon " + change.IconID + " not found");
 
             // The "as" cast gives null if the data is not an update payload, and the loop below
             // then throws, which counts as one error.
-            DatabaseRevision_v2.DataUpdate dataUpdate = (object)change.Data as DatabaseRevision_v2.DataUpdate;
+            DatabaseRevision_v2.DataUpdate dataUpdate = change.Data as DatabaseRevision_v2.DataUpdate;
             foreach (DatabaseRevision_v2.DataUpdate.Operation operation in dataUpdate.Operations)
             {
-                ExecuteOperation(svgIndex, operation, ref isSvgChanged);
+                ExecuteOperation(icon, operation, ref isSvgChanged);
             }
 
             // Tag-only edits never set this flag, so they are saved only if a files operation also
             // touched the icon.
             if (isSvgChanged)
             {
-                _localStorage.Save(svgIndex);
+                _localStorage.Save(icon);
             }
         }
         private void ExecuteOperation(Icon icon, DatabaseRevision_v2.DataUpdate.Operation operation, ref bool isSvgChanged)
@@ -578,26 +578,26 @@ namespace Velvotro.Sync
 
         private void ActionCreate(DatabaseRevision_v2.Change change)
         {
-            Icon svgIndex = new Icon();
+            Icon icon = new Icon();
 
-            DatabaseRevision_v2.DataCreate dataCreate = (object)change.Data as DatabaseRevision_v2.DataCreate;
-            svgIndex.Id = dataCreate.IconID;
-            svgIndex.Name = dataCreate.Name;
-            svgIndex.Category = dataCreate.Category;
+            DatabaseRevision_v2.DataCreate dataCreate = change.Data as DatabaseRevision_v2.DataCreate;
+            icon.Id = dataCreate.IconID;
+            icon.Name = dataCreate.Name;
+            icon.Category = dataCreate.Category;
             // Same rule as replace: the subcategory of the icon's category if present, else the
             // first one.
-            svgIndex.SubCategory = dataCreate.SubCategories == null ? null : (dataCreate.SubCategories.TryGetValue(svgIndex.Category, out string subCategory) ? subCategory : dataCreate.SubCategories.FirstOrDefault().Value);
-            svgIndex.CreatedDate = dataCreate.Created.FromUnixTime();
-            svgIndex.Platform = dataCreate.Platform.ParsePlatformCode();
-            svgIndex.Popularity = dataCreate.Popularity;
-            svgIndex.Tags = dataCreate.Tags?.Select(x => x.ToLower()).ToArray();
+            icon.SubCategory = dataCreate.SubCategories == null ? null : (dataCreate.SubCategories.TryGetValue(icon.Category, out string subCategory) ? subCategory : dataCreate.SubCategories.FirstOrDefault().Value);
+            icon.CreatedDate = dataCreate.Created.FromUnixTime();
+            icon.Platform = dataCreate.Platform.ParsePlatformCode();
+            icon.Popularity = dataCreate.Popularity;
+            icon.Tags = dataCreate.Tags?.Select(x => x.ToLower()).ToArray();
             // A missing Svg block throws here, and no icon is added for this change.
-            svgIndex.Svg = FixSvg(dataCreate.Svg.Svg);
+            icon.Svg = FixSvg(dataCreate.Svg.Svg);
             if (dataCreate.Svg.SvgSimplified != null)
             {
-                svgIndex.SvgS = FixSvg(dataCreate.Svg.SvgSimplified);
+                icon.SvgS = FixSvg(dataCreate.Svg.SvgSimplified);
             }
-            _localStorage.Add(svgIndex);
+            _localStorage.Add(icon);
         }
 
         public string FixSvg(string svg)
