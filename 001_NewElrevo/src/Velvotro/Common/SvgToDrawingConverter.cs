@@ -63,19 +63,19 @@ namespace Velvotro.Common
 				{
 					return null;
 				}
-				DrawingImage rawValue = new DrawingImage(drawingGroup);
+				DrawingImage drawingImage = new DrawingImage(drawingGroup);
 				if (token.IsCancellationRequested)
 				{
 					return null;
 				}
 				// Freezing lets the image be used on threads other than the one that built it,
 				// such as the UI thread.
-				rawValue.Freeze();
+				drawingImage.Freeze();
 				if (token.IsCancellationRequested)
 				{
 					return null;
 				}
-				return rawValue;
+				return drawingImage;
 			}
 			catch (NotSupportedException)
 			{

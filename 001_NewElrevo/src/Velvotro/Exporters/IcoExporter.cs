@@ -79,18 +79,18 @@ namespace Velvotro.Exporters
 
             // Derives the PNG base path from the file name. Example: with Size 32, "C:\out\my
             // icon_32px.ico" gives "C:\out\my_icon", then "C:\out\my_icon_16.png" and so on.
-            var name2 = exportPath.Split('\\').Last();
-            var fileSize = name2;
-            name2 = name2.Replace($"_{Size}px.ico", "");
-            name2 = name2.Replace(".ico", "");
-            name2 = name2.Replace(" ", "_");
-            var pngPath = exportPath.Replace(fileSize, name2);
+            var fileName = exportPath.Split('\\').Last();
+            var fullFileName = fileName;
+            fileName = fileName.Replace($"_{Size}px.ico", "");
+            fileName = fileName.Replace(".ico", "");
+            fileName = fileName.Replace(" ", "_");
+            var pngPath = exportPath.Replace(fullFileName, fileName);
             // Sizes are used as raw pixels and are not mapped by platform. A duplicate size throws
             // because of duplicate keys.
-            var x = Sizes.ToDictionary(s => $"{pngPath}_{s}.png", s => s);
+            var output = Sizes.ToDictionary(s => $"{pngPath}_{s}.png", s => s);
             // ToDictionary forces the parallel query to run, so the PNGs render concurrently.
-            x.AsParallel().ToDictionary(f => f, f => ExportIcon(f.Key, "png", icon, color, f.Value, f.Value));
-            return RunProcess(x.Keys.ToArray(), exportPath);
+            output.AsParallel().ToDictionary(f => f, f => ExportIcon(f.Key, "png", icon, color, f.Value, f.Value));
+            return RunProcess(output.Keys.ToArray(), exportPath);
         }
 
         /// <summary>

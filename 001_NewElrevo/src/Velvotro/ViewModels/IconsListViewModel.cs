@@ -87,15 +87,15 @@ namespace Velvotro.ViewModels
             {
                 FirstLoadCount = maxCount;
             }
-            var yy = new Icon[FirstLoadCount];
+            var firstIcons = new Icon[FirstLoadCount];
             var i = 0;
             for (; i < Math.Min(FirstLoadCount, _icons.Count); i++)
             {
-                yy[i] = _icons[i];
+                firstIcons[i] = _icons[i];
             }
             FirstLoadCount = i;
 
-            return yy.Where(x => x != null);
+            return firstIcons.Where(x => x != null);
         }
 
         public bool IsCollectionMode => _mode == Modes.Collection;

@@ -22,20 +22,20 @@ namespace Velvotro.ViewModels.ExportMenu
 
         private void ExportChanged(ExportChangedMessage message)
         {
-            var a = message.Sizes.Select(s => s.Size).ToArray();
+            var sizes = message.Sizes.Select(s => s.Size).ToArray();
             string sizeStr;
             // One size shows it and two list both. Three or more show min˽max, e.g. {16, 32, 256}
             // gives "16˽256".
             switch (message.Sizes.Length)
             {
                 case 1:
-                    sizeStr = a[0].ToString();
+                    sizeStr = sizes[0].ToString();
                     break;
                 case 2:
-                    sizeStr = string.Format("{0}, {1}", a[0], a[1]);
+                    sizeStr = string.Format("{0}, {1}", sizes[0], sizes[1]);
                     break;
                 default:
-                    sizeStr = string.Format("{0}˽{1}", a.Min(), a.Max());
+                    sizeStr = string.Format("{0}˽{1}", sizes.Min(), sizes.Max());
                     break;
             }
             // Format name in upper case plus sizes, e.g. Png with {16, 32} gives "PNG 16, 32".
