@@ -152,10 +152,10 @@ public partial class MainWindow
         ShowInTaskbar = _settingsService.ShowInTaskbar;
         Topmost = _settingsService.TopMost;
         // Each login or account request opens the settings panel by checking its button.
-        Messenger.Default.Register<NeedToShowLogin>(this, (NeedToShowLogin s) => SettingsButton.IsChecked = true);
-        Messenger.Default.Register<NeedToShowRegister>(this, (NeedToShowRegister s) => SettingsButton.IsChecked = true);
-        Messenger.Default.Register<NeedToShowAuthentification>(this, (NeedToShowAuthentification s) => SettingsButton.IsChecked = true);
-        Messenger.Default.Register<NeedToShowAccount>(this, (NeedToShowAccount s) => SettingsButton.IsChecked = true);
+        Messenger.Default.Register<NeedToShowLogin>(this, s => SettingsButton.IsChecked = true);
+        Messenger.Default.Register<NeedToShowRegister>(this, s => SettingsButton.IsChecked = true);
+        Messenger.Default.Register<NeedToShowAuthentification>(this, s => SettingsButton.IsChecked = true);
+        Messenger.Default.Register<NeedToShowAccount>(this, s => SettingsButton.IsChecked = true);
         // A second start of the program and a finished browser sign-in bring the window forward.
         Messenger.Default.Register<BringMainWindowToForegroundMessage>(this, _ => Dispatcher.InvokeAsync(ShowApplication));
 

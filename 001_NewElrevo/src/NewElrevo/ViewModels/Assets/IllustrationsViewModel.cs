@@ -40,6 +40,6 @@ public class IllustrationsViewModel : LoaderBaseViewModel
 	protected override async Task PostLoad(ILoaderElement[] elements, CancellationToken token)
 	{
 		await Task.WhenAll(elements.OfType<IllustrationViewModel>().ToArray()
-			.Select((IllustrationViewModel p) => IllustrationExportDemoData.TryUpdateDemoData(p, token).WithExceptionHandle()));
+			.Select(p => IllustrationExportDemoData.TryUpdateDemoData(p, token).WithExceptionHandle()));
 	}
 }

@@ -72,7 +72,7 @@ public sealed class MooseSize : AssetSize
 		{
 			yield break;
 		}
-		KeyValuePair<string, MoosePhotoAssetData> freePreview = urls.FirstOrDefault((KeyValuePair<string, MoosePhotoAssetData> p) => p.Key == FreePreview);
+		KeyValuePair<string, MoosePhotoAssetData> freePreview = urls.FirstOrDefault(p => p.Key == FreePreview);
 		if (freePreview.Value != null)
 		{
 			// Width and height are cast to int, so any fraction is dropped.
@@ -110,6 +110,6 @@ public sealed class MooseSize : AssetSize
 	/// </summary>
 	public static string GetHighQualityMediaFormat(Dictionary<string, MoosePhotoAssetData>? urls, string needMediaFormat)
 	{
-		return urls?.Select((KeyValuePair<string, MoosePhotoAssetData> p) => p.Value).OfType<HighQualityAssetData>().FirstOrDefault((HighQualityAssetData p) => p.MediaFormat == needMediaFormat)?.MediaFormat ?? string.Empty;
+		return urls?.Select(p => p.Value).OfType<HighQualityAssetData>().FirstOrDefault(p => p.MediaFormat == needMediaFormat)?.MediaFormat ?? string.Empty;
 	}
 }
