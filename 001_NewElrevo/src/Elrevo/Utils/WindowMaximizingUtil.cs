@@ -119,7 +119,7 @@ namespace Elrevo.Utils
                     handled = false;
                     break;
             }
-            return (IntPtr)0;
+            return IntPtr.Zero;
         }
 
         private static void WmGetMinMaxInfo(IntPtr hwnd, IntPtr lParam)

@@ -587,7 +587,7 @@ namespace Elrevo.ViewModels
                 // Rating is written onto the view model inside the filter, and the ordering reads
                 // it back. The query is deferred, so the rating is recomputed each time the result
                 // is enumerated.
-                return iconViewModels.Where(x => (x.Rating = (long)searchWords.Sum(word => GetIconSearchRating(x.Icon, word, token))) > 0)
+                return iconViewModels.Where(x => (x.Rating = searchWords.Sum(word => GetIconSearchRating(x.Icon, word, token))) > 0)
                     .OrderByDescending(i => i.Rating);
             }
 
@@ -595,13 +595,13 @@ namespace Elrevo.ViewModels
             {
                 return ParallelEnumerable.Range(0, (int)Math.Ceiling(iconViewModels.Length / 2000.0)).AsOrdered()
                 .SelectMany(x => iconViewModels.Skip(x * 2000).Take(2000)
-                .Where(i => (i.Rating = (long)searchWords.Sum(word => GetIconSearchRating(i.Icon, word, token))) > 0))
+                .Where(i => (i.Rating = searchWords.Sum(word => GetIconSearchRating(i.Icon, word, token))) > 0))
                 .OrderByDescending(i => i.Rating);
             }
             catch (System.IO.FileNotFoundException)
             {
                  // Fallback in some rare cases
-                 return iconViewModels.Where(i => (i.Rating = (long)searchWords.Sum(word => GetIconSearchRating(i.Icon, word, token))) > 0)
+                 return iconViewModels.Where(i => (i.Rating = searchWords.Sum(word => GetIconSearchRating(i.Icon, word, token))) > 0)
                     .OrderByDescending(i => i.Rating);
             }
         }

@@ -98,5 +98,5 @@ public class OnPressed : CommandOnEventBehavior
 public class OnLeftPressed : OnPressed
 {
     protected override bool Accepts(RoutedEventArgs e) =>
-        ((PointerPressedEventArgs)e).GetCurrentPoint(AssociatedObject as Visual).Properties.IsLeftButtonPressed;
+        ((PointerPressedEventArgs)e).GetCurrentPoint(AssociatedObject).Properties.IsLeftButtonPressed;
 }

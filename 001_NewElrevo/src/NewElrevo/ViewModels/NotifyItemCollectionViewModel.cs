@@ -56,7 +56,7 @@ public abstract class NotifyItemCollectionViewModel<TModel, TItem> : ViewModelBa
 	{
 		// Important that this method always returns same item by model
 		var index = TupleList.FindIndex(p => (object)p.Model == (object)model);
-		return index < 0 ? ((TModel, TItem)?)null : TupleList[index];
+		return index < 0 ? null : TupleList[index];
 
 	}
 

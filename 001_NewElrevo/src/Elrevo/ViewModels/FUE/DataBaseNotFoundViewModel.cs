@@ -85,7 +85,7 @@ namespace Elrevo.ViewModels.FUE
         {
             if (Icons8Core.IsUWP)
             {
-                ((NewRepositoryBase)IconsApp.Repo).RecoverDatabase();
+                IconsApp.Repo.RecoverDatabase();
                 _isDatabaseCorrupted = false;
                 RaisePropertyChanged("IsVisible");
             }

@@ -54,7 +54,7 @@ public sealed class IconsCollectionsLoader(string id) : ILoader
         // rather than the current edit colour.
         ILoaderElement[] icons = collection
                                 ?.Icons
-                                .TakeLast(7)
+                                .TakeLast(IconsCollectionsLoaderCreator.PreviewsCount)
                                 .Reverse()
                                 .Select(p => UserIconViewModel.CreatePreview(p, id))
                                 .Cast<ILoaderElement>()

@@ -23,7 +23,7 @@ namespace NewElrevo.ViewModels.Converters
         public string GetPlatformName(IIconSvg iconSvg)
         {
             var nav = IoC.Get<WorkspaceViewModel>().IconsAsset.Icons.Model.Navigation;
-            var id = iconSvg?.Platform as string;
+            var id = iconSvg?.Platform;
             return string.IsNullOrEmpty(id) ? null : nav.TryGetPlatform(id)?.Title;
         }
     }
