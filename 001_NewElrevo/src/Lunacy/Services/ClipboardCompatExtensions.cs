@@ -46,8 +46,7 @@ internal static class ClipboardCompatExtensions
             if (bytes != null)
                 return bytes;
 
-            var str = await data.TryGetValueAsync<string>(DataFormat.CreateStringPlatformFormat(format));
-            return str;
+            return await data.TryGetValueAsync<string>(DataFormat.CreateStringPlatformFormat(format));
         }
         finally
         {
