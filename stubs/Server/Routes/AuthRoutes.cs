@@ -1,4 +1,4 @@
-// A stand-in for the vendor's servers (not their code): the account API that 002's Icons8AuthClient and MsStoreAuth call.
+// A stand-in for the vendor's servers (not their code): the account API that Velvotro.Auth's Icons8AuthClient and MsStoreAuth call.
 using System.Collections.Concurrent;
 using System.Security.Cryptography;
 using System.Text.Json;
@@ -84,7 +84,7 @@ public static class AuthRoutes
 
         // Social sign-in in the browser: a provider's authorize page sends its signed-in user, user@ its
         // host, back to the redirect_uri with a code for that user; the account server's callback hands
-        // the code on to the program's local listener (002's SocialAuthBase).
+        // the code on to the program's local listener (Velvotro.Auth's SocialAuthBase).
         app.MapGet("/{**page}", (HttpRequest request) => Results.Redirect(
                 $"{request.Query["redirect_uri"]}?code={Uri.EscapeDataString($"{Accounts.TestCodePrefix}user@{request.Host.Host}")}"))
             .RequireHost("github.com", "accounts.google.com", "login.microsoftonline.com", "appleid.apple.com", "www.facebook.com");

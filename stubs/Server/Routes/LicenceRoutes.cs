@@ -1,4 +1,4 @@
-// A stand-in for the vendor's servers (not their code): the licence server of 005's LicenseService, which never grants a licence.
+// A stand-in for the vendor's servers (not their code): the licence server of Velvotro.Core's LicenseService, which never grants a licence.
 using System.Xml.Linq;
 
 namespace Stubs.Server;

@@ -1,4 +1,4 @@
-// A stand-in for the vendor's servers (not their code): the icon-database sync that 006's SyncManager reads.
+// A stand-in for the vendor's servers (not their code): the icon-database sync that Velvotro.Sync's SyncManager reads.
 using System.IO.Compression;
 using System.Text.Json.Nodes;
 

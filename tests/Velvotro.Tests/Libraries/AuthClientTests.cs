@@ -3,7 +3,7 @@ using Velvotro.Tests.Stubs;
 
 namespace Velvotro.Tests.Libraries;
 
-/// <summary>002's account jobs, called as a program calls them, against the stand-in servers.</summary>
+/// <summary>Velvotro.Auth's account jobs, called as a program calls them, against the stand-in servers.</summary>
 [Collection(StubServerCollection.Name)]
 public class AuthClientTests
 {

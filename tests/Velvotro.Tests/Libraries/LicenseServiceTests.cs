@@ -7,7 +7,7 @@ using Velvotro.Tests.Stubs;
 
 namespace Velvotro.Tests.Libraries;
 
-/// <summary>005's LicenseService against the stand-in's licence server, which never grants a licence.</summary>
+/// <summary>Velvotro.Core's LicenseService against the stand-in's licence server, which never grants a licence.</summary>
 [Collection(StubServerCollection.Name)]
 public class LicenseServiceTests(StubServerFixture server)
 {

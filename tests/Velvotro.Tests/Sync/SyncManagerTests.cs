@@ -6,7 +6,7 @@ using Velvotro.Tests.Stubs;
 
 namespace Velvotro.Tests.Sync;
 
-/// <summary>006's SyncManager against the stand-in's sync server (stubs/Server/Data/sync).</summary>
+/// <summary>Velvotro.Sync's SyncManager against the stand-in's sync server (stubs/Server/Data/sync).</summary>
 [Collection(StubServerCollection.Name)]
 public class SyncManagerTests(StubServerFixture server)
 {

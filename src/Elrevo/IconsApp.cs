@@ -62,8 +62,8 @@ namespace Elrevo
             container.RegisterInstance<IAuthSettingsService>(settings);
             
             container.RegisterSingleton<ILaunchService, LaunchService>();
-            // 002's sign-in flows and the framework's AuthService take these from the framework's
-            // container.
+            // Velvotro.Auth's sign-in flows and the framework's AuthService take these from the
+            // framework's container.
             Lunacy.Base.IoC.Global.Register(IoC.Get<ILaunchService>());
             Lunacy.Base.IoC.Global.Register<IAuthSettingsService>(settings);
             container.RegisterSingleton<INetworkService, NetworkService>();

@@ -5,7 +5,7 @@ using Velvotro.Auth;
 namespace Lunacy.License;
 
 /// <summary>
-/// Signs in through 002's account client and keeps the account through <see cref="IAuthSettingsService"/>,
+/// Signs in through Velvotro.Auth's account client and keeps the account through <see cref="IAuthSettingsService"/>,
 /// taken from the container when none is given.
 /// </summary>
 public class AuthService : IAuthService
