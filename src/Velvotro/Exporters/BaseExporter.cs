@@ -360,12 +360,9 @@ namespace Velvotro.Exporters
             {
                 return null;
             }
-            // Only SVG output is rewritten on raw bytes, so each 0D 0A pair in it is collapsed.
-            // Binary formats are left as they are.
-            if (outputFormat == "svg")
-            {
-                pngData = Replace(pngData, new byte[] { 0x0D, 0x0A }, new byte[] { 0x0A });//fix windows CRLF to file from rsvg-convert and be able to override the original one
-            }
+            // The rewrite works on raw bytes for every format, so any 0D 0A pair in the output is
+            // collapsed.
+            pngData = Replace(pngData, new byte[] { 0x0D, 0x0A }, new byte[] { 0x0A });//fix windows CRLF to file from rsvg-convert and be able to override the original one
             return pngData;
         }
        
