@@ -291,15 +291,10 @@ public class CollectionViewModel : ViewModelBase
 			IconViewModel[] icons = data.GetData("icons8svg") as IconViewModel[];
 			UploadIcons(icons.Select(i => i.Icon));
 		}
-		else if (formats.Contains(DataFormats.FileDrop))
+		else if (formats.Contains(DataFormats.FileDrop) || formats.Contains("FileName"))
 		{
-			string[] fileNames = data.GetData(DataFormats.FileDrop) as string[];
+			string[] fileNames = (data.GetData(DataFormats.FileDrop) ?? data.GetData("FileName")) as string[];
 			UploadSvg(fileNames?.Select(f => new FileInfo(f)));
-		}
-		else if (formats.Contains("FileName"))
-		{
-			string[] fileNames = data.GetData("FileName") as string[];
-			UploadSvg(fileNames.Select(f => new FileInfo(f)));
 		}
 		Messenger.Default.Send(new RegisterToStoreInCloudMessage());
 	}
