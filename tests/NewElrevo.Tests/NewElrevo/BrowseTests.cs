@@ -120,6 +120,20 @@ public class BrowseTests : IDisposable
         Assert.True(WaitUntil(() => navigation.SelectedPlatform.Code == "all" && !icons.IsResetLoading));
         Search("star");
         Assert.True(WaitUntil(() => navigation.Header == "4 'star' icons found" && icons.Collection.Count == 4));
+        // A rectangle dragged from below the gap between two icons selects what it covers once released:
+        // up over the right one, then over the left one alone.
+        TreeViewItem[] shown = [];
+        Assert.True(WaitUntil(() => (shown = window.GetVisualDescendants().OfType<TreeViewItem>().Where(p => p.DataContext is IconViewModel && p.IsEffectivelyVisible)
+            .OrderBy(p => p.TranslatePoint(default, window)!.Value.X).ToArray()).Length == 4));
+        Point At(Control item, double x, double y) => item.TranslatePoint(new Point(x, y), window)!.Value;
+        var (left, right) = (shown[1], shown[2]);
+        var gap = new Point((At(left, left.Bounds.Width, 0).X + At(right, 0, 0).X) / 2, At(left, 0, left.Bounds.Height + 20).Y);
+        window.MouseDown(gap + new Point(0, 10), MouseButton.Left);
+        foreach (var point in new[] { gap, At(right, 20, 20), At(left, 20, 20) })
+            window.MouseMove(point);
+        window.MouseUp(At(left, 20, 20), MouseButton.Left);
+        Assert.Equal([left.DataContext], Workspace.WorkspaceSelector.Collection);
+        Workspace.WorkspaceSelector.Collection.Clear();
         // A right click selects the icon; "Search in This Style" searches its style.
         Workspace.WorkspaceSelector.Collection.Add(icons.Collection.OfType<IconViewModel>().First(p => p.Platform == "ios_filled"));
         Cmd.OpenIconPlatform.Execute(Workspace.WorkspaceSelector.Collection[0]);

@@ -259,7 +259,7 @@ internal sealed class SelectionRegion : Control
 {
     private readonly SelectionBoxControl _parent;
     private Rect _rect;
-    private int _selectionCount;
+    private Control[]? _selection;
 
     public Pen Pen { get; set; } = new Pen(Brushes.Azure);
 
@@ -278,6 +278,7 @@ internal sealed class SelectionRegion : Control
 
     public void DrawRefresh()
     {
+        _rect = CreateBounds(PointTopLeft, PointBottomRight);
         InvalidateVisual();
         SelectionUpdate();
     }
@@ -285,15 +286,16 @@ internal sealed class SelectionRegion : Control
     public void DrawComplete()
     {
         PointTopLeft = PointBottomRight = new Point(0, 0);
-        // Set to -1 so the next drag reports even when it covers as many items as the last one
+        // Cleared so the next drag reports even when it covers the same items as the last one
         // did.
-        _selectionCount = -1;
+        _selection = null;
         InvalidateVisual();
     }
 
     public override void Render(DrawingContext context)
     {
-        // The bounds are saved here and used by SelectionUpdate to test for hits.
+        // DrawRefresh saves the bounds before SelectionUpdate tests for hits; they are taken again
+        // here, so the drawing also follows a scroll and DrawComplete's reset.
         _rect = CreateBounds(PointTopLeft, PointBottomRight);
         context.DrawRectangle(Brush, Pen, _rect);
 
@@ -308,7 +310,7 @@ internal sealed class SelectionRegion : Control
     {
         Point pTopLeft, pBottomRight;
 
-        if (topLeft.Y > bottomRight.Y && topLeft.X < bottomRight.X) // left to bottom
+        if (topLeft.Y > bottomRight.Y && topLeft.X <= bottomRight.X) // left to bottom
         {
             (pTopLeft, pBottomRight) = (new Point(topLeft.X, bottomRight.Y), new Point(bottomRight.X, topLeft.Y));
         }
@@ -316,7 +318,7 @@ internal sealed class SelectionRegion : Control
         {
             (pTopLeft, pBottomRight) = (bottomRight, topLeft);
         }
-        else if (topLeft.Y < bottomRight.Y && topLeft.X > bottomRight.X) // top to left
+        else if (topLeft.Y <= bottomRight.Y && topLeft.X > bottomRight.X) // top to left
         {
             (pTopLeft, pBottomRight) = (new Point(bottomRight.X, topLeft.Y), new Point(topLeft.X, bottomRight.Y));
         }
@@ -334,11 +336,10 @@ internal sealed class SelectionRegion : Control
             .Where(p => p is { ItemCount: 0, IsEffectivelyVisible: true })
             .Where(p => GetElementBounds(p).Intersects(_rect)).ToArray();
 
-        // Listeners are told only when the count changes, so a new set of the same size isn't
-        // reported.
-        if (_selectionCount != treeViewItems.Length)
+        // Listeners are told only when the covered items change.
+        if (_selection?.SequenceEqual(treeViewItems) != true)
         {
-            _selectionCount = treeViewItems.Length;
+            _selection = treeViewItems;
             SelectionUpdated?.Invoke(this, treeViewItems);
         }
     }
