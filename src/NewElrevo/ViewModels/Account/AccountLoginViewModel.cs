@@ -51,14 +51,12 @@ public class AccountLoginViewModel : ViewModelBase
     }
 
     /// <summary>
-    /// The same validity check as password login is applied even though only the token is sent.
+    /// Only the token is sent, so the e-mail and password fields are not checked; an earlier error
+    /// is cleared, as a valid form's check clears it.
     /// </summary>
     private async Task OnLogInWithToken(string token)
     {
-        if (!_authorizationViewModel.IsValid())
-        {
-            return;
-        }
+        _authorizationViewModel.ErrorsClear();
 
         using var loading = _authorizationViewModel.Loading.Block();
         try
