@@ -20,6 +20,7 @@ namespace Elrevo.ViewModels
     {
         private readonly Velvotro.Core.Interfaces.ISyncService _syncService;
         private readonly NewUserRepository _repository;
+        private Task _upload = Task.CompletedTask;
 
         #region properties
 
@@ -90,7 +91,7 @@ namespace Elrevo.ViewModels
         /// </summary>
         private async void OnUpdated()
         {
-            await UploadLocalCollections();
+            await (_upload = UploadLocalCollections());
         }
 
         private void OnAddUserIconsToCollectionMessage(AddUserIconsToCollectionMessage obj)
@@ -176,6 +177,9 @@ namespace Elrevo.ViewModels
 
         private async void LoadServerCollections()
         {
+            // An upload in progress is awaited first, so the collections it sends are not taken for
+            // ones removed on the server.
+            await _upload;
             var receivedCollections = await Task.Run(() => _syncService.LoadCollections());
             if (receivedCollections == null)
                 return;
@@ -238,14 +242,19 @@ namespace Elrevo.ViewModels
         }
 
         /// <summary>
-        /// Only non-default collections with no Id are uploaded. The pattern match also skips null
-        /// collections.
+        /// Only non-default collections that the server's list lacks, such as those made while
+        /// signed out, are uploaded. The pattern match also skips null collections.
         /// </summary>
         private async Task UploadLocalCollections()
         {
+            var serverCollections = await Task.Run(() => _syncService.LoadCollections());
+            if (serverCollections == null)
+                return;
+
             foreach (var collection in Collections
                          .Select(x => x.Collection)
-                         .Where(x => x is { IsDefault: false } && x.Id == null))
+                         .Where(x => x is { IsDefault: false } && serverCollections.All(s => s.Id != x.Id))
+                         .ToArray())
             {
                 await Task.Run(() =>
                 {

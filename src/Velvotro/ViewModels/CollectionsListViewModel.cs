@@ -20,6 +20,7 @@ namespace Velvotro.ViewModels
     {
         private readonly ISyncService _syncService;
         private readonly IUserRepository _repository;
+        private Task _upload = Task.CompletedTask;
 
         private CollectionViewModel _selectedCollection;
         public CollectionViewModel SelectedCollection
@@ -132,6 +133,9 @@ namespace Velvotro.ViewModels
 
         private async void LoadServerCollections()
         {
+            // An upload in progress is awaited first, so the collections it sends are not taken for
+            // ones removed on the server.
+            await _upload;
             var receivedCollections = await Task.Run(() => _syncService.LoadCollections());
             // A null result leaves every local collection untouched. An empty list removes them
             // all in the loop below.
@@ -210,7 +214,7 @@ namespace Velvotro.ViewModels
             // Upload happens only when the message's Saved flag is false.
             if (!obj.Saved)
             {
-                await UploadLocalCollections();
+                await (_upload = UploadLocalCollections());
             }
         }
 
